@@ -1,0 +1,17 @@
+namespace Aml.Engine.Services.LibraryService;
+
+/// <summary>
+/// Selects how names are compared when matching library entries.
+/// </summary>
+public enum StringComparisonAlgorithmEnum
+{
+    /// <summary>
+    /// Edit-distance comparison of names.
+    /// </summary>
+    Levensthein,
+
+    /// <summary>
+    /// Fuzzy comparison by how names sound.
+    /// </summary>
+    PhoneticFuzzy
+}
