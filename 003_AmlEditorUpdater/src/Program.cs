@@ -138,7 +138,7 @@ namespace Aml.Editor.Updater
         {
             using Process? editor = new Process();
             editor.StartInfo.FileName = EditorExecutable;
-            editor.StartInfo.Arguments = lastDocument;
+            editor.StartInfo.Arguments = lastDocument is null ? null : $"\"{lastDocument}\"";
             editor.StartInfo.ErrorDialog = true;
             editor.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             editor.Start();
