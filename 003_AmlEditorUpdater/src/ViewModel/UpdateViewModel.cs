@@ -176,13 +176,8 @@ namespace Aml.Editor.Updater.ViewModel
                 string updateExe = Path.Combine(dirPath, "AMLEditorUpdater.exe");
                 File.WriteAllBytes(updateExe, Properties.Resources.AMLEditorUpdater);
 
-                // use document path and editor filename of current editor instance.
-                var editorFile = Process.GetCurrentProcess().MainModule?.FileName;
-
-                string? editorDir = Path.GetDirectoryName(editorFile);
-
-                var arg = new System.Text.StringBuilder($"\"{msiFileName}\" \"{editorDir}\" \"{editorFile}\"");
-                arg.Append(" -c");
+                // the updater reads the installer first and the document to reopen second.
+                var arg = new System.Text.StringBuilder($"\"{msiFileName}\"");
 
                 if (!string.IsNullOrEmpty(_amlFile))
                     arg.Append($" \"{_amlFile}\"");
