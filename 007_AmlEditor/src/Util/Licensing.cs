@@ -70,7 +70,7 @@ namespace Aml.Editor.Util
         {
             get
             {
-                return EditorLicense.LicenseModel == LicenseModelEnum.Trial;
+                return EditorLicense.LicenseModel == LicenseModelEnum.Free;
             }
         }
         internal static bool IsPlus

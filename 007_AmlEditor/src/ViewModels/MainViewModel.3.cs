@@ -355,19 +355,19 @@ namespace Aml.Editor.ViewModels
                 return false;
 
             // Check max OTMP instances
-            if (EditorLicense[FeatureTypeEnum.InternalElement].IsLimited)
+            if (EditorLicense[FeatureTypeEnum.MaxInternalElementCount].IsLimited)
             {
                 var numberOfInternalElements = statisticService.NumberOfInternalElements(CAEXDocument.CAEXFile);
-                if (numberOfInternalElements > EditorLicense[FeatureTypeEnum.InternalElement].MaxCount)
+                if (numberOfInternalElements > EditorLicense[FeatureTypeEnum.MaxInternalElementCount].MaxCount)
                 {
                     result.AppendLine(
-                        $"  - {numberOfInternalElements} of {EditorLicense[FeatureTypeEnum.InternalElement].MaxCount} InternalElements.");
+                        $"  - {numberOfInternalElements} of {EditorLicense[FeatureTypeEnum.MaxInternalElementCount].MaxCount} InternalElements.");
                     limitReached = true;
                 }
             }
 
             // Check max PPRs instances
-            if (EditorLicense[FeatureTypeEnum.PPR].IsLimited)
+            if (EditorLicense[FeatureTypeEnum.MaxEditLibTypesCount].IsLimited)
             {
                 // Elements are grouped by tag name and each group is compared with the same
                 // maximum, so the limit applies per tag and not to their total. For example, with
@@ -378,17 +378,17 @@ namespace Aml.Editor.ViewModels
 
                 foreach (var ppr in pprInstances)
                 {
-                    if (ppr.Instances.Count > EditorLicense[FeatureTypeEnum.PPR].MaxCount)
+                    if (ppr.Instances.Count > EditorLicense[FeatureTypeEnum.MaxEditLibTypesCount].MaxCount)
                     {
                         limitReached = true;
                         result.AppendLine(
-                            $"  - {ppr.Instances.Count()} of {EditorLicense[FeatureTypeEnum.PPR].MaxCount} {ppr.Class}s.");
+                            $"  - {ppr.Instances.Count()} of {EditorLicense[FeatureTypeEnum.MaxEditLibTypesCount].MaxCount} {ppr.Class}s.");
                     }
                 }
             }
 
             // Check Total count of classes
-            if (EditorLicense[FeatureTypeEnum.Classes].IsLimited)
+            if (EditorLicense[FeatureTypeEnum.MaxClassesCount].IsLimited)
             {
                 // The class limit is checked against the sum of role classes, system unit classes,
                 // interface classes and attribute types. For example, 40 + 30 + 20 + 15 = 105
@@ -397,10 +397,10 @@ namespace Aml.Editor.ViewModels
                 numberOfClasses += statisticService.NumberOfSystemUnitClasses(_document.CAEXFile);
                 numberOfClasses += statisticService.NumberOfInterfaceClasses(_document.CAEXFile);
                 numberOfClasses += statisticService.NumberOfAttributeTypes(_document.CAEXFile);
-                if (numberOfClasses > EditorLicense[FeatureTypeEnum.Classes].MaxCount)
+                if (numberOfClasses > EditorLicense[FeatureTypeEnum.MaxClassesCount].MaxCount)
                 {
                     result.AppendLine(
-                        $"  - {numberOfClasses} of {EditorLicense[FeatureTypeEnum.Classes].MaxCount} classes and types.");
+                        $"  - {numberOfClasses} of {EditorLicense[FeatureTypeEnum.MaxClassesCount].MaxCount} classes and types.");
                     limitReached = true;
                 }
             }

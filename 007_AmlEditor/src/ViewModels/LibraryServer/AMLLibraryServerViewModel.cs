@@ -282,7 +282,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
             {
                 // A limited licence with a maximum count of zero forbids administration, even for
                 // write profiles.
-                Feature feature = Licensing.EditorLicense[FeatureTypeEnum.AMLServiceProfileEdit];
+                Feature feature = Licensing.EditorLicense[FeatureTypeEnum.WriteServiceProfilesCount];
                 if (feature.IsLimited && feature.MaxCount == 0)
                     return false;
                 // Only write profiles can be administered.
@@ -1928,13 +1928,13 @@ namespace Aml.Editor.ViewModels.LibraryServer
                 return false;
             }
             var license = Licensing.EditorLicense;
-            if (license[FeatureTypeEnum.AMLServiceProfileEdit].IsLimited)
+            if (license[FeatureTypeEnum.WriteServiceProfilesCount].IsLimited)
             {
                 // Counts the other write profiles; the container file service and this profile are
                 // excluded.
                 var writeProfiles = Configuration.LibraryServerCollection.Where(s => s.AccessRights == AccessRightsEnum.Write && s != this && !s.IsAMLFileServer).ToList();
                 // With a maximum of 2 and two other write profiles, a third is refused.
-                if (license[FeatureTypeEnum.AMLServiceProfileEdit].MaxCount <= writeProfiles.Count)
+                if (license[FeatureTypeEnum.WriteServiceProfilesCount].MaxCount <= writeProfiles.Count)
                 {
                     return true;
                 }
