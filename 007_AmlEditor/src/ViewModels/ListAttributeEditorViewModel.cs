@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Aml.Editor.MVVMBase;
+using Aml.Editor.ViewModels.CAEXEditors;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.ComponentModel;

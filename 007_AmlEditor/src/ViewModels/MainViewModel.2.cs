@@ -25,10 +25,7 @@ using static Aml.Editor.PlugInManager.ViewModels.PluginManagerViewModel.COESetti
 using System.Collections.Concurrent;
 using System;
 using System.Windows.Input;
-using static Aml.Editor.ViewModels.CAEXEditors.CAEXObjectView;
-using static Aml.Editor.ViewModels.EditorViewModels.CAEXFileViewModel;
 using static Aml.Editor.ViewModels.MessageViewModel;
-using static Aml.Editor.ViewModels.ToolReferenceViewModel.Access;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.TreeViewModels;
 using Aml.Editor.ViewModels.ToolReferenceViewModel;

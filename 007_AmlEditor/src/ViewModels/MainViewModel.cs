@@ -320,7 +320,7 @@ namespace Aml.Editor.ViewModels
 		private static object GetLicenseModel()
 		{
 			// Appends the base licence value to the title only when a licence is loaded.
-			return Licensing.EditorLicense == null ? "" : " -- " + Licensing.EditorLicense[Aml.Tools.Licensing.Model.FeatureTypeEnum.LicenseModel].Value;
+			return Util.Licensing.EditorLicense == null ? "" : " -- " + Util.Licensing.EditorLicense[Aml.Tools.Licensing.Model.FeatureTypeEnum.LicenseModel].Value;
 		}
 
 		public static ISchemaTransform TransformationService { get; }

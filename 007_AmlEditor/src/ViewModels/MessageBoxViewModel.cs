@@ -1,4 +1,5 @@
 using Aml.Editor.MVVMBase;
+using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.Util;
 using System.Windows.Controls;
 

@@ -1,4 +1,5 @@
 using Aml.Editor.MVVMBase;
+using Aml.Editor.ViewModels.CAEXEditors;
 
 namespace Aml.Editor.ViewModels;
 

@@ -13,7 +13,7 @@ namespace Aml.Editor.ViewModels.Dialogs
     /// Lists the local license, profile, redirect, error-log and plugin entries once, at
     /// construction; the collections are not refreshed while the dialog stays open.
     /// </summary>
-    public class EditorConfigViewModel : DialogViewModel
+    public class EditorConfigViewModel : CAEXEditors.DialogViewModel
     {
         private RelayCommand<object> _managePluginCommand;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
-using Aml.Editor.ViewModels.Commands;
-using Aml.Editor.ViewModels.PropertyEditor.ListEditor;
 using Aml.Engine.CAEX;
 using Aml.Editor.Util;
 

@@ -1,5 +1,5 @@
 using Aml.Editor.ViewModels.CAEXEditors;
-using Aml.Editor.ViewModels.Publication.Conformance.Repair.MissingVersionReferenceIssue;
+using static Aml.Editor.ViewModels.Publication.Conformance.Repair.MissingVersionReferenceIssue;
 
 namespace Aml.Editor.Views.Dialogs
 {

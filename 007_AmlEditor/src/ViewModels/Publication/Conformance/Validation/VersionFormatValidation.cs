@@ -4,7 +4,7 @@ using Semver;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
-using Aml.Editor.ViewModels.LibraryServer.AMLLibraryServerConfiguration;
+using static Aml.Editor.ViewModels.LibraryServer.AMLLibraryServerConfiguration;
 using Aml.Editor.ViewModels.Publication.Conformance.Repair;
 
 namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
