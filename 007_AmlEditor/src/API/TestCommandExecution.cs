@@ -20,7 +20,7 @@ namespace Aml.Editor.API
         {
             // Every other command is ignored. Select and expand run only after a file has been
             // opened.
-            if (e.Command == AMLEditorCommandType.FileOpen)
+            if (e.Command == AMLEditorCommandType.OpenDocument)
             {
                 AMLEditor.AMLApplication.SelectObjectByPath("TLib/Motor");
                 AMLEditor.AMLApplication.ExpandObjectByPath("AutomationMLBaseRoleClassLib");

@@ -1,5 +1,5 @@
 using Aml.Editor.ViewModels;
-using AMLEditor.Properties;
+using Aml.Editor.Properties;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
