@@ -22,7 +22,6 @@ using Aml.Editor.IPC;
 using Aml.Editor.Logger;
 using Aml.Editor.PlugInManager.AssemblyLoader;
 using Aml.Editor.PlugInManager.ViewModels;
-using Aml.Editor.Plugin.Contract.Interfaces;
 using Aml.Editor.Plugin.Contracts;
 
 using Aml.Editor.Plugin.Contracts.Commanding;
@@ -373,8 +372,8 @@ namespace Aml.Editor
                     }
 
                     // check for icon property
-                    PlugInCommand plugInCommand = command as PlugInCommand;
-                    // A PlugInCommand's own icon takes precedence over the interface icon. Without
+                    PluginCommand plugInCommand = command as PluginCommand;
+                    // A PluginCommand's own icon takes precedence over the interface icon. Without
                     // an icon, the command's button content is used.
                     System.Windows.Media.ImageSource? icon = plugInCommand != null ? plugInCommand.CommandIcon : command.CommandIcon;
                     if (icon != null)

@@ -160,7 +160,7 @@ namespace Aml.Editor.ViewModels
                 // When CAEX checking is switched off in the configuration, the document is shown
                 // without validation; otherwise a document that fails validation is not shown, yet
                 // no error is reported.
-                if (!(bool)AMLConfig.Instance.GetPropertyValue(nameof(AMLConfig.CheckCAEX)) ||
+                if (!(bool)AMLConfig.Instance.GetPropertyValue(AMLConfig.SET_CHECK_CAEX) ||
                     Instance.Validate(document))
                 {
                     // Show the document in the correct thread
@@ -214,7 +214,7 @@ namespace Aml.Editor.ViewModels
                     success = document != null;
                     if (success)
                     {
-                        if (!(bool)AMLConfig.Instance.GetPropertyValue(nameof(AMLConfig.CheckCAEX)) ||
+                        if (!(bool)AMLConfig.Instance.GetPropertyValue(AMLConfig.SET_CHECK_CAEX) ||
                             Instance.Validate(document))
                         {
                             // Show the document in the correct thread
@@ -258,7 +258,7 @@ namespace Aml.Editor.ViewModels
             try
             {
                 var doc = CAEXDocument.LoadFromStream(fileContent, false);
-                if (!(bool)AMLConfig.Instance.GetPropertyValue(nameof(AMLConfig.CheckCAEX)) ||
+                if (!(bool)AMLConfig.Instance.GetPropertyValue(AMLConfig.SET_CHECK_CAEX) ||
                     Instance.Validate(doc))
                 {
                     // Show the document in the correct thread

@@ -1,4 +1,4 @@
-using Aml.Editor.Plugin.Contract.Commanding;
+using Aml.Editor.Plugin.Contracts.Commanding;
 using Aml.Editor.ViewModels.Dialogs;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Editor.ViewModels.PropertyEditor;
