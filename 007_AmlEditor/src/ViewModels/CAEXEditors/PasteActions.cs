@@ -1,6 +1,5 @@
 using Aml.Editor;
 using Aml.Editor.IPC;
-using Aml.Editor.IPC.Dto;
 using Aml.Editor.PluginManager.Dto.Interactions;
 using Aml.Editor.PluginManager.ViewModels.Dto;
 using Aml.Editor.PluginManager.ViewModels.Dto.Interactions;

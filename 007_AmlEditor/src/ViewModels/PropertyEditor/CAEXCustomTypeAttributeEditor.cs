@@ -8,6 +8,7 @@ using System.Xml.Schema;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Xml.Extensions;
+using Aml.Editor.Util;
 using Infragistics.Controls.Editors;
 
 namespace Aml.Editor.ViewModels.PropertyEditor

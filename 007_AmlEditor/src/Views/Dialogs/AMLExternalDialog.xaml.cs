@@ -1,4 +1,3 @@
-using Aml.Editor.IPC.ViewModel;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.Dialogs;
 

@@ -5,6 +5,7 @@ using Infragistics.Controls.Editors;
 using Aml.Engine.CAEX;
 using Aml.Editor.ViewModels;
 using Aml.Editor.ViewModels.CAEXEditors;
+using Aml.Editor.ViewModels.EditorViewModels;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.PropertyEditor.ContainerEditor;
 

@@ -1,3 +1,4 @@
+using Aml.Editor.ViewModels;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Toolkit;
 

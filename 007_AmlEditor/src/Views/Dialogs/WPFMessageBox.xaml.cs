@@ -1,3 +1,4 @@
+using Aml.Editor.ViewModels;
 using System.Windows;
 using Aml.Editor.ViewModels.CAEXEditors;
 
