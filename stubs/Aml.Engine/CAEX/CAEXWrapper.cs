@@ -1,0 +1,166 @@
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using System.Xml.Linq;
+using Aml.Engine.Schema;
+using Aml.Engine.XML;
+using Aml.Engine.Xml.Extensions;
+
+namespace Aml.Engine.CAEX
+{
+    /// <summary>
+    /// A CAEX element seen through its wrapper.
+    /// </summary>
+    public interface ICAEXWrapper : IXMLWrapper
+    {
+        string TagName { get; }
+    }
+
+    /// <summary>
+    /// The base of all CAEX wrappers: one XML element, read and written through its attributes and
+    /// child elements. Two wrappers are equal when they wrap the same element.
+    /// </summary>
+    public abstract class CAEXWrapper : ICAEXWrapper
+    {
+        protected CAEXWrapper(XElement node)
+        {
+            Node = node;
+        }
+
+        public XElement Node { get; }
+
+        public string TagName => Node?.Name.LocalName;
+
+        public CAEXDocument CAEXDocument => CAEXDocument.Document(Node);
+
+        public ICAEXWrapper CAEXParent => Node?.Parent?.CreateCAEXWrapper();
+
+        /// <summary>
+        /// True when the element is part of a document (it has not been removed).
+        /// </summary>
+        public bool Exists => Node?.Document != null;
+
+        /// <summary>
+        /// The full name of a child element or attribute in this element's namespace.
+        /// </summary>
+        public XName XName(string localName) => Node.Name.Namespace + localName;
+
+        public string GetXAttributeValue(string name) => Node?.Attribute(name)?.Value;
+
+        public string GetXAttributeValue(XName name) => Node?.Attribute(name)?.Value;
+
+        /// <summary>
+        /// Sets an XML attribute; a null value removes it.
+        /// </summary>
+        public void SetXAttributeValue(string name, string value) => SetXAttributeValue((XName)name, value);
+
+        public void SetXAttributeValue(XName name, string value)
+        {
+            if (Node.Attribute(name)?.Value == value) return;
+            Node.SetAttributeValue(name, value);
+        }
+
+        /// <summary>
+        /// The text of the first child element with the name, or null.
+        /// </summary>
+        protected string ChildValue(string tagName) => Node.Element(XName(tagName))?.Value;
+
+        /// <summary>
+        /// Sets the text of the first child element with the name, creating it at its schema place;
+        /// a null value removes the element.
+        /// </summary>
+        protected void SetChildValue(string tagName, string value)
+        {
+            var child = Node.Element(XName(tagName));
+            if (value == null)
+            {
+                child?.Remove();
+                return;
+            }
+            if (child == null)
+            {
+                child = new XElement(XName(tagName));
+                AMLSchemaManager.AddChild(Node, child);
+            }
+            if (child.Value != value) child.Value = value;
+        }
+
+        /// <summary>
+        /// The first child element with the name, created when asked for and missing.
+        /// </summary>
+        protected XElement Child(string tagName, bool create)
+        {
+            var child = Node.Element(XName(tagName));
+            if (child == null && create)
+            {
+                child = new XElement(XName(tagName));
+                AMLSchemaManager.AddChild(Node, child);
+            }
+            return child;
+        }
+
+        protected T ChildWrapper<T>(string tagName, bool create = false) where T : CAEXWrapper
+            => Child(tagName, create)?.CreateCAEXWrapper() as T;
+
+        /// <summary>
+        /// Inserts a CAEX element as a child at its place in the schema's order (before the
+        /// siblings with its tag when asFirst is set). An element that belongs to another parent is
+        /// moved. False when the schema allows no such child here.
+        /// </summary>
+        public virtual bool Insert(CAEXWrapper element, bool asFirst = false)
+        {
+            if (element?.Node == null || !AllowsChild(element.Node.Name.LocalName)) return false;
+            if (element.Node.Parent != null) element.Node.Remove();
+            CAEXDocument.AdoptNamespace(element.Node, Node.Name.Namespace);
+            AMLSchemaManager.AddChild(Node, element.Node, asFirst);
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the schema of the document lets this element hold a child with the tag.
+        /// </summary>
+        private bool AllowsChild(string tag)
+            => AMLSchemaManager.AnyChildTags(Node.Name.LocalName).Count == 0 || AMLSchemaManager.For(CAEX.CAEXDocument.SchemaOf(Node)).IsParent(Node, tag);
+
+        /// <summary>
+        /// Removes the element from its parent. With removeRelations, the internal links that
+        /// reference the element or its interfaces go as well.
+        /// </summary>
+        public virtual void Remove(bool removeRelations = false)
+        {
+            if (Node?.Parent == null) return;
+            if (removeRelations && CAEXDocument is { } document)
+            {
+                foreach (var link in Services.LookupService.InternalLinksTo(document.XDocument, Node).ToList())
+                    link.Node.Remove();
+            }
+            Node.Remove();
+        }
+
+        /// <summary>
+        /// A detached copy of the element. With deepCopy, child elements are copied too; with
+        /// assignNewIDs, every ID in the copy is replaced by a new one; without copyChangeMode, the
+        /// copy carries no ChangeMode attributes.
+        /// </summary>
+        public virtual CAEXWrapper Copy(bool deepCopy = true, bool assignNewIDs = true, bool copyChangeMode = true)
+        {
+            var copy = new XElement(Node.Name, Node.Attributes());
+            if (deepCopy) copy.Add(Node.Nodes());
+            else copy.Add(Node.Nodes().Where(n => n is not XElement || AMLSchemaManager.IsHeader(((XElement)n).Name.LocalName)));
+            if (assignNewIDs) CAEXObject.AssignNewIDs(copy);
+            if (!copyChangeMode)
+            {
+                foreach (var element in copy.DescendantsAndSelf()) element.Attribute("ChangeMode")?.Remove();
+            }
+            var document = CAEXDocument;
+            if (document != null) copy.AddAnnotation(document);
+            return copy.CreateCAEXWrapper();
+        }
+
+        public override bool Equals(object obj) => obj is IXMLWrapper other && other.Node == Node;
+
+        public override int GetHashCode() => Node?.GetHashCode() ?? 0;
+
+        public static bool operator ==(CAEXWrapper a, CAEXWrapper b) => a is null ? b is null : a.Equals(b);
+
+        public static bool operator !=(CAEXWrapper a, CAEXWrapper b) => !(a == b);
+    }
+}

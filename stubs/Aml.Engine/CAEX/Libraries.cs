@@ -1,0 +1,53 @@
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using System.Xml.Linq;
+
+namespace Aml.Engine.CAEX
+{
+    /// <summary>
+    /// An instance hierarchy: the internal elements of a plant.
+    /// </summary>
+    public class InstanceHierarchyType : CAEXObject, IInternalElementContainer
+    {
+        public InstanceHierarchyType(XElement node) : base(node)
+        {
+        }
+
+        public NamedElementSequence<InternalElementType> InternalElement => new(this, "InternalElement");
+    }
+
+    public class InterfaceClassLibType : CAEXObject
+    {
+        public InterfaceClassLibType(XElement node) : base(node)
+        {
+        }
+
+        public NamedElementSequence<InterfaceFamilyType> InterfaceClass => new(this, "InterfaceClass");
+    }
+
+    public class RoleClassLibType : CAEXObject
+    {
+        public RoleClassLibType(XElement node) : base(node)
+        {
+        }
+
+        public NamedElementSequence<RoleFamilyType> RoleClass => new(this, "RoleClass");
+    }
+
+    public class SystemUnitClassLibType : CAEXObject
+    {
+        public SystemUnitClassLibType(XElement node) : base(node)
+        {
+        }
+
+        public NamedElementSequence<SystemUnitFamilyType> SystemUnitClass => new(this, "SystemUnitClass");
+    }
+
+    public class AttributeTypeLibType : CAEXObject
+    {
+        public AttributeTypeLibType(XElement node) : base(node)
+        {
+        }
+
+        public NamedElementSequence<AttributeFamilyType> AttributeType => new(this, "AttributeType");
+    }
+}

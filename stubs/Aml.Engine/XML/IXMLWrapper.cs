@@ -1,0 +1,13 @@
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using System.Xml.Linq;
+
+namespace Aml.Engine.XML
+{
+    /// <summary>
+    /// An object that wraps one XML element.
+    /// </summary>
+    public interface IXMLWrapper
+    {
+        XElement Node { get; }
+    }
+}
