@@ -2,11 +2,11 @@
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using Aml.Engine.AmlObjects;
 using Aml.Engine.Schema;
 using Aml.Engine.Services;
 using Aml.Engine.XML;
 using Aml.Engine.CAEX.Commands;
-using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Xml.Extensions;
 
 namespace Aml.Engine.CAEX
@@ -14,7 +14,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A CAEX document (schema 2.15 or 3.0) held as an XDocument, with its CAEXFile root.
     /// </summary>
-    public class CAEXDocument : IDocument
+    public class CAEXDocument : IDocument, IAMLFile
     {
         public enum CAEXSchema
         {
@@ -37,8 +37,21 @@ namespace Aml.Engine.CAEX
             XDocument = document;
             Schema = SchemaOf(document.Root);
             document.AddAnnotation(this);
-            CaexCommand.Observe(this);
+            _stopObserving = CaexCommand.Observe(this);
         }
+
+        private readonly Action _stopObserving;
+
+        /// <summary>
+        /// Stops reporting the changes of the document and forgets its undo history.
+        /// </summary>
+        public void Unload()
+        {
+            _stopObserving();
+            UndoRedoService.Forget(this);
+        }
+
+        public void Dispose() => Unload();
 
         public XDocument XDocument { get; }
 

@@ -1,7 +1,6 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
 using System.Text;
 using System.Xml.Linq;
-using Aml.Engine.CAEX.Extensions;
 
 namespace Aml.Engine.CAEX
 {

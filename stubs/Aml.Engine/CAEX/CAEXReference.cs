@@ -1,6 +1,5 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
 using System.Xml.Linq;
-using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Xml.Extensions;
 
 namespace Aml.Engine.CAEX

@@ -57,21 +57,30 @@ namespace Aml.Engine.CAEX.Commands
         }
 
         /// <summary>
-        /// Starts reporting the changes of the document.
+        /// Starts reporting the changes of the document; the action returned stops it.
         /// </summary>
-        internal static void Observe(CAEXDocument document)
+        internal static Action Observe(CAEXDocument document)
         {
             var xml = document.XDocument;
-            xml.Changing += (sender, e) =>
+            EventHandler<XObjectChangeEventArgs> changing = (sender, e) =>
             {
                 if (e.ObjectChange == XObjectChange.Remove && sender is XElement removed)
                     removed.AddAnnotation(new PendingRemoval { Parent = removed.Parent });
                 ServiceLocator.GetService<LookupService>()?.OnChanging(sender as XObject, e.ObjectChange);
+                ServiceLocator.GetService<UndoRedoService>()?.OnChanging(document, sender as XObject, e.ObjectChange);
             };
-            xml.Changed += (sender, e) =>
+            EventHandler<XObjectChangeEventArgs> changed = (sender, e) =>
             {
+                ServiceLocator.GetService<UndoRedoService>()?.OnChanged(document, sender as XObject, e.ObjectChange);
                 ServiceLocator.GetService<LookupService>()?.OnChanged(sender as XObject);
                 Raise(document, sender as XObject, e.ObjectChange);
+            };
+            xml.Changing += changing;
+            xml.Changed += changed;
+            return () =>
+            {
+                xml.Changing -= changing;
+                xml.Changed -= changed;
             };
         }
 

@@ -2,12 +2,12 @@
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
-namespace Aml.Engine.CAEX.Extensions
+namespace Aml.Engine.CAEX
 {
     /// <summary>
     /// Paths, schema, document, library and base classes of CAEX objects.
     /// </summary>
-    public static class CAEXBasicObjectExtensions
+    public static class CAEXExtensions
     {
         public static CAEXDocument CAEXDocument(this ICAEXWrapper caex) => CAEX.CAEXDocument.Document(caex?.Node);
 
