@@ -8,7 +8,7 @@ namespace Aml.Engine.AmlObjects
     /// An attribute whose value is a URI (xs:anyURI) naming external data: a file, a part of a
     /// container, or a web address, optionally with a fragment after '#'.
     /// </summary>
-    public class RefURIAttributeType : AttributeType
+    public partial class RefURIAttributeType : AttributeType
     {
         public RefURIAttributeType(XElement node) : base(node)
         {

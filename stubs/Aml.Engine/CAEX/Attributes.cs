@@ -9,7 +9,7 @@ namespace Aml.Engine.CAEX
     /// references, constraints and nested attributes. Attributes and the attribute types of an
     /// attribute type library share it.
     /// </summary>
-    public class AttributeTypeType : CAEXObject, IObjectWithAttributes
+    public partial class AttributeTypeType : CAEXObject, IObjectWithAttributes
     {
         public AttributeTypeType(XElement node) : base(node)
         {
@@ -58,7 +58,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An attribute of a CAEX object.
     /// </summary>
-    public class AttributeType : AttributeTypeType
+    public partial class AttributeType : AttributeTypeType
     {
         public AttributeType(XElement node) : base(node)
         {
@@ -70,7 +70,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An attribute type of an attribute type library with its derived attribute types (CAEX 3.0).
     /// </summary>
-    public class AttributeFamilyType : AttributeTypeType
+    public partial class AttributeFamilyType : AttributeTypeType
     {
         public AttributeFamilyType(XElement node) : base(node)
         {
@@ -82,7 +82,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A reference from an attribute to the attribute of a standard that defines its meaning.
     /// </summary>
-    public class RefSemanticType : CAEXBasicObject
+    public partial class RefSemanticType : CAEXBasicObject
     {
         public RefSemanticType(XElement node) : base(node)
         {
@@ -99,17 +99,17 @@ namespace Aml.Engine.CAEX
     /// A constraint on the value of an attribute: ordinal (a range), nominal (a list of allowed
     /// values) or unknown (a text).
     /// </summary>
-    public class AttributeValueRequirementType : CAEXObject
+    public partial class AttributeValueRequirementType : CAEXObject
     {
         public AttributeValueRequirementType(XElement node) : base(node)
         {
         }
 
-        public OrdinalScaledTypeType OrdinalScaledType => ChildWrapper<OrdinalScaledTypeType>("OrdinalScaledType");
+        public OrdinalScaledTypeType OrdinalScaledType => LazyChild<OrdinalScaledTypeType>("OrdinalScaledType");
 
-        public NominalScaledTypeType NominalScaledType => ChildWrapper<NominalScaledTypeType>("NominalScaledType");
+        public NominalScaledTypeType NominalScaledType => LazyChild<NominalScaledTypeType>("NominalScaledType");
 
-        public UnknownTypeType UnknownType => ChildWrapper<UnknownTypeType>("UnknownType");
+        public UnknownTypeType UnknownType => LazyChild<UnknownTypeType>("UnknownType");
 
         /// <summary>
         /// The attribute the constraint belongs to.
@@ -118,25 +118,16 @@ namespace Aml.Engine.CAEX
     }
 
     /// <summary>
-    /// The part of a constraint that tests a value; it knows the attribute whose value it tests.
-    /// </summary>
-    public interface IAttributeValueType : ICAEXWrapper
-    {
-        AttributeTypeType AttributeTypeDefiningAttribute { get; }
-
-        string AttributeDataType { get; }
-    }
-
-    /// <summary>
     /// The common part of the three constraint kinds.
     /// </summary>
-    public abstract class ConstraintType : CAEXWrapper, IAttributeValueType
+    public abstract partial class ConstraintType : CAEXWrapper, IAttributeValueType
     {
         protected ConstraintType(XElement node) : base(node)
         {
         }
 
-        public AttributeTypeType AttributeTypeDefiningAttribute => Node.Parent?.Parent?.CreateCAEXWrapper() as AttributeTypeType;
+        public AttributeTypeType AttributeTypeDefiningAttribute => Node.Parent?.Parent?.CreateCAEXWrapper() as AttributeTypeType
+            ?? Node.Annotation<PendingParent>()?.Parent.Parent?.CreateCAEXWrapper() as AttributeTypeType;
 
         public string AttributeDataType => AttributeTypeDefiningAttribute?.AttributeDataType;
     }
@@ -144,7 +135,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A constraint that allows the values between a minimum and a maximum, or one required value.
     /// </summary>
-    public class OrdinalScaledTypeType : ConstraintType
+    public partial class OrdinalScaledTypeType : ConstraintType
     {
         public OrdinalScaledTypeType(XElement node) : base(node)
         {
@@ -158,19 +149,19 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A constraint that allows the values of a list.
     /// </summary>
-    public class NominalScaledTypeType : ConstraintType
+    public partial class NominalScaledTypeType : ConstraintType
     {
         public NominalScaledTypeType(XElement node) : base(node)
         {
         }
 
-        public IEnumerable<string> RequiredValue => Node.Elements(XName("RequiredValue")).Select(e => e.Value);
+        public ValueSequence<string> RequiredValue => new(Node, "RequiredValue");
     }
 
     /// <summary>
     /// A constraint given as a text.
     /// </summary>
-    public class UnknownTypeType : ConstraintType
+    public partial class UnknownTypeType : ConstraintType
     {
         public UnknownTypeType(XElement node) : base(node)
         {

@@ -21,7 +21,7 @@ namespace Aml.Engine.CAEX
     /// A CAEX element with the header that every CAEX object has: Description, Version, Revision,
     /// Copyright, AdditionalInformation and the ChangeMode attribute.
     /// </summary>
-    public abstract class CAEXBasicObject : CAEXWrapper
+    public abstract partial class CAEXBasicObject : CAEXWrapper
     {
         protected CAEXBasicObject(XElement node) : base(node)
         {
@@ -60,7 +60,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A CAEX object with a Name and an ID.
     /// </summary>
-    public abstract class CAEXObject : CAEXBasicObject
+    public abstract partial class CAEXObject : CAEXBasicObject
     {
         protected CAEXObject(XElement node) : base(node)
         {

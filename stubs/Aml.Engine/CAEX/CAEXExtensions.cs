@@ -34,19 +34,5 @@ namespace Aml.Engine.CAEX
         public static CAEXObject Library(this ICAEXWrapper caex)
             => caex?.Node?.AncestorsAndSelf().FirstOrDefault(e => e.Parent?.Name.LocalName == "CAEXFile" && e.Attribute("Name") != null)?.CreateCAEXWrapper() as CAEXObject;
 
-        /// <summary>
-        /// The class that the object's base class path (or its attribute type reference) names.
-        /// </summary>
-        public static CAEXObject BaseClass(this ICAEXWrapper caex)
-        {
-            var path = caex switch
-            {
-                IClassWithBaseClassReference c => c.RefBaseClassPath,
-                InternalElementType ie => ie.RefBaseSystemUnitPath,
-                AttributeTypeType at => at.RefAttributeType,
-                _ => null,
-            };
-            return string.IsNullOrEmpty(path) ? null : caex.CAEXDocument()?.FindByPath(path, true);
-        }
     }
 }

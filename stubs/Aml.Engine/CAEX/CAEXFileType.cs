@@ -6,7 +6,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// The root element of a CAEX document.
     /// </summary>
-    public class CAEXFileType : CAEXBasicObject
+    public partial class CAEXFileType : CAEXBasicObject
     {
         public CAEXFileType(XElement node) : base(node)
         {
@@ -43,7 +43,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A reference to another CAEX document under an alias.
     /// </summary>
-    public class ExternalReferenceType : CAEXBasicObject
+    public partial class ExternalReferenceType : CAEXBasicObject
     {
         public ExternalReferenceType(XElement node) : base(node)
         {
@@ -65,7 +65,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// Where a CAEX 3.0 document comes from: the writing tool and project.
     /// </summary>
-    public class SourceDocumentInformationType : CAEXWrapper
+    public partial class SourceDocumentInformationType : CAEXWrapper
     {
         public SourceDocumentInformationType(XElement node) : base(node)
         {
@@ -91,7 +91,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// Where a CAEX 3.0 object comes from.
     /// </summary>
-    public class SourceObjectInformationType : CAEXWrapper
+    public partial class SourceObjectInformationType : CAEXWrapper
     {
         public SourceObjectInformationType(XElement node) : base(node)
         {
@@ -104,7 +104,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A revision note of a CAEX object: date, old and new version, author and comment.
     /// </summary>
-    public class RevisionType : CAEXBasicObject
+    public partial class RevisionType : CAEXBasicObject
     {
         public RevisionType(XElement node) : base(node)
         {

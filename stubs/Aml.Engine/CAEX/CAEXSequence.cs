@@ -10,7 +10,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A live view of the child elements with one tag below a CAEX element.
     /// </summary>
-    public class CAEXSequence<T> : IEnumerable<T> where T : CAEXWrapper
+    public partial class CAEXSequence<T> : IEnumerable<T> where T : CAEXWrapper
     {
         public CAEXSequence(CAEXWrapper owner, string tagName)
         {
@@ -19,6 +19,8 @@ namespace Aml.Engine.CAEX
         }
 
         public CAEXWrapper CAEXOwner { get; }
+
+        public CAEXWrapper Owner => CAEXOwner;
 
         public XName ElementName { get; }
 
@@ -52,21 +54,23 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public virtual T Insert(T element, bool asFirst = false)
         {
-            if (element?.Node == null) return null;
-            return CAEXOwner.Insert(element, asFirst) ? element : null;
+            return CAEXOwner.InsertNode(element, asFirst)?.CreateCAEXWrapper() as T;
         }
 
         /// <summary>
-        /// Inserts the element before the element at the index (at the end past the last one).
+        /// Inserts the element (a copy, when it belongs to a parent) before the element at the
+        /// index, or at the end past the last one.
         /// </summary>
-        public virtual T Insert(int index, T element)
+        public virtual T InsertAt(int index, T element)
         {
             var before = this[index];
-            if (before == null) return Insert(element);
-            if (element.Node.Parent != null) element.Node.Remove();
-            CAEXDocument.AdoptNamespace(element.Node, ElementName.Namespace);
-            before.Node.AddBeforeSelf(element.Node);
-            return element;
+            var inserted = Insert(element);
+            if (inserted != null && before != null && before.Node != inserted.Node)
+            {
+                inserted.Node.Remove();
+                before.Node.AddBeforeSelf(inserted.Node);
+            }
+            return inserted;
         }
 
         public bool Remove(T element)
@@ -100,7 +104,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A sequence of named CAEX objects, found by name, whose new elements get a name and an ID.
     /// </summary>
-    public class NamedElementSequence<T> : CAEXSequence<T> where T : CAEXObject
+    public partial class NamedElementSequence<T> : CAEXSequence<T> where T : CAEXObject
     {
         public NamedElementSequence(CAEXWrapper owner, string tagName) : base(owner, tagName)
         {
@@ -126,10 +130,9 @@ namespace Aml.Engine.CAEX
 
         public override T Insert(T element, bool asFirst = false)
         {
-            if (element?.Node == null) return null;
-            if (NamedElementSequence.UniqueName && element.Node.Parent != CAEXOwner.Node)
-                element.Name = UniqueNameService.UniqueName(this, element.Name, element);
-            return base.Insert(element, asFirst);
+            var inserted = base.Insert(element, asFirst);
+            if (inserted != null && NamedElementSequence.UniqueName) inserted.Name = UniqueNameService.UniqueName(this, inserted.Name, inserted);
+            return inserted;
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Aml.Engine.CAEX
     /// The base of all CAEX wrappers: one XML element, read and written through its attributes and
     /// child elements. Two wrappers are equal when they wrap the same element.
     /// </summary>
-    public abstract class CAEXWrapper : ICAEXWrapper
+    public abstract partial class CAEXWrapper : ICAEXWrapper
     {
         protected CAEXWrapper(XElement node)
         {
@@ -102,17 +102,61 @@ namespace Aml.Engine.CAEX
 
         /// <summary>
         /// Inserts a CAEX element as a child at its place in the schema's order (before the
-        /// siblings with its tag when asFirst is set). An element that belongs to another parent is
-        /// moved. False when the schema allows no such child here.
+        /// siblings with its tag when asFirst is set). A detached element is inserted itself; an
+        /// element that belongs to a parent is copied, and the copy gets new IDs. False when the
+        /// schema allows no such child here.
         /// </summary>
-        public virtual bool Insert(CAEXWrapper element, bool asFirst = false)
+        public virtual bool Insert(CAEXWrapper element, bool asFirst = false) => InsertNode(element, asFirst) != null;
+
+        /// <summary>
+        /// Inserts the element (or its copy) and returns the inserted node, or null.
+        /// </summary>
+        internal XElement InsertNode(CAEXWrapper element, bool asFirst)
         {
-            if (element?.Node == null || !AllowsChild(element.Node.Name.LocalName)) return false;
-            if (element.Node.Parent != null) element.Node.Remove();
-            CAEXDocument.AdoptNamespace(element.Node, Node.Name.Namespace);
-            AMLSchemaManager.AddChild(Node, element.Node, asFirst);
-            return true;
+            if (element?.Node == null || !AllowsChild(element.Node.Name.LocalName)) return null;
+            AttachPending();
+            var node = element.Node;
+            if (node.Parent != null)
+            {
+                node = new XElement(node);
+                CAEXObject.AssignNewIDs(node);
+            }
+            node.RemoveAnnotations<InheritedElement>();
+            CAEX.CAEXDocument.AdoptNamespace(node, Node.Name.Namespace);
+            AMLSchemaManager.AddChild(Node, node, asFirst);
+            return node;
         }
+
+        /// <summary>
+        /// A child element that is made only when something is put into it: its wrapper can be
+        /// handed out before the element exists, and it joins its parent on the first insert.
+        /// </summary>
+        protected T LazyChild<T>(string tagName) where T : CAEXWrapper
+        {
+            var child = Node.Element(XName(tagName));
+            if (child != null) return child.CreateCAEXWrapper() as T;
+            child = new XElement(XName(tagName));
+            child.AddAnnotation(new PendingParent(Node));
+            if (CAEXDocument is { } document) child.AddAnnotation(document);
+            return child.CreateCAEXWrapper() as T;
+        }
+
+        internal sealed record PendingParent(XElement Parent);
+
+        /// <summary>
+        /// Joins a lazily made element to its parent.
+        /// </summary>
+        private void AttachPending()
+        {
+            if (Node.Parent != null || Node.Annotation<PendingParent>() is not { } pending) return;
+            Node.RemoveAnnotations<PendingParent>();
+            AMLSchemaManager.AddChild(pending.Parent, Node);
+        }
+
+        /// <summary>
+        /// The XML document of the element, null for a detached or removed one.
+        /// </summary>
+        public XDocument Document => Node?.Document;
 
         /// <summary>
         /// Whether the schema of the document lets this element hold a child with the tag.

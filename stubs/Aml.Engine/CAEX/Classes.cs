@@ -7,7 +7,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role class.
     /// </summary>
-    public class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IObjectWithExternalInterface
+    public partial class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IObjectWithExternalInterface
     {
         public RoleClassType(XElement node) : base(node)
         {
@@ -27,7 +27,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role class with its derived role classes.
     /// </summary>
-    public class RoleFamilyType : RoleClassType
+    public partial class RoleFamilyType : RoleClassType
     {
         public RoleFamilyType(XElement node) : base(node)
         {
@@ -39,7 +39,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An interface class.
     /// </summary>
-    public class InterfaceClassType : CAEXObject, IClassWithBaseClassReference<InterfaceFamilyType>, IObjectWithExternalInterface
+    public partial class InterfaceClassType : CAEXObject, IClassWithBaseClassReference<InterfaceFamilyType>, IObjectWithExternalInterface
     {
         public InterfaceClassType(XElement node) : base(node)
         {
@@ -68,7 +68,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An interface class with its derived interface classes.
     /// </summary>
-    public class InterfaceFamilyType : InterfaceClassType
+    public partial class InterfaceFamilyType : InterfaceClassType
     {
         public InterfaceFamilyType(XElement node) : base(node)
         {
@@ -80,7 +80,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An interface of a system unit, internal element, role class or role requirement.
     /// </summary>
-    public class ExternalInterfaceType : InterfaceClassType
+    public partial class ExternalInterfaceType : InterfaceClassType
     {
         public ExternalInterfaceType(XElement node) : base(node)
         {
@@ -95,7 +95,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A system unit class.
     /// </summary>
-    public class SystemUnitClassType : CAEXObject, IObjectWithAttributes, IObjectWithExternalInterface, IInternalElementContainer
+    public partial class SystemUnitClassType : CAEXObject, IObjectWithAttributes, IObjectWithExternalInterface, IInternalElementContainer
     {
         public SystemUnitClassType(XElement node) : base(node)
         {
@@ -115,7 +115,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A system unit class with its derived system unit classes.
     /// </summary>
-    public class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassReference<SystemUnitFamilyType>
+    public partial class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassReference<SystemUnitFamilyType>
     {
         public SystemUnitFamilyType(XElement node) : base(node)
         {
@@ -133,7 +133,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An element of an instance hierarchy (or of a system unit class).
     /// </summary>
-    public class InternalElementType : SystemUnitClassType
+    public partial class InternalElementType : SystemUnitClassType
     {
         public InternalElementType(XElement node) : base(node)
         {
@@ -159,7 +159,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role class that a system unit supports.
     /// </summary>
-    public class SupportedRoleClassType : CAEXBasicObject
+    public partial class SupportedRoleClassType : CAEXBasicObject
     {
         public SupportedRoleClassType(XElement node) : base(node)
         {
@@ -180,7 +180,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role that an internal element requires, with the attributes and interfaces it asks for.
     /// </summary>
-    public class RoleRequirementsType : CAEXBasicObject, IObjectWithAttributes, IObjectWithExternalInterface
+    public partial class RoleRequirementsType : CAEXBasicObject, IObjectWithAttributes, IObjectWithExternalInterface
     {
         public RoleRequirementsType(XElement node) : base(node)
         {
@@ -201,7 +201,7 @@ namespace Aml.Engine.CAEX
     /// A link between two external interfaces, each named "ID:InterfaceName" (or by the ID of the
     /// interface itself).
     /// </summary>
-    public class InternalLinkType : CAEXObject
+    public partial class InternalLinkType : CAEXObject
     {
         public InternalLinkType(XElement node) : base(node)
         {

@@ -32,7 +32,24 @@ namespace Aml.Engine.CAEX
     {
         string Name { get; set; }
 
+        string ID { get; set; }
+
+        string Version { get; set; }
+
+        string Description { get; set; }
+
+        ICAEXWrapper CAEXParent { get; }
+
+        /// <summary>
+        /// The path of the base class (for attributes, of the attribute type; for internal
+        /// elements, of the system unit class).
+        /// </summary>
         string RefBaseClassPath { get; set; }
+
+        /// <summary>
+        /// The name of the base class: the last part of its path.
+        /// </summary>
+        string ReferencedClassName { get; }
     }
 
     /// <summary>
@@ -40,5 +57,6 @@ namespace Aml.Engine.CAEX
     /// </summary>
     public interface IClassWithBaseClassReference<T> : IClassWithBaseClassReference where T : CAEXObject
     {
+        T BaseClass { get; set; }
     }
 }

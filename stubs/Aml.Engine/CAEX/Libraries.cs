@@ -6,7 +6,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An instance hierarchy: the internal elements of a plant.
     /// </summary>
-    public class InstanceHierarchyType : CAEXObject, IInternalElementContainer
+    public partial class InstanceHierarchyType : CAEXObject, IInternalElementContainer
     {
         public InstanceHierarchyType(XElement node) : base(node)
         {
@@ -15,7 +15,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InternalElementType> InternalElement => new(this, "InternalElement");
     }
 
-    public class InterfaceClassLibType : CAEXObject
+    public partial class InterfaceClassLibType : CAEXObject
     {
         public InterfaceClassLibType(XElement node) : base(node)
         {
@@ -24,7 +24,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InterfaceFamilyType> InterfaceClass => new(this, "InterfaceClass");
     }
 
-    public class RoleClassLibType : CAEXObject
+    public partial class RoleClassLibType : CAEXObject
     {
         public RoleClassLibType(XElement node) : base(node)
         {
@@ -33,7 +33,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<RoleFamilyType> RoleClass => new(this, "RoleClass");
     }
 
-    public class SystemUnitClassLibType : CAEXObject
+    public partial class SystemUnitClassLibType : CAEXObject
     {
         public SystemUnitClassLibType(XElement node) : base(node)
         {
@@ -42,7 +42,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<SystemUnitFamilyType> SystemUnitClass => new(this, "SystemUnitClass");
     }
 
-    public class AttributeTypeLibType : CAEXObject
+    public partial class AttributeTypeLibType : CAEXObject
     {
         public AttributeTypeLibType(XElement node) : base(node)
         {

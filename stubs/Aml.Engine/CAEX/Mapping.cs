@@ -9,7 +9,7 @@ namespace Aml.Engine.CAEX
     /// to those of a role (below a SupportedRoleClass in CAEX 2.15, below an InternalElement in
     /// CAEX 3.0).
     /// </summary>
-    public class MappingType : CAEXObject
+    public partial class MappingType : CAEXObject
     {
         public MappingType(XElement node) : base(node)
         {
@@ -32,7 +32,7 @@ namespace Aml.Engine.CAEX
     /// An element that a mapping can name, with the value the mapping uses for it (its name or
     /// ID).
     /// </summary>
-    public class MappedElement<T> : Tuple<T, string> where T : CAEXObject
+    public partial class MappedElement<T> : Tuple<T, string> where T : CAEXObject
     {
         public MappedElement(T element, string value) : base(element, value)
         {
@@ -47,7 +47,7 @@ namespace Aml.Engine.CAEX
     /// One mapping of a system unit element (attribute or interface) to a role element, named by
     /// two XML attributes.
     /// </summary>
-    public abstract class MappingElementType<T> : CAEXBasicObject where T : CAEXObject
+    public abstract partial class MappingElementType<T> : CAEXBasicObject where T : CAEXObject
     {
         protected MappingElementType(XElement node) : base(node)
         {
@@ -99,8 +99,8 @@ namespace Aml.Engine.CAEX
         private IEnumerable<CAEXWrapper> RoleClasses(string path, bool includeInherited)
         {
             if (Node.Document == null || string.IsNullOrEmpty(path)) yield break;
-            var role = CAEXDocument?.FindByPath(path, true) as RoleFamilyType;
-            for (var current = role; current != null; current = includeInherited ? current.BaseClass() as RoleFamilyType : null)
+            if (CAEXDocument?.FindByPath(path, true) is not RoleFamilyType role) yield break;
+            foreach (var current in includeInherited ? role.GetReferenceHierarchy().OfType<CAEXWrapper>() : new[] { role })
                 yield return current;
         }
 
@@ -135,7 +135,7 @@ namespace Aml.Engine.CAEX
         }
     }
 
-    public class AttributeNameMappingType : MappingElementType<AttributeType>
+    public partial class AttributeNameMappingType : MappingElementType<AttributeType>
     {
         public AttributeNameMappingType(XElement node) : base(node)
         {
@@ -150,7 +150,7 @@ namespace Aml.Engine.CAEX
         public string RoleAttributeName { get => GetXAttributeValue(RoleAttribute); set => SetXAttributeValue(RoleAttribute, value); }
     }
 
-    public class InterfaceNameMappingType : MappingElementType<ExternalInterfaceType>
+    public partial class InterfaceNameMappingType : MappingElementType<ExternalInterfaceType>
     {
         public InterfaceNameMappingType(XElement node) : base(node)
         {
@@ -165,7 +165,7 @@ namespace Aml.Engine.CAEX
         public string RoleInterfaceName { get => GetXAttributeValue(RoleAttribute); set => SetXAttributeValue(RoleAttribute, value); }
     }
 
-    public class InterfaceIDMappingType : MappingElementType<ExternalInterfaceType>
+    public partial class InterfaceIDMappingType : MappingElementType<ExternalInterfaceType>
     {
         public InterfaceIDMappingType(XElement node) : base(node)
         {
