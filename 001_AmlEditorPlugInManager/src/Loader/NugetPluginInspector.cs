@@ -1,4 +1,4 @@
-using AML.Editor.Logger;
+using Aml.Editor.Logger;
 using MahApps.Metro.IconPacks;
 using NuGet.Common;
 using NuGet.Configuration;

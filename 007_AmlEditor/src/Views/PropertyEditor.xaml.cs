@@ -438,7 +438,7 @@ namespace Aml.Editor.Views
             }
             catch (Exception error)
             {
-                LoggerService.GetTextLogger()?.WriteLog(LogLevel.ERROR, $"Error message: {error.Message}, Stack: {error.StackTrace} ");
+                LoggerService.GetTextLogger()?.WriteLog(LogLevel.Error, $"Error message: {error.Message}, Stack: {error.StackTrace} ");
             }
 
         }
