@@ -41,7 +41,7 @@ public class FileClient : IAMLLibraryService
         ServiceLocator.UnRegister<IAMLLibraryService>();
     }
 
-    public async Task<(bool Success, string Message)> CheckDataConnection(AMLLibraryServerDataProfile data)
+    public async Task<(bool success, string message)> CheckDataConnection(AMLLibraryServerDataProfile data)
     {
         var uri = Link(data, "");
         if (uri == null) return (false, "No uri defined");
@@ -59,7 +59,7 @@ public class FileClient : IAMLLibraryService
             var putResult = await PutStreamAsync(data, "TestX174rtehsdbiix7ztr.tmp", memoryStream, exchange: true);
             // The probe file is removed only when it was written; a failed delete here surfaces
             // through the catch as a failed check.
-            if (putResult.Success) // cleanup
+            if (putResult.success) // cleanup
             {
                 uri = Link(data, "TestX174rtehsdbiix7ztr.tmp");
                 if (uri != null)
@@ -75,7 +75,7 @@ public class FileClient : IAMLLibraryService
         }
     }
 
-    public async Task<(bool Success, string Message)> DeleteAsync(AMLLibraryServerDataProfile data, string fileName, bool backup)
+    public async Task<(bool success, string message)> DeleteAsync(AMLLibraryServerDataProfile data, string fileName, bool backup)
     {
         var uri = Link(data, fileName);
         if (uri == null)
@@ -226,7 +226,7 @@ public class FileClient : IAMLLibraryService
         return catalog;
     }
 
-    public async Task<(bool Success, string Message)> PutStreamAsync(AMLLibraryServerDataProfile data, string? fileName, System.IO.Stream stream,bool exchange=false)
+    public async Task<(bool success, string message)> PutStreamAsync(AMLLibraryServerDataProfile data, string? fileName, System.IO.Stream stream,bool exchange=false)
     {
         var uri = Link(data, fileName);
         if (uri == null || string.IsNullOrEmpty(uri.LocalPath)) return (false, "Invalid Link");
@@ -313,7 +313,7 @@ public class FileClient : IAMLLibraryService
         return pingable;
     }
 
-    public async Task<(bool Success, string Message)> RestoreAsync(AMLLibraryServerDataProfile data, string fileName)
+    public async Task<(bool success, string message)> RestoreAsync(AMLLibraryServerDataProfile data, string fileName)
     {
         var data2 = ServerProfile?.BackupData;
         if (data2 == null)
@@ -356,7 +356,7 @@ public class FileClient : IAMLLibraryService
         return (true, "");
     }
 
-    public async Task<(bool Success, string Message)> UploadAMLDocumentAsync(AMLLibraryServerDataProfile data,
+    public async Task<(bool success, string message)> UploadAMLDocumentAsync(AMLLibraryServerDataProfile data,
         CAEXDocument amlDocument, bool replace)
     {
         if (string.IsNullOrEmpty(amlDocument.CAEXFile.FileName))

@@ -13,5 +13,14 @@ public enum StringComparisonAlgorithmEnum
     /// <summary>
     /// Fuzzy comparison by how names sound.
     /// </summary>
-    PhoneticFuzzy
+    PhoneticFuzzy,
+
+    /// <summary>
+    /// Names that start with the searched text.
+    /// </summary>
+    StringMatching,
+
+    Phonetic = PhoneticFuzzy,
+    FuzzySearch = PhoneticFuzzy,
+    CharCompare = StringMatching
 }

@@ -80,10 +80,9 @@ namespace Aml.Engine.Services.LibraryService
 
         /// <summary>
         /// Reads the folder with PROPFIND; with read_write access it also writes a 50 byte probe
-        /// file to prove write access. Note the tuple's first item is true on success despite its
-        /// name.
+        /// file to prove write access. The tuple's first item is true on success.
         /// </summary>
-        public override async Task<(bool IsError, string message)> CheckDataConnection(AMLLibraryServerDataProfile data)
+        public override async Task<(bool, string)> CheckDataConnection(AMLLibraryServerDataProfile data)
         {
             try
             {
@@ -101,9 +100,8 @@ namespace Aml.Engine.Services.LibraryService
                     // upload.
                     var writeTestStream = new MemoryStream(new byte[100], 0, 50) { Position = 0 };
                     var result = await PutStreamAsync(data, "TestX174rtehsdbiix7ztr.tmp", writeTestStream, true).ConfigureAwait(false);
-                    // IsError holds the success flag here, so this branch runs when the probe
-                    // upload succeeded and removes the probe file again.
-                    if (result.IsError)
+                    // Runs when the probe upload succeeded and removes the probe file again.
+                    if (result.Item1)
                     {
                         uri = Link(data, "TestX174rtehsdbiix7ztr.tmp");
                         await client.Delete(uri).ConfigureAwait(false);
@@ -134,7 +132,7 @@ namespace Aml.Engine.Services.LibraryService
         /// With backup set and a backup profile configured, the file is moved into the backup
         /// folder instead of being deleted.
         /// </summary>
-        public override async Task<(bool IsError, string message)> DeleteAsync(AMLLibraryServerDataProfile data, string fileName, bool backup)
+        public override async Task<(bool, string)> DeleteAsync(AMLLibraryServerDataProfile data, string fileName, bool backup)
         {
             if (!ServerProfile.CanTryLogin)
                 return (false, "The maximum number of unauthorized logins has been reached.Check your login information.");
@@ -387,7 +385,7 @@ namespace Aml.Engine.Services.LibraryService
         /// so an existing file is only replaced once the upload has fully succeeded. A new file is
         /// written directly.
         /// </summary>
-        public override async Task<(bool IsError, string message)> PutStreamAsync(AMLLibraryServerDataProfile data, string fileName, Stream fileStream, bool exchange = false)
+        public override async Task<(bool, string)> PutStreamAsync(AMLLibraryServerDataProfile data, string fileName, Stream fileStream, bool exchange = false)
         {
             if (!ServerProfile.CanTryLogin)
                 return (false, "The maximum number of unauthorized logins has been reached.Check your login information.");
@@ -460,7 +458,7 @@ namespace Aml.Engine.Services.LibraryService
         /// backup folder, the target profile and original file name are resolved from the backup
         /// file name.
         /// </summary>
-        public override async Task<(bool IsError, string message)> RestoreAsync(AMLLibraryServerDataProfile data, string fileName)
+        public override async Task<(bool, string)> RestoreAsync(AMLLibraryServerDataProfile data, string fileName)
         {
             if (ServerProfile?.BackupData == null)
                 return (false, "No backup profile defined");
@@ -499,7 +497,7 @@ namespace Aml.Engine.Services.LibraryService
             }
         }
 
-        public override async Task<(bool IsError, string message)> UploadAMLDocumentAsync(AMLLibraryServerDataProfile data, CAEXDocument amlDocument, bool replace)
+        public override async Task<(bool, string)> UploadAMLDocumentAsync(AMLLibraryServerDataProfile data, CAEXDocument amlDocument, bool replace)
         {
             if (string.IsNullOrEmpty(amlDocument.CAEXFile.FileName))
                 return (false, "CAEX Filename is undefined");

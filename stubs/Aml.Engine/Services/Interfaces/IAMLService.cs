@@ -1,0 +1,10 @@
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+namespace Aml.Engine.Services.Interfaces
+{
+    /// <summary>
+    /// A service that the service locator registers and hands out.
+    /// </summary>
+    public interface IAMLService
+    {
+    }
+}
