@@ -24,7 +24,12 @@ cat > "$dav/httpd.conf" <<CONF
 ServerName 127.0.0.1
 LoadModule mpm_event_module $mods/mod_mpm_event.so
 LoadModule authz_core_module $mods/mod_authz_core.so
+LoadModule authz_user_module $mods/mod_authz_user.so
+LoadModule authn_core_module $mods/mod_authn_core.so
+LoadModule authn_file_module $mods/mod_authn_file.so
+LoadModule auth_basic_module $mods/mod_auth_basic.so
 LoadModule dav_module $mods/mod_dav.so
+LoadModule autoindex_module $mods/mod_autoindex.so
 LoadModule dav_fs_module $mods/mod_dav_fs.so
 Listen 127.0.0.1:$port
 User www-data
@@ -35,10 +40,22 @@ DAVLockDB $dav/lock/DAVLock
 DocumentRoot $dav/www
 <Directory $dav/www>
     Dav On
+    Options Indexes
     AllowOverride None
     Require all granted
 </Directory>
+<Directory $dav/www/private>
+    AuthType Basic
+    AuthName "library"
+    AuthUserFile $dav/users
+    Require valid-user
+</Directory>
 CONF
+# One user for the folder that needs a login: name "aml", password in AML_WEBDAV_PASSWORD.
+export AML_WEBDAV_USER=aml AML_WEBDAV_PASSWORD=amlpass
+python3 -c 'import base64,hashlib,sys; print("aml:{SHA}" + base64.b64encode(hashlib.sha1(sys.argv[1].encode()).digest()).decode())' "$AML_WEBDAV_PASSWORD" > "$dav/users"
+chmod 644 "$dav/users"
+mkdir -p "$dav/www/private" && chown www-data:www-data "$dav/www/private"
 /usr/sbin/apache2 -f "$dav/httpd.conf" -k start || { echo "apache2 did not start" >&2; exit 1; }
 trap '/usr/sbin/apache2 -f "$dav/httpd.conf" -k stop >/dev/null 2>&1; sleep 1; rm -rf "$dav"' EXIT
 export AML_WEBDAV_URL="http://127.0.0.1:$port/" AML_WEBDAV_ROOT="$dav/www"
