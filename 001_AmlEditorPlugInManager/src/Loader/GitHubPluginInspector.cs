@@ -58,6 +58,8 @@ namespace Aml.Editor.PlugInManager.Loader
                 var result = await DownloadPluginFile(plugin.FilePath, folder);
                 if (result.Success)
                 {
+                    // Recorded so that a later removal or staged update finds the plug-in's folder.
+                    plugin.DownloadFolder = plugin.DirPath = result.Folder;
                     DirectoryInfo d = new DirectoryInfo(folder);
                     FileSystemInfo? info = d.EnumerateFileSystemInfos(Path.GetFileName(plugin.FilePath))
                         .FirstOrDefault();
@@ -101,6 +103,7 @@ namespace Aml.Editor.PlugInManager.Loader
             if (!string.IsNullOrEmpty(folderName))
             {
                 folder = Path.Combine(folder, folderName);
+                result.Folder = folder;
                 var dirInfo = Directory.CreateDirectory(folder);
                 // cleanup target folder 
                 foreach (var file in dirInfo.GetFiles())

@@ -1,4 +1,4 @@
-using AML.Editor.Logger;
+using Aml.Editor.Logger;
 using MahApps.Metro.IconPacks;
 using NuGet.Common;
 using NuGet.Configuration;
@@ -200,7 +200,7 @@ namespace Aml.Editor.PlugInManager.Loader
 
                 // Counts as a feed when a v3 repository can be created from the URI; any exception
                 // means false.
-                return NuGet.Protocol.Repository.Factory.GetCoreV3(uri.ToString()) != null;
+                return NuGet.Protocol.Core.Types.Repository.Factory.GetCoreV3(uri.ToString()) != null;
             }
             catch
             {

@@ -117,7 +117,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
         {
             foreach (var plugin in
                 PluginManagerViewModel.Instance.Plugins.Where(p => p.Plugin.IsActive))
-                plugin.Plugin.ExecuteCommand(PluginCommandsEnum.TerminatePlugin, parameter as string);
+                plugin.Plugin.ExecuteCommand(PluginCommandsEnum.Terminate, parameter as string);
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using Aml.Editor.Plugin.Contracts;
+using Aml.Editor.PlugInManager.AssemblyLoader;
 using Aml.Editor.PlugInManager.Helper;
 using Aml.Editor.PlugInManager.Loader;
 using Aml.Editor.PlugInManager.Views;
@@ -21,6 +22,13 @@ namespace Aml.Editor.PlugInManager.ViewModels
     public class PluginManagerViewModel : MVVMBase.ViewModelBase
     {
         public record AMLPlugin(IAMLEditorPlugin Plugin, IAMLEditorPluginMetadata Metadata);
+
+        /// <summary>
+        /// Settings of the editor's plug-ins that the editor imports by name.
+        /// </summary>
+        public static class COESettings
+        {
+        }
         /// <summary>
         /// Application data folder of the current user; the plug-in folder, the plug-in cache and
         /// the manager file all live below it.
@@ -120,6 +128,21 @@ namespace Aml.Editor.PlugInManager.ViewModels
         public static string PlugInFolder
         {
             get { return Path.Combine(AutomationMLEditorUserApplicationDataFolder, "PlugIns6"); }
+        }
+
+        /// <summary>
+        /// Dispatcher of the main window, on whose thread the plug-ins are created and added.
+        /// </summary>
+        internal static System.Windows.Threading.Dispatcher UIDispatcher { get; private set; }
+
+        /// <summary>
+        /// Creates the manager, which finishes the staged removals and updates, off the UI thread, before
+        /// the plug-ins are loaded; they are added on the main window's thread.
+        /// </summary>
+        public static async Task InitPluginManagerViewModel(Window mainWindow)
+        {
+            UIDispatcher = mainWindow.Dispatcher;
+            await Task.Run(() => Instance);
         }
 
         public static ICommand StartPluginManagerDialog
@@ -859,7 +882,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
 
             // This back link lets PostUpdateAction mark the installed version.
             SelectedPlugin.NewVersion.OldVersion = SelectedPlugin;
-            DownloadPlugIn(SelectedPlugin.NewVersion.Source, SelectedPlugin.NewVersion, PlugInFolder, PostUpdateAction);
+            DownloadPlugIn(SelectedPlugin.NewVersion.Source, SelectedPlugin.NewVersion, PlugInCache, PostUpdateAction);
         }
 
         private void UpdatePluginsFromSource(object sender, EventArgs e)

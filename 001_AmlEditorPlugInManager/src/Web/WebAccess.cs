@@ -45,10 +45,9 @@ namespace Aml.Editor.PlugInManager.Web
 
                 if (webUrl.Scheme == Uri.UriSchemeFile)
                 {
-                    // The file is read whole and re-encoded as UTF-8, so the action always gets an
-                    // in-memory stream.
-                    var text = await File.ReadAllTextAsync(webUrl.AbsolutePath).ConfigureAwait(false);
-                    action.Invoke(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+                    // The file is read whole, so the action always gets an in-memory stream.
+                    var bytes = await File.ReadAllBytesAsync(webUrl.LocalPath).ConfigureAwait(false);
+                    action.Invoke(new MemoryStream(bytes));
                     return true;
                 }
                 if (webUrl.Scheme == Uri.UriSchemeHttp || webUrl.Scheme == Uri.UriSchemeHttps)
@@ -108,8 +107,8 @@ namespace Aml.Editor.PlugInManager.Web
 
                 if (url.Scheme == Uri.UriSchemeFile)
                 {
-                    var text = await File.ReadAllTextAsync(url.AbsolutePath).ConfigureAwait(false);
-                    return action(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+                    var bytes = await File.ReadAllBytesAsync(url.LocalPath).ConfigureAwait(false);
+                    return action(new MemoryStream(bytes));
                 }
                 if (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps)
                 {
