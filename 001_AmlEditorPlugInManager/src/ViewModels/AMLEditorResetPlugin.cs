@@ -134,8 +134,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
         {
             foreach (var plugin in
                 PluginManagerViewModel.Instance.Plugins.Where(p => p.Plugin.IsActive && (!p.Plugin.IsReadonly)))
-            {
-            }
+                plugin.Plugin.ExecuteCommand(PluginCommandsEnum.Terminate, parameter as string);
         }
 
         /// <summary>
@@ -152,7 +151,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
         {
             foreach (var plugin in
                 PluginManagerViewModel.Instance.Plugins.Where(p => p.Plugin.IsActive && p.Plugin.IsReadonly))
-            { }
+                plugin.Plugin.ExecuteCommand(PluginCommandsEnum.Terminate, parameter as string);
         }
         #endregion
         #region Methods
