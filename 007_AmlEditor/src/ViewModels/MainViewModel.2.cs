@@ -1,5 +1,4 @@
 using Aml.Editor.MVVMBase;
-using Aml.Editor.Plugin.Contract;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.Util;
 using Microsoft.Win32;
@@ -25,11 +24,11 @@ using static Aml.Editor.PlugInManager.ViewModels.PluginManagerViewModel.COESetti
 using System.Collections.Concurrent;
 using System;
 using System.Windows.Input;
-using static Aml.Editor.ViewModels.MessageViewModel;
+using static Aml.Editor.ViewModels.Configuration.MessageViewModel;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.TreeViewModels;
 using Aml.Editor.ViewModels.ToolReferenceViewModel;
-using Aml.Editor.Util.Licensing;
+using static Aml.Editor.Util.Licensing;
 using Aml.Tools.Licensing;
 using System.Collections.Generic;
 using Aml.Editor.PlugInManager.ViewModels;
