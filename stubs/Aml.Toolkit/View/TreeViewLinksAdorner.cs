@@ -1,0 +1,16 @@
+// Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the adorner that draws internal links over a tree view.
+using System.Windows.Documents;
+
+namespace Aml.Toolkit.View
+{
+    /// <summary>Adorns an <see cref="AMLTreeView"/> with the lines of the internal links between its nodes; it draws nothing here.</summary>
+    public class TreeViewLinksAdorner : Adorner
+    {
+        public TreeViewLinksAdorner(AMLTreeView adornedElement) : base(adornedElement)
+        {
+        }
+
+        /// <summary>The zoom factor of the editor's views, which the link lines are scaled by.</summary>
+        public static double ZoomFactor { get; set; } = 1.0;
+    }
+}

@@ -1,0 +1,81 @@
+// Stand-in for the Infragistics WPF spreadsheet library (plain stand-in): the spreadsheet that shows the unit catalog.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Infragistics.Documents.Excel;
+
+namespace Infragistics.Controls.Grids
+{
+    /// <summary>Shows a worksheet of a workbook; changing the active worksheet or cell raises the matching event.</summary>
+    public class XamSpreadsheet : Control
+    {
+        public static readonly DependencyProperty WorkbookProperty =
+            DependencyProperty.Register(nameof(Workbook), typeof(Workbook), typeof(XamSpreadsheet));
+
+        public static readonly DependencyProperty ActiveWorksheetProperty =
+            DependencyProperty.Register(nameof(ActiveWorksheet), typeof(Worksheet), typeof(XamSpreadsheet),
+                new PropertyMetadata(null, (d, e) => ((XamSpreadsheet)d).ActiveWorksheetChanged?.Invoke(d,
+                    new SpreadsheetActiveWorksheetChangedEventArgs((Worksheet)e.NewValue))));
+
+        public static readonly DependencyProperty ActiveCellProperty =
+            DependencyProperty.Register(nameof(ActiveCell), typeof(SpreadsheetCell), typeof(XamSpreadsheet),
+                new PropertyMetadata(null, (d, e) => ((XamSpreadsheet)d).ActiveCellChanged?.Invoke(d,
+                    new SpreadsheetActiveCellChangedEventArgs((SpreadsheetCell)e.NewValue))));
+
+        public Workbook Workbook
+        {
+            get => (Workbook)GetValue(WorkbookProperty);
+            set => SetValue(WorkbookProperty, value);
+        }
+
+        public Worksheet ActiveWorksheet
+        {
+            get => (Worksheet)GetValue(ActiveWorksheetProperty);
+            set => SetValue(ActiveWorksheetProperty, value);
+        }
+
+        public SpreadsheetCell ActiveCell
+        {
+            get => (SpreadsheetCell)GetValue(ActiveCellProperty);
+            set => SetValue(ActiveCellProperty, value);
+        }
+
+        public event EventHandler<SpreadsheetActiveWorksheetChangedEventArgs> ActiveWorksheetChanged;
+
+        public event EventHandler<SpreadsheetActiveCellChangedEventArgs> ActiveCellChanged;
+    }
+
+    /// <summary>The address of a cell: its row and column index, from 0.</summary>
+    public class SpreadsheetCell
+    {
+        public SpreadsheetCell(int row, int column)
+        {
+            Row = row;
+            Column = column;
+        }
+
+        public int Row { get; }
+
+        public int Column { get; }
+    }
+
+    public class SpreadsheetActiveWorksheetChangedEventArgs : EventArgs
+    {
+        public SpreadsheetActiveWorksheetChangedEventArgs(Worksheet newValue)
+        {
+            NewValue = newValue;
+        }
+
+        public Worksheet NewValue { get; }
+    }
+
+    public class SpreadsheetActiveCellChangedEventArgs : EventArgs
+    {
+        public SpreadsheetActiveCellChangedEventArgs(SpreadsheetCell newValue)
+        {
+            NewValue = newValue;
+        }
+
+        public SpreadsheetCell NewValue { get; }
+    }
+}

@@ -1,0 +1,143 @@
+// Stand-in for the Infragistics WPF docking library (plain stand-in): the dock manager that holds the editor's panes.
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Infragistics.Windows.DockManager
+{
+    /// <summary>
+    /// Holds the docked split panes (<see cref="Panes"/>) and the document area (Content) as logical children, and
+    /// tracks which content pane is active.
+    /// </summary>
+    public class XamDockManager : ContentControl
+    {
+        public static readonly DependencyProperty InitialLocationProperty =
+            DependencyProperty.RegisterAttached("InitialLocation", typeof(InitialPaneLocation), typeof(XamDockManager));
+
+        private static readonly DependencyPropertyKey ActivePanePropertyKey =
+            DependencyProperty.RegisterReadOnly(nameof(ActivePane), typeof(ContentPane), typeof(XamDockManager), new PropertyMetadata(null));
+
+        public static readonly DependencyProperty ActivePaneProperty = ActivePanePropertyKey.DependencyProperty;
+
+        public static readonly RoutedEvent ActivePaneChangedEvent =
+            EventManager.RegisterRoutedEvent(nameof(ActivePaneChanged), RoutingStrategy.Bubble,
+                typeof(RoutedPropertyChangedEventHandler<ContentPane>), typeof(XamDockManager));
+
+        /// <summary>The key of the style that the dock manager gives its menu items.</summary>
+        public static readonly ResourceKey MenuItemStyleKey = new ComponentResourceKey(typeof(XamDockManager), nameof(MenuItemStyleKey));
+
+        private readonly List<ContentPane> _activationOrder = new();
+
+        public XamDockManager()
+        {
+            Panes = new ObservableCollection<SplitPane>();
+            Panes.CollectionChanged += PanesChanged;
+        }
+
+        public static InitialPaneLocation GetInitialLocation(DependencyObject element) =>
+            (InitialPaneLocation)element.GetValue(InitialLocationProperty);
+
+        public static void SetInitialLocation(DependencyObject element, InitialPaneLocation value) =>
+            element.SetValue(InitialLocationProperty, value);
+
+        /// <summary>The split panes docked around the document area.</summary>
+        public ObservableCollection<SplitPane> Panes { get; }
+
+        public ContentPane ActivePane => (ContentPane)GetValue(ActivePaneProperty);
+
+        public event RoutedPropertyChangedEventHandler<ContentPane> ActivePaneChanged
+        {
+            add => AddHandler(ActivePaneChangedEvent, value);
+            remove => RemoveHandler(ActivePaneChangedEvent, value);
+        }
+
+        protected override IEnumerator LogicalChildren =>
+            Panes.Cast<object>().Concat(Content == null ? Enumerable.Empty<object>() : new[] { Content }).GetEnumerator();
+
+        /// <summary>
+        /// The content panes in the docked panes and the document area.
+        /// </summary>
+        public IEnumerable<ContentPane> GetPanes(PaneNavigationOrder order)
+        {
+            var panes = new List<ContentPane>();
+            foreach (object child in LogicalTreeHelper.GetChildren(this))
+            {
+                Collect(child, panes);
+            }
+
+            if (order == PaneNavigationOrder.VisibleOrder)
+            {
+                return panes;
+            }
+
+            // Most recent activation first; the rest keep their layout order.
+            var activated = _activationOrder.Where(panes.Contains).Reverse().ToList();
+            return activated.Concat(panes.Except(activated)).ToList();
+        }
+
+        private static void Collect(object element, List<ContentPane> panes)
+        {
+            if (element is ContentPane pane)
+            {
+                panes.Add(pane);
+                return;
+            }
+
+            if (element is DependencyObject parent)
+            {
+                foreach (object child in LogicalTreeHelper.GetChildren(parent))
+                {
+                    Collect(child, panes);
+                }
+            }
+        }
+
+        /// <summary>Makes <paramref name="pane"/> the active pane and raises ActivePaneChanged.</summary>
+        internal void SetActivePane(ContentPane pane)
+        {
+            ContentPane old = ActivePane;
+            if (pane != null)
+            {
+                _activationOrder.Remove(pane);
+                _activationOrder.Add(pane);
+            }
+
+            if (ReferenceEquals(old, pane))
+            {
+                return;
+            }
+
+            SetValue(ActivePanePropertyKey, pane);
+            old?.SetIsActive(false);
+            pane?.SetIsActive(true);
+            RaiseEvent(new RoutedPropertyChangedEventArgs<ContentPane>(old, pane, ActivePaneChangedEvent));
+        }
+
+        /// <summary>Forgets a pane that left the layout.</summary>
+        internal void RemovePane(ContentPane pane)
+        {
+            _activationOrder.Remove(pane);
+            if (ReferenceEquals(ActivePane, pane))
+            {
+                SetActivePane(null);
+            }
+        }
+
+        private void PanesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            foreach (object item in e.OldItems ?? new object[0])
+            {
+                RemoveLogicalChild(item);
+            }
+
+            foreach (object item in e.NewItems ?? new object[0])
+            {
+                AddLogicalChild(item);
+            }
+        }
+    }
+}
