@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Windows;
 
 namespace Infragistics.Controls.Editors
 {
@@ -106,12 +107,16 @@ namespace Infragistics.Controls.Editors
     /// <summary>What the grid hands a template selector for a property item.</summary>
     public class PropertyGridTemplateSelectorContext
     {
-        public PropertyGridTemplateSelectorContext(PropertyGridPropertyItem propertyItem)
+        public PropertyGridTemplateSelectorContext(PropertyGridPropertyItem propertyItem, DataTemplate editTemplate)
         {
             PropertyItem = propertyItem;
+            EditTemplate = editTemplate;
         }
 
         public PropertyGridPropertyItem PropertyItem { get; }
+
+        /// <summary>The template the grid edits the property with when a selector chooses none.</summary>
+        public DataTemplate EditTemplate { get; }
     }
 
     /// <summary>One property of an object: its name, value, description and, for an expandable value, the value's own properties.</summary>

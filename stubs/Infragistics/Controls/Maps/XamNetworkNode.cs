@@ -21,6 +21,9 @@ namespace Infragistics.Controls.Maps
 
         public ObservableCollection<NetworkNodeNode> Nodes { get; } = new();
 
+        /// <summary>How the items of each type are shown and connected.</summary>
+        public ObservableCollection<NetworkNodeNodeLayout> GlobalNodeLayouts { get; } = new();
+
         public double ZoomLevel
         {
             get => (double)GetValue(ZoomLevelProperty);
@@ -72,6 +75,21 @@ namespace Infragistics.Controls.Maps
 
             UpdateNodeArrangement();
         }
+    }
+
+    /// <summary>
+    /// How items of one type are shown: the member shown as the node's text, the member that lists the item's
+    /// connections, and the member of a connection that names its target.
+    /// </summary>
+    public class NetworkNodeNodeLayout
+    {
+        public string TargetTypeName { get; set; }
+
+        public string DisplayMemberPath { get; set; }
+
+        public string ConnectionsMemberPath { get; set; }
+
+        public string ConnectionTargetMemberPath { get; set; }
     }
 
     /// <summary>A node of the graph: the item it shows and where it stands.</summary>

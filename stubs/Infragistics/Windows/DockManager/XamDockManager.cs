@@ -6,6 +6,7 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Xml.Linq;
 
 namespace Infragistics.Windows.DockManager
 {
@@ -92,6 +93,66 @@ namespace Infragistics.Windows.DockManager
                 foreach (object child in LogicalTreeHelper.GetChildren(parent))
                 {
                     Collect(child, panes);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The layout of the content panes as XML: for each pane, in layout order, its name (or its place when it has
+        /// none), whether it is shown and pinned, and the named pane it stands in.
+        /// </summary>
+        public string SaveLayout()
+        {
+            var layout = new XElement("layout", GetPanes(PaneNavigationOrder.VisibleOrder).Select((pane, index) =>
+                new XElement("pane",
+                    new XAttribute("key", KeyOf(pane, index)),
+                    new XAttribute("visible", pane.Visibility == Visibility.Visible),
+                    new XAttribute("pinned", pane.IsPinned),
+                    new XAttribute("container", (LogicalTreeHelper.GetParent(pane) as FrameworkElement)?.Name ?? string.Empty))));
+            return layout.ToString();
+        }
+
+        /// <summary>
+        /// Restores a layout that <see cref="SaveLayout"/> made: shows, hides and pins the panes and moves each back
+        /// into its named container. Panes the layout does not name keep their place.
+        /// </summary>
+        public void LoadLayout(string layout)
+        {
+            var saved = XElement.Parse(layout).Elements("pane").ToDictionary(e => (string)e.Attribute("key"));
+            var containers = new Dictionary<string, ItemsControl>();
+            CollectContainers(this, containers);
+            foreach (var (pane, index) in GetPanes(PaneNavigationOrder.VisibleOrder).Select((pane, index) => (pane, index)).ToList())
+            {
+                if (!saved.TryGetValue(KeyOf(pane, index), out XElement entry))
+                {
+                    continue;
+                }
+
+                pane.Visibility = (bool)entry.Attribute("visible") ? Visibility.Visible : Visibility.Collapsed;
+                pane.IsPinned = (bool)entry.Attribute("pinned");
+                object parent = LogicalTreeHelper.GetParent(pane);
+                if (containers.TryGetValue((string)entry.Attribute("container"), out ItemsControl container) && parent != container)
+                {
+                    (parent as ItemsControl)?.Items.Remove(pane);
+                    container.Items.Add(pane);
+                }
+            }
+        }
+
+        private static string KeyOf(ContentPane pane, int index) => string.IsNullOrEmpty(pane.Name) ? "#" + index : pane.Name;
+
+        private static void CollectContainers(DependencyObject element, Dictionary<string, ItemsControl> containers)
+        {
+            foreach (object child in LogicalTreeHelper.GetChildren(element))
+            {
+                if (child is ItemsControl container && !string.IsNullOrEmpty(container.Name))
+                {
+                    containers.TryAdd(container.Name, container);
+                }
+
+                if (child is DependencyObject dependencyObject && child is not ContentPane)
+                {
+                    CollectContainers(dependencyObject, containers);
                 }
             }
         }
