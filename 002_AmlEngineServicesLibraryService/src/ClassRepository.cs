@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Aml.Engine.CAEX;
-using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Resources.Catalogue;
 using Aml.Engine.Services.Interfaces;
 using Microsoft.PhoneticMatching;

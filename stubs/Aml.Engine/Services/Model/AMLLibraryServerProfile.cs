@@ -2,6 +2,7 @@
 using System.Net;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Aml.Engine.CAEX;
 using Aml.Engine.Resources.Files;
 using Aml.Engine.Services.Interfaces;
 
@@ -124,6 +125,15 @@ namespace Aml.Engine.Services.Model
             => AllData().FirstOrDefault(d => d.ContentType == data.ContentType && d.AutomationMLEdition == data.AutomationMLEdition);
 
         /// <summary>
+        /// The library folder that serves the AutomationML edition of a document, or null.
+        /// </summary>
+        public AMLLibraryServerDataProfile LibraryDataForDocument(CAEXDocument document) => DataForDocument(LibraryData, document);
+
+        public AMLLibraryServerDataProfile LibraryCollectionDataForDocument(CAEXDocument document) => DataForDocument(LibrayCollectionData, document);
+
+        public AMLLibraryServerDataProfile ExampleDataForDocument(CAEXDocument document) => DataForDocument(ExampleData, document);
+
+        /// <summary>
         /// Where a file of the backup folder goes back to: the first folder of the content type
         /// that its backup name tells, and the name without the backup prefix.
         /// </summary>
@@ -141,6 +151,12 @@ namespace Aml.Engine.Services.Model
 
         private AMLLibraryServerDataProfile Administration(AMLFileContentType contentType)
             => AdministrationData?.FirstOrDefault(d => d.ContentType == contentType);
+
+        private static AMLLibraryServerDataProfile DataForDocument(List<AMLLibraryServerDataProfile> data, CAEXDocument document)
+        {
+            var edition = AMLEditionEnumExtension.AMLEditionFromEditionString(document.CAEXFile.AutomationMLEdition());
+            return data?.FirstOrDefault(d => d.SupportsEdition(edition));
+        }
 
         private IEnumerable<AMLLibraryServerDataProfile> AllData()
             => new[] { LibraryData, LibrayCollectionData, ExampleData, AdministrationData }

@@ -1,0 +1,57 @@
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using Aml.Engine.CAEX;
+
+namespace Aml.Engine.Resources.Catalogue
+{
+    /// <summary>
+    /// The kind of classes a class repository indexes. The editor names the four class kinds in
+    /// several ways; the names of one kind are one value.
+    /// </summary>
+    public enum ClassRepositoryEnum
+    {
+        System,
+        Role,
+        Interface,
+        Attribute,
+        Local,
+        NumLookupTable,
+
+        SystemUnitClass = System,
+        SystemUnits = System,
+        RoleClass = Role,
+        Roles = Role,
+        Interfaces = Interface,
+        AttributeType = Attribute,
+        AttributeTypes = Attribute
+    }
+
+    public static class ClassRepositoryEnumExtensions
+    {
+        /// <summary>
+        /// The name of the JSON file in the class catalogue folder that holds a repository of
+        /// this kind.
+        /// </summary>
+        public static string ClassRepositoryFileName(this ClassRepositoryEnum repositoryType) => repositoryType switch
+        {
+            ClassRepositoryEnum.System => "SystemUnitClassRepository.json",
+            ClassRepositoryEnum.Role => "RoleClassRepository.json",
+            ClassRepositoryEnum.Interface => "InterfaceClassRepository.json",
+            ClassRepositoryEnum.Attribute => "AttributeTypeRepository.json",
+            ClassRepositoryEnum.NumLookupTable => "NumLookupTable.json",
+            _ => "LocalRepository.json"
+        };
+
+        /// <summary>
+        /// The repository kind of the classes that a CAEX object is or holds: a class, or a library
+        /// of classes, of one of the four kinds; Local for any other object.
+        /// </summary>
+        public static ClassRepositoryEnum ClassRepository(this CAEXObject caexObject) => caexObject switch
+        {
+            SystemUnitFamilyType or SystemUnitClassLibType => ClassRepositoryEnum.System,
+            RoleFamilyType or RoleClassLibType => ClassRepositoryEnum.Role,
+            InterfaceFamilyType or InterfaceClassLibType => ClassRepositoryEnum.Interface,
+            AttributeFamilyType or AttributeTypeLibType => ClassRepositoryEnum.Attribute,
+            _ => ClassRepositoryEnum.Local
+        };
+    }
+}
