@@ -19,8 +19,11 @@ namespace Aml.Engine.Resources
         {
             if (destinationType == typeof(string) && value != null && value.GetType().IsEnum)
             {
-                var field = value.GetType().GetField(value.ToString());
-                var description = field?.GetCustomAttribute<DescriptionAttribute>();
+                // an enum value may stand under several names (aliases): any of them may carry the description
+                var description = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static)
+                    .Where(field => Equals(field.GetValue(null), value))
+                    .Select(field => field.GetCustomAttribute<DescriptionAttribute>())
+                    .FirstOrDefault(attribute => attribute != null);
                 if (description != null)
                 {
                     return description.Description;
