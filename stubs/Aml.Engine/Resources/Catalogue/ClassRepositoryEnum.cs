@@ -25,7 +25,7 @@ namespace Aml.Engine.Resources.Catalogue
         AttributeTypes = Attribute
     }
 
-    public static class ClassRepositoryEnumExtensions
+    public static class ClassRepositoryEnumExtension
     {
         /// <summary>
         /// The name of the JSON file in the class catalogue folder that holds a repository of
@@ -45,13 +45,21 @@ namespace Aml.Engine.Resources.Catalogue
         /// The repository kind of the classes that a CAEX object is or holds: a class, or a library
         /// of classes, of one of the four kinds; Local for any other object.
         /// </summary>
-        public static ClassRepositoryEnum ClassRepository(this CAEXObject caexObject) => caexObject switch
+        public static ClassRepositoryEnum ClassRepository(this CAEXObject caexObject) => ClassRepositoryFromType(caexObject?.GetType());
+
+        /// <summary>
+        /// The repository kind of the classes of a CAEX type: a class type, or a library type of
+        /// classes, of one of the four kinds; Local for any other type.
+        /// </summary>
+        public static ClassRepositoryEnum ClassRepositoryFromType(Type caexType)
         {
-            SystemUnitFamilyType or SystemUnitClassLibType => ClassRepositoryEnum.System,
-            RoleFamilyType or RoleClassLibType => ClassRepositoryEnum.Role,
-            InterfaceFamilyType or InterfaceClassLibType => ClassRepositoryEnum.Interface,
-            AttributeFamilyType or AttributeTypeLibType => ClassRepositoryEnum.Attribute,
-            _ => ClassRepositoryEnum.Local
-        };
+            bool Is<T1, T2>() => typeof(T1).IsAssignableFrom(caexType) || typeof(T2).IsAssignableFrom(caexType);
+            return caexType == null ? ClassRepositoryEnum.Local
+                : Is<SystemUnitFamilyType, SystemUnitClassLibType>() ? ClassRepositoryEnum.System
+                : Is<RoleFamilyType, RoleClassLibType>() ? ClassRepositoryEnum.Role
+                : Is<InterfaceFamilyType, InterfaceClassLibType>() ? ClassRepositoryEnum.Interface
+                : Is<AttributeFamilyType, AttributeTypeLibType>() ? ClassRepositoryEnum.Attribute
+                : ClassRepositoryEnum.Local;
+        }
     }
 }

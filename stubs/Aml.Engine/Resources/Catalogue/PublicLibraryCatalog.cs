@@ -1,6 +1,7 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Aml.Engine.Resources.Files;
 
 namespace Aml.Engine.Resources.Catalogue
 {
@@ -14,6 +15,12 @@ namespace Aml.Engine.Resources.Catalogue
         public const string FileName = "LibraryDatabase.json";
 
         private static readonly JsonSerializerOptions _options = new() { WriteIndented = true };
+
+        /// <summary>
+        /// The key that the signatures of the published versions are checked with, unless a
+        /// version names its own.
+        /// </summary>
+        public string PublicKey { get; set; }
 
         public List<LibraryType> LibraryTypes { get; set; } = new();
 
@@ -30,11 +37,36 @@ namespace Aml.Engine.Resources.Catalogue
             return libraryType;
         }
 
+        /// <summary>
+        /// The published version of the library with the given name, version, CAEX library tag
+        /// name and CAEX schema version, or null.
+        /// </summary>
+        public LibraryVersion GetPublishedLibraryVersion(string libraryName, string version, string typeName, string caexVersion)
+            => this[typeName]?[libraryName]?[version, caexVersion];
+
+        /// <summary>
+        /// Whether a version of a library of that name, with that version and AutomationML edition,
+        /// is archived in any library type.
+        /// </summary>
+        public bool IsArchived(string libraryName, string version, string amlEdition)
+            => LibraryTypes.SelectMany(t => t.Libraries).Where(l => l.Name == libraryName).SelectMany(l => l.Versions)
+                .Any(v => v.IsArchived && v.Version == version && v.AMLEdition == amlEdition);
+
         public Stream SerializeToStream() => new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(this, _options));
 
         public class LibraryType
         {
             public string Name { get; set; }
+
+            /// <summary>
+            /// The CAEX library tag name that names the type: another name of Name.
+            /// </summary>
+            [JsonIgnore]
+            public string CAEXType
+            {
+                get => Name;
+                set => Name = value;
+            }
 
             public List<Library> Libraries { get; set; } = new();
 
@@ -86,6 +118,8 @@ namespace Aml.Engine.Resources.Catalogue
 
         public class LibraryVersion : ISignedLibraryVersion
         {
+            private LibraryRevision _revision;
+
             public string Version { get; set; }
 
             public string CAEXVersion { get; set; }
@@ -96,11 +130,28 @@ namespace Aml.Engine.Resources.Catalogue
 
             public string Signature { get; set; }
 
+            /// <summary>
+            /// The key that the signatures of this version are checked with; when empty, the
+            /// catalogue's.
+            /// </summary>
             public string PublicKey { get; set; }
 
             public List<string> DownloadLinks { get; set; } = new();
 
-            public List<LibraryRevision> Revisions { get; set; } = new();
+            /// <summary>
+            /// The newest revision; each revision links the one before it. Every revision of the
+            /// chain is related to this version.
+            /// </summary>
+            public LibraryRevision Revision
+            {
+                get => _revision;
+                set
+                {
+                    _revision = value;
+                    for (var revision = value; revision != null; revision = revision.Revision)
+                        revision.RelatedLibraryVersion = this;
+                }
+            }
 
             /// <summary>
             /// Set when a download link of this version names an archived document; not stored.
@@ -112,19 +163,27 @@ namespace Aml.Engine.Resources.Catalogue
             public Library Library { get; set; }
 
             /// <summary>
-            /// The latest revision, or null.
+            /// The version read as a semantic version, or null.
             /// </summary>
             [JsonIgnore]
-            public LibraryRevision Revision => Revisions.LastOrDefault();
+            public SemanticVersion SemanticVersion => SemanticVersion.TryParse(Version, out var version) ? version : null;
 
             /// <summary>
-            /// The links of the version itself and of each revision, with the signed state that
-            /// each belongs to.
+            /// The links of the version itself and of each revision, newest first, with the signed
+            /// state that each belongs to.
             /// </summary>
             [JsonIgnore]
-            public IEnumerable<(string, ISignedLibraryVersion)> AllDownloadLinks =>
-                DownloadLinks.Select(l => (l, (ISignedLibraryVersion)this))
-                .Concat(Revisions.SelectMany(r => r.DownloadLinks.Select(l => (l, (ISignedLibraryVersion)r))));
+            public IEnumerable<DownloadLinkOfVersion> AllDownloadLinks
+            {
+                get
+                {
+                    for (ISignedLibraryVersion state = this; state != null; state = state.Revision)
+                        foreach (var link in state.DownloadLinks)
+                            yield return new DownloadLinkOfVersion(link, state);
+                }
+            }
+
+            public string LibraryName() => Library?.Name;
 
             public LibraryVersion AddDownloadLink(string url)
             {
@@ -133,19 +192,51 @@ namespace Aml.Engine.Resources.Catalogue
                 return this;
             }
 
+            /// <summary>
+            /// Adds a revision with the signature as the newest one.
+            /// </summary>
             public LibraryRevision AddRevision(string signature)
             {
-                var revision = new LibraryRevision { Signature = signature };
-                Revisions.Add(revision);
+                var revision = new LibraryRevision { Signature = signature, Revision = Revision };
+                Revision = revision;
                 return revision;
             }
         }
 
+        /// <summary>
+        /// A later signed state of a published version, with its own download links, linked to
+        /// the revision before it.
+        /// </summary>
         public class LibraryRevision : ISignedLibraryVersion
         {
+            private LibraryRevision _revision;
+
             public string Signature { get; set; }
 
             public List<string> DownloadLinks { get; set; } = new();
+
+            /// <summary>
+            /// The revision before this one, or null; it is related to this one's version.
+            /// </summary>
+            public LibraryRevision Revision
+            {
+                get => _revision;
+                set
+                {
+                    _revision = value;
+                    for (var revision = value; revision != null && RelatedLibraryVersion != null; revision = revision.Revision)
+                        revision.RelatedLibraryVersion = RelatedLibraryVersion;
+                }
+            }
+
+            /// <summary>
+            /// The version that this is a revision of; not stored (set when the chain is linked to
+            /// its version).
+            /// </summary>
+            [JsonIgnore]
+            public LibraryVersion RelatedLibraryVersion { get; set; }
+
+            public string LibraryName() => RelatedLibraryVersion?.LibraryName();
 
             public LibraryRevision AddDownloadLink(string url)
             {
@@ -153,6 +244,22 @@ namespace Aml.Engine.Resources.Catalogue
                     DownloadLinks.Add(url);
                 return this;
             }
+        }
+
+        /// <summary>
+        /// A download link with the signed state (version or revision) it belongs to. The link is
+        /// also named DownloadLink and Item1, the state Item2; it reads as a pair.
+        /// </summary>
+        public readonly record struct DownloadLinkOfVersion(string link, ISignedLibraryVersion version)
+        {
+            public string DownloadLink => link;
+
+            public string Item1 => link;
+
+            public ISignedLibraryVersion Item2 => version;
+
+            public static implicit operator (string, ISignedLibraryVersion)(DownloadLinkOfVersion downloadLink)
+                => (downloadLink.link, downloadLink.version);
         }
     }
 }

@@ -69,7 +69,27 @@ namespace Aml.Engine.Resources.Files
 
         public string LibType => Part(2);
 
-        public string Extension => _parts.Length == 6 ? _parts[3] : null;
+        /// <summary>
+        /// The extension part of an extension library's name, or null. Setting it adds, replaces
+        /// or (when empty) removes that part of a name that has its parts.
+        /// </summary>
+        public string Extension
+        {
+            get => _parts.Length == 6 ? _parts[3] : null;
+            set
+            {
+                if (_parts.Length < 5)
+                    return;
+                var parts = _parts.ToList();
+                if (parts.Count == 6)
+                    parts.RemoveAt(3);
+                if (!string.IsNullOrEmpty(value))
+                    parts.Insert(3, value);
+                _parts = parts.ToArray();
+            }
+        }
+
+        public bool IsExtension => Extension != null;
 
         public string Edition
         {
@@ -81,7 +101,28 @@ namespace Aml.Engine.Resources.Files
             }
         }
 
-        public string Version => Part(_parts.Length - 1);
+        /// <summary>
+        /// The version part; setting it replaces that part of a name that has its parts.
+        /// </summary>
+        public string Version
+        {
+            get => Part(_parts.Length - 1);
+            set
+            {
+                if (_parts.Length >= 5)
+                    _parts[^1] = value;
+            }
+        }
+
+        /// <summary>
+        /// The version part read as a semantic version, or null.
+        /// </summary>
+        public SemanticVersion SemanticVersion => SemanticVersion.TryParse(Version, out var version) ? version : null;
+
+        /// <summary>
+        /// The alias under which a document refers to this file, where a caller has noted it.
+        /// </summary>
+        public string Alias { get; set; }
 
         /// <summary>
         /// The file name without extension, built from the parts.
