@@ -1,13 +1,19 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using System.Collections;
 using System.Xml.Linq;
+using Aml.Engine.Xml.Extensions;
 
 namespace Aml.Engine.CAEX
 {
     /// <summary>
-    /// The root element of a CAEX document.
+    /// The root element of a CAEX document; enumerated, its class libraries.
     /// </summary>
-    public partial class CAEXFileType : CAEXBasicObject
+    public partial class CAEXFileType : CAEXBasicObject, IEnumerable<CAEXObject>
     {
+        public IEnumerator<CAEXObject> GetEnumerator() => Node.Elements().Select(e => e.CreateCAEXWrapper()).OfType<ICAEXLibrary>().Cast<CAEXObject>().ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
         public CAEXFileType(XElement node) : base(node)
         {
         }
@@ -38,6 +44,29 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<SystemUnitClassLibType> SystemUnitClassLib => new(this, "SystemUnitClassLib");
 
         public NamedElementSequence<AttributeTypeLibType> AttributeTypeLib => new(this, "AttributeTypeLib");
+
+        public InstanceHierarchyType ImportInstanceHierarchy(InstanceHierarchyType source) => this.Import(source) as InstanceHierarchyType;
+
+        public InterfaceClassLibType ImportInterfaceClassLib(InterfaceClassLibType source) => this.Import(source) as InterfaceClassLibType;
+
+        public RoleClassLibType ImportRoleClassLib(RoleClassLibType source) => this.Import(source) as RoleClassLibType;
+
+        public SystemUnitClassLibType ImportSystemUnitClassLib(SystemUnitClassLibType source) => this.Import(source) as SystemUnitClassLibType;
+
+        public AttributeTypeLibType ImportAttributeTypeLib(AttributeTypeLibType source) => this.Import(source) as AttributeTypeLibType;
+
+        /// <summary>
+        /// Whether the file holds no instance hierarchy and no library.
+        /// </summary>
+        public bool IsEmpty => !this.Any() && !InstanceHierarchy.Exists;
+
+        public IEnumerable<AmlObjects.MetaInformation> GetMetaInformation() => new AmlObjects.AMLFile(Node).GetMetaInformation();
+
+        public AmlObjects.MetaInformation GetMetaInformation(string writerId) => new AmlObjects.AMLFile(Node).GetMetaInformation(writerId);
+
+        public void SetMetaInformation(AmlObjects.MetaInformation meta) => new AmlObjects.AMLFile(Node).SetMetaInformation(meta);
+
+        public void DeleteMetaInformation(string writerId) => new AmlObjects.AMLFile(Node).DeleteMetaInformation(writerId);
     }
 
     /// <summary>

@@ -10,33 +10,70 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A live view of the child elements with one tag below a CAEX element.
     /// </summary>
-    public partial class CAEXSequence<T> : IEnumerable<T> where T : CAEXWrapper
+    public partial class CAEXSequence<T> : IEnumerable<T>, ICAEXSequence where T : CAEXWrapper
     {
-        public CAEXSequence(CAEXWrapper owner, string tagName)
+        private readonly Func<XElement, T> _wrap;
+
+        private readonly Predicate<XElement> _filter;
+
+        public CAEXSequence(CAEXWrapper owner, string tagName) : this(owner.Node, tagName, null, null)
         {
-            CAEXOwner = owner;
-            ElementName = owner.XName(tagName);
         }
 
-        public CAEXWrapper CAEXOwner { get; }
+        /// <summary>
+        /// The children with the tag of the owner that the filter accepts, wrapped by wrap.
+        /// </summary>
+        protected CAEXSequence(XElement owner, string tagName, Func<XElement, T> wrap, Predicate<XElement> filter)
+        {
+            Owner = owner;
+            ElementName = owner.Name.Namespace + tagName;
+            _wrap = wrap ?? (e => e.CreateCAEXWrapper() as T);
+            _filter = filter ?? (_ => true);
+        }
 
-        public CAEXWrapper Owner => CAEXOwner;
+        public CAEXWrapper CAEXOwner => Owner.CreateCAEXWrapper();
+
+        /// <summary>
+        /// The element that holds the sequence.
+        /// </summary>
+        public XElement Owner { get; }
 
         public XName ElementName { get; }
 
-        protected IEnumerable<XElement> Elements => CAEXOwner.Node.Elements(ElementName);
+        protected IEnumerable<XElement> Elements => Owner.Elements(ElementName).Where(e => _filter(e));
+
+        private T Wrap(XElement element) => element == null ? null : _wrap(element);
 
         public int Count => Elements.Count();
 
-        public T this[int index] => index >= 0 ? Elements.ElementAtOrDefault(index)?.CreateCAEXWrapper() as T : null;
+        public T this[int index] => index >= 0 ? Wrap(Elements.ElementAtOrDefault(index)) : null;
 
         public bool Exists => Elements.Any();
 
         public T First => this[0];
 
-        public T Last => Elements.LastOrDefault()?.CreateCAEXWrapper() as T;
+        public T Last => Wrap(Elements.LastOrDefault());
 
         public int IndexOf(T element) => Elements.ToList().IndexOf(element?.Node);
+
+        int ICAEXSequence.IndexOf(CAEXWrapper element) => Elements.ToList().IndexOf(element?.Node);
+
+        CAEXWrapper ICAEXSequence.First => First;
+
+        CAEXWrapper ICAEXSequence.Last => Last;
+
+        /// <summary>
+        /// Moves the element at from to the place of the element at to.
+        /// </summary>
+        public void Move(int from, int to)
+        {
+            var elements = Elements.ToList();
+            if (from < 0 || to < 0 || from >= elements.Count || to >= elements.Count || from == to) return;
+            var moved = elements[from];
+            moved.Remove();
+            if (to > from) elements[to].AddAfterSelf(moved);
+            else elements[to].AddBeforeSelf(moved);
+        }
 
         /// <summary>
         /// Adds a new, empty element at the end of the sequence.
@@ -44,8 +81,8 @@ namespace Aml.Engine.CAEX
         public virtual T Append()
         {
             var element = new XElement(ElementName);
-            AMLSchemaManager.AddChild(CAEXOwner.Node, element);
-            return element.CreateCAEXWrapper() as T;
+            AMLSchemaManager.AddChild(Owner, element);
+            return Wrap(element);
         }
 
         /// <summary>
@@ -54,7 +91,7 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public virtual T Insert(T element, bool asFirst = false)
         {
-            return CAEXOwner.InsertNode(element, asFirst)?.CreateCAEXWrapper() as T;
+            return Wrap(CAEXOwner.InsertNode(element, asFirst));
         }
 
         /// <summary>
@@ -75,7 +112,7 @@ namespace Aml.Engine.CAEX
 
         public bool Remove(T element)
         {
-            if (element?.Node?.Parent != CAEXOwner.Node) return false;
+            if (element?.Node?.Parent != Owner) return false;
             element.Remove();
             return true;
         }
@@ -87,7 +124,47 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public void Remove() => Elements.ToList().ForEach(e => e.Remove());
 
-        public IEnumerator<T> GetEnumerator() => Elements.ToList().Select(e => e.CreateCAEXWrapper() as T).Where(e => e != null).GetEnumerator();
+        public IEnumerator<T> GetEnumerator() => Elements.ToList().Select(Wrap).Where(e => e != null).GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>
+    /// A sequence of CAEX elements, seen without their type.
+    /// </summary>
+    public interface ICAEXSequence
+    {
+        int Count { get; }
+
+        CAEXWrapper First { get; }
+
+        CAEXWrapper Last { get; }
+
+        int IndexOf(CAEXWrapper element);
+
+        void Move(int from, int to);
+    }
+
+    /// <summary>
+    /// The children with one tag of an element that a filter accepts, made by a constructor.
+    /// </summary>
+    public class CAEXSequenceOfCAEXObjects<T> : CAEXSequence<T> where T : CAEXWrapper
+    {
+        public CAEXSequenceOfCAEXObjects(XElement owner, string tagName, Func<XElement, T> constructor, Predicate<XElement> filter) : base(owner, tagName, constructor, filter)
+        {
+        }
+    }
+
+    /// <summary>
+    /// The CAEX objects of type T among XML elements.
+    /// </summary>
+    public class CAEXEnumerable<T> : IEnumerable<T> where T : CAEXWrapper
+    {
+        private readonly IEnumerable<XElement> _elements;
+
+        public CAEXEnumerable(IEnumerable<XElement> elements) => _elements = elements;
+
+        public IEnumerator<T> GetEnumerator() => _elements.Select(e => e.CreateCAEXWrapper()).OfType<T>().GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -110,7 +187,7 @@ namespace Aml.Engine.CAEX
         {
         }
 
-        public T this[string name] => Elements.FirstOrDefault(e => e.Attribute("Name")?.Value == name)?.CreateCAEXWrapper() as T;
+        public T this[string name] => this.FirstOrDefault(e => e.Name == name);
 
         public bool Contains(string name) => this[name] != null;
 

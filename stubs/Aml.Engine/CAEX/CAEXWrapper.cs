@@ -12,6 +12,8 @@ namespace Aml.Engine.CAEX
     public interface ICAEXWrapper : IXMLWrapper
     {
         string TagName { get; }
+
+        ICAEXWrapper CAEXParent { get; }
     }
 
     /// <summary>

@@ -207,6 +207,8 @@ namespace Aml.Engine.CAEX
         {
         }
 
+        public static Func<XElement, InternalLinkType> Constructor => node => node == null ? null : new InternalLinkType(node);
+
         public string RefPartnerSideA
         {
             get => GetXAttributeValue("RefPartnerSideA");

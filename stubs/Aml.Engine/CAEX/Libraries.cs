@@ -4,6 +4,20 @@ using System.Xml.Linq;
 namespace Aml.Engine.CAEX
 {
     /// <summary>
+    /// A class library of a CAEX file.
+    /// </summary>
+    public interface ICAEXLibrary : ICAEXWrapper
+    {
+        string Name { get; set; }
+
+        string ID { get; set; }
+
+        string Version { get; set; }
+
+        string Description { get; set; }
+    }
+
+    /// <summary>
     /// An instance hierarchy: the internal elements of a plant.
     /// </summary>
     public partial class InstanceHierarchyType : CAEXObject, IInternalElementContainer
@@ -15,7 +29,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InternalElementType> InternalElement => new(this, "InternalElement");
     }
 
-    public partial class InterfaceClassLibType : CAEXObject
+    public partial class InterfaceClassLibType : CAEXObject, ICAEXLibrary
     {
         public InterfaceClassLibType(XElement node) : base(node)
         {
@@ -24,7 +38,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InterfaceFamilyType> InterfaceClass => new(this, "InterfaceClass");
     }
 
-    public partial class RoleClassLibType : CAEXObject
+    public partial class RoleClassLibType : CAEXObject, ICAEXLibrary
     {
         public RoleClassLibType(XElement node) : base(node)
         {
@@ -33,7 +47,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<RoleFamilyType> RoleClass => new(this, "RoleClass");
     }
 
-    public partial class SystemUnitClassLibType : CAEXObject
+    public partial class SystemUnitClassLibType : CAEXObject, ICAEXLibrary
     {
         public SystemUnitClassLibType(XElement node) : base(node)
         {
@@ -42,7 +56,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<SystemUnitFamilyType> SystemUnitClass => new(this, "SystemUnitClass");
     }
 
-    public partial class AttributeTypeLibType : CAEXObject
+    public partial class AttributeTypeLibType : CAEXObject, ICAEXLibrary
     {
         public AttributeTypeLibType(XElement node) : base(node)
         {
