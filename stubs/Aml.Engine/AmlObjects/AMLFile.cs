@@ -165,9 +165,4 @@ namespace Aml.Engine.AmlObjects
             foreach (var (node, _) in sequence.ElementAndValues.Where(e => e.Value.WriterID == writerId).ToList()) node.Remove();
         }
     }
-
-    public static class AMLFileExtensions
-    {
-        public static AMLFile AMLFile(this CAEXFileType caexFile) => new(caexFile.Node);
-    }
 }

@@ -42,6 +42,13 @@ namespace Aml.Engine.AmlObjects
         }
 
         /// <summary>
+        /// The URI, relative or absolute; null when the value is none.
+        /// </summary>
+        public Uri TheUri => Uri.TryCreate(Value, UriKind.RelativeOrAbsolute, out var uri) ? uri : null;
+
+        public bool IsAbsoluteUri() => TheUri?.IsAbsoluteUri == true;
+
+        /// <summary>
         /// Whether the URI names a file of the file system (a file URI or a local path), not a web
         /// address or a container part.
         /// </summary>

@@ -48,13 +48,9 @@ namespace Aml.Engine.CAEX
         public CAEXSequence<RevisionType> Revision => new(this, "Revision");
 
         /// <summary>
-        /// The ChangeMode attribute; "state", the schema's default, when it is not set.
+        /// Where the object comes from (CAEX 3.0).
         /// </summary>
-        public ChangeMode ChangeMode
-        {
-            get => Enum.TryParse<ChangeMode>(GetXAttributeValue("ChangeMode"), true, out var mode) ? mode : ChangeMode.State;
-            set => SetXAttributeValue("ChangeMode", value == ChangeMode.State ? null : value.ToString().ToLowerInvariant());
-        }
+        public CAEXSequence<SourceObjectInformationType> SourceObjectInformation => new(this, "SourceObjectInformation");
     }
 
     /// <summary>
@@ -81,6 +77,16 @@ namespace Aml.Engine.CAEX
         {
             get => GetXAttributeValue("ID");
             set => SetXAttributeValue("ID", value);
+        }
+
+        /// <summary>
+        /// Gives the object a new ID; with deep, the objects below it too (and the internal links
+        /// below it follow their new IDs).
+        /// </summary>
+        public void AssignNewGuidAsID(bool deep = true)
+        {
+            if (deep) AssignNewIDs(Node);
+            else ID = NewGUID;
         }
 
         /// <summary>

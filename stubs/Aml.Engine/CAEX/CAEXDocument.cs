@@ -77,6 +77,31 @@ namespace Aml.Engine.CAEX
         public CAEXSequence<AttributeTypeLibType> AttributeTypeLib => CAEXFile.AttributeTypeLib;
 
         /// <summary>
+        /// Whether the lookup service updates the references to renamed objects of the document.
+        /// </summary>
+        public bool SupportsAutoUpdate { get; set; }
+
+        /// <summary>
+        /// Whether the file holds a class library.
+        /// </summary>
+        public bool HasLibraries() => CAEXFile.Any();
+
+        /// <summary>
+        /// Validates the document against its CAEX schema; the errors are given with their line.
+        /// </summary>
+        public bool Validate(out List<string> errors)
+        {
+            var found = new List<string>();
+            var text = SaveToString(true);
+            var settings = new XmlReaderSettings { ValidationType = ValidationType.Schema, Schemas = SchemaManager.SchemaSet };
+            settings.ValidationEventHandler += (_, e) => found.Add($"Line {e.Exception?.LineNumber}, position {e.Exception?.LinePosition}: {e.Message}");
+            using (var reader = XmlReader.Create(new StringReader(text), settings))
+                while (reader.Read()) { }
+            errors = found;
+            return found.Count == 0;
+        }
+
+        /// <summary>
         /// Tells which child elements the schema of this document allows.
         /// </summary>
         public AMLSchemaManager SchemaManager => AMLSchemaManager.For(Schema);

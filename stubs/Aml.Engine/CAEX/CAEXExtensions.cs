@@ -57,6 +57,12 @@ namespace Aml.Engine.CAEX
         public static T FirstAncestor<T>(this ICAEXWrapper caex) where T : class
             => caex?.Node?.Ancestors().Select(e => e.CreateCAEXWrapper()).OfType<T>().FirstOrDefault();
 
+        /// <summary>
+        /// The objects of type T above the object, the nearest first.
+        /// </summary>
+        public static IEnumerable<T> Ancestors<T>(this ICAEXWrapper caex) where T : class
+            => caex?.Node?.Ancestors().Select(e => e.CreateCAEXWrapper()).OfType<T>() ?? Enumerable.Empty<T>();
+
         public static T GetParent<T>(this ICAEXWrapper caex) where T : class => caex.FirstAncestor<T>();
 
         /// <summary>

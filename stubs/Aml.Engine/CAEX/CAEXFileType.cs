@@ -89,6 +89,47 @@ namespace Aml.Engine.CAEX
             get => GetXAttributeValue("Alias");
             set => SetXAttributeValue("Alias", value);
         }
+
+        private const string VersionMark = "Version", NewVersionMark = "NewVersion", ExtensionMark = "Extension";
+
+        /// <summary>
+        /// Whether the reference names another version of the document (its Version says so),
+        /// not a library it uses.
+        /// </summary>
+        public bool IsVersionReference => Version is VersionMark or NewVersionMark;
+
+        /// <summary>
+        /// Whether the reference names a newer version of the document.
+        /// </summary>
+        public bool IsNewVersionReference => Version == NewVersionMark;
+
+        /// <summary>
+        /// Whether the reference names the document that this one extends.
+        /// </summary>
+        public bool IsExtensionReference => Version == ExtensionMark;
+
+        public void MakeVersionReference() => Version = VersionMark;
+
+        /// <summary>
+        /// Whether the reference's path names the same file as the path: equal after unescaping
+        /// and with '/' for '', or the same file relative to the document's folder.
+        /// </summary>
+        public bool PathAreEqual(string path)
+        {
+            static string Normal(string p) => Uri.UnescapeDataString(p ?? string.Empty).Replace('\\', '/').TrimStart('.', '/');
+            if (string.Equals(Normal(Path), Normal(path), StringComparison.OrdinalIgnoreCase)) return true;
+            var folder = System.IO.Path.GetDirectoryName(CAEXDocument?.FilePath ?? string.Empty);
+            if (string.IsNullOrEmpty(folder) || string.IsNullOrEmpty(Path) || string.IsNullOrEmpty(path)) return false;
+            try
+            {
+                string Full(string p) => System.IO.Path.GetFullPath(System.IO.Path.IsPathRooted(p) ? p : System.IO.Path.Combine(folder, p));
+                return !Uri.TryCreate(Path, UriKind.Absolute, out var uri) || uri.IsFile ? string.Equals(Full(Path), Full(path), StringComparison.OrdinalIgnoreCase) : false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
+        }
     }
 
     /// <summary>

@@ -86,6 +86,26 @@ namespace Aml.Engine.CAEX
         }
 
         /// <summary>
+        /// Adds a new element with the values: each name is an XML attribute of the element, or
+        /// the child element (such as Version) that holds the value.
+        /// </summary>
+        public T Append(params (string Name, object Value)[] values)
+        {
+            var element = Append();
+            foreach (var (name, value) in values)
+            {
+                var text = XmlTypeCodeExtensions.Encode(value);
+                if (AMLSchemaManager.AnyChildTags(element.TagName).Contains(name))
+                {
+                    var child = new XElement(element.XName(name), text);
+                    AMLSchemaManager.AddChild(element.Node, child);
+                }
+                else element.Node.SetAttributeValue(name, text);
+            }
+            return element;
+        }
+
+        /// <summary>
         /// Inserts the element into the sequence (at its start with asFirst); an element that
         /// belongs to another parent is moved. Returns the inserted element.
         /// </summary>

@@ -156,6 +156,20 @@ namespace Aml.Engine.CAEX
         }
 
         /// <summary>
+        /// The ChangeMode attribute; "state", the schema's default, when it is not set.
+        /// </summary>
+        public ChangeMode ChangeMode
+        {
+            get => Enum.TryParse<ChangeMode>(GetXAttributeValue("ChangeMode"), true, out var mode) ? mode : ChangeMode.State;
+            set => SetXAttributeValue("ChangeMode", value == ChangeMode.State ? null : value.ToString().ToLowerInvariant());
+        }
+
+        /// <summary>
+        /// The sequence of the element and its siblings with its tag; null for the root.
+        /// </summary>
+        public ICAEXSequence CAEXSequenceOfCAEXObject => Node?.Parent?.CreateCAEXWrapper() is { } parent ? new CAEXSequence<CAEXWrapper>(parent, TagName) : null;
+
+        /// <summary>
         /// The XML document of the element, null for a detached or removed one.
         /// </summary>
         public XDocument Document => Node?.Document;

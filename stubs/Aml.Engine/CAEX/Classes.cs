@@ -153,7 +153,7 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// The mapping of the element's attributes and interfaces to those of its roles (CAEX 3.0).
         /// </summary>
-        public CAEXSequence<MappingType> MappingObject => new(this, "MappingObject");
+        public MappingType MappingObject => LazyChild<MappingType>("MappingObject");
     }
 
     /// <summary>
@@ -174,7 +174,7 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// The mapping of attributes and interfaces to the role (CAEX 2.15).
         /// </summary>
-        public MappingType MappingObject => ChildWrapper<MappingType>("MappingObject");
+        public MappingType MappingObject => LazyChild<MappingType>("MappingObject");
     }
 
     /// <summary>

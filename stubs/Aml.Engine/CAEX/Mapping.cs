@@ -53,9 +53,9 @@ namespace Aml.Engine.CAEX
         {
         }
 
-        protected abstract string SystemUnitAttribute { get; }
+        protected abstract string SystemUnitAttributeKey { get; }
 
-        protected abstract string RoleAttribute { get; }
+        protected abstract string RoleAttributeKey { get; }
 
         /// <summary>
         /// The value by which the mapping names an element: its name, or its ID for ID mappings.
@@ -108,14 +108,14 @@ namespace Aml.Engine.CAEX
 
         public T SystemUnitClassElement
         {
-            get => SystemUnitClassMappingElements.FirstOrDefault(m => m.Item2 == GetXAttributeValue(SystemUnitAttribute))?.Item1;
-            set => SetXAttributeValue(SystemUnitAttribute, value == null ? null : Key(value));
+            get => SystemUnitClassMappingElements.FirstOrDefault(m => m.Item2 == GetXAttributeValue(SystemUnitAttributeKey))?.Item1;
+            set => SetXAttributeValue(SystemUnitAttributeKey, value == null ? null : Key(value));
         }
 
         public T RoleClassElement
         {
-            get => RoleClassMappingElements(true).FirstOrDefault(m => m.Item2 == GetXAttributeValue(RoleAttribute))?.Item1;
-            set => SetXAttributeValue(RoleAttribute, value == null ? null : Key(value));
+            get => RoleClassMappingElements(true).FirstOrDefault(m => m.Item2 == GetXAttributeValue(RoleAttributeKey))?.Item1;
+            set => SetXAttributeValue(RoleAttributeKey, value == null ? null : Key(value));
         }
 
         /// <summary>
@@ -141,13 +141,18 @@ namespace Aml.Engine.CAEX
         {
         }
 
-        protected override string SystemUnitAttribute => "SystemUnitAttributeName";
+        protected override string SystemUnitAttributeKey => "SystemUnitAttributeName";
 
-        protected override string RoleAttribute => "RoleAttributeName";
+        protected override string RoleAttributeKey => "RoleAttributeName";
 
-        public string SystemUnitAttributeName { get => GetXAttributeValue(SystemUnitAttribute); set => SetXAttributeValue(SystemUnitAttribute, value); }
+        public string SystemUnitAttributeName { get => GetXAttributeValue(SystemUnitAttributeKey); set => SetXAttributeValue(SystemUnitAttributeKey, value); }
 
-        public string RoleAttributeName { get => GetXAttributeValue(RoleAttribute); set => SetXAttributeValue(RoleAttribute, value); }
+        public string RoleAttributeName { get => GetXAttributeValue(RoleAttributeKey); set => SetXAttributeValue(RoleAttributeKey, value); }
+
+        /// <summary>
+        /// The mapped role attribute.
+        /// </summary>
+        public AttributeType RoleAttribute => RoleClassElement;
     }
 
     public partial class InterfaceNameMappingType : MappingElementType<ExternalInterfaceType>
@@ -156,13 +161,18 @@ namespace Aml.Engine.CAEX
         {
         }
 
-        protected override string SystemUnitAttribute => "SystemUnitInterfaceName";
+        protected override string SystemUnitAttributeKey => "SystemUnitInterfaceName";
 
-        protected override string RoleAttribute => "RoleInterfaceName";
+        protected override string RoleAttributeKey => "RoleInterfaceName";
 
-        public string SystemUnitInterfaceName { get => GetXAttributeValue(SystemUnitAttribute); set => SetXAttributeValue(SystemUnitAttribute, value); }
+        public string SystemUnitInterfaceName { get => GetXAttributeValue(SystemUnitAttributeKey); set => SetXAttributeValue(SystemUnitAttributeKey, value); }
 
-        public string RoleInterfaceName { get => GetXAttributeValue(RoleAttribute); set => SetXAttributeValue(RoleAttribute, value); }
+        public string RoleInterfaceName { get => GetXAttributeValue(RoleAttributeKey); set => SetXAttributeValue(RoleAttributeKey, value); }
+
+        /// <summary>
+        /// The mapped role interface.
+        /// </summary>
+        public ExternalInterfaceType RoleInterface => RoleClassElement;
     }
 
     public partial class InterfaceIDMappingType : MappingElementType<ExternalInterfaceType>
@@ -171,14 +181,14 @@ namespace Aml.Engine.CAEX
         {
         }
 
-        protected override string SystemUnitAttribute => "SystemUnitInterfaceID";
+        protected override string SystemUnitAttributeKey => "SystemUnitInterfaceID";
 
-        protected override string RoleAttribute => "RoleInterfaceID";
+        protected override string RoleAttributeKey => "RoleInterfaceID";
 
         protected override string Key(ExternalInterfaceType element) => element.ID;
 
-        public string SystemUnitInterfaceID { get => GetXAttributeValue(SystemUnitAttribute); set => SetXAttributeValue(SystemUnitAttribute, value); }
+        public string SystemUnitInterfaceID { get => GetXAttributeValue(SystemUnitAttributeKey); set => SetXAttributeValue(SystemUnitAttributeKey, value); }
 
-        public string RoleInterfaceID { get => GetXAttributeValue(RoleAttribute); set => SetXAttributeValue(RoleAttribute, value); }
+        public string RoleInterfaceID { get => GetXAttributeValue(RoleAttributeKey); set => SetXAttributeValue(RoleAttributeKey, value); }
     }
 }

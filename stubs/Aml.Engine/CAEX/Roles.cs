@@ -338,6 +338,14 @@ namespace Aml.Engine.CAEX
     {
         public AttributeFamilyType Reference => BaseClass;
 
+        public AttributeFamilyType AttributeTypeReference => BaseClass;
+
+        /// <summary>
+        /// The object whose attribute tree holds the attribute: the nearest owner that is no
+        /// attribute.
+        /// </summary>
+        public CAEXBasicObject AttributeTreeOwner => Node.Ancestors().Select(e => e.CreateCAEXWrapper()).OfType<CAEXBasicObject>().FirstOrDefault(o => o is not AttributeType);
+
         public void UpdateInstance() => Instances.Update(this, BaseClass, "Attribute");
 
         /// <summary>

@@ -61,6 +61,14 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
+        /// Forgets the loaded document that the external reference names.
+        /// </summary>
+        public void UnloadExternalDocument(ExternalReferenceType reference)
+        {
+            if (reference != null && Location(reference) is { } location) _documents.Remove(location);
+        }
+
+        /// <summary>
         /// Whether a document can be loaded from the address: a web address or an existing file.
         /// </summary>
         public bool CanResolve(string address)

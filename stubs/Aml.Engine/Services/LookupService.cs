@@ -250,7 +250,7 @@ namespace Aml.Engine.Services
         /// </summary>
         internal void OnChanging(XObject changing, XObjectChange change)
         {
-            if (!IsAutoUpdateEnabled) return;
+            if (!IsAutoUpdateEnabled || CAEXDocument.Document(changing)?.SupportsAutoUpdate != true) return;
             if (changing is XAttribute { Name.LocalName: "Name" } name && name.Parent?.CreateCAEXWrapper() is CAEXObject renamed)
                 _pendingRenames[name.Parent] = renamed.CAEXPath();
             else if (changing is XElement removed && change == XObjectChange.Remove && removed.Document != null)
@@ -263,7 +263,7 @@ namespace Aml.Engine.Services
         /// </summary>
         internal void OnChanged(XObject changed)
         {
-            if (changed is not XAttribute { Name.LocalName: "Name" } name || name.Parent == null) return;
+            if (changed is not XAttribute { Name.LocalName: "Name" } name || name.Parent == null || !IsAutoUpdateEnabled) return;
             if (!_pendingRenames.Remove(name.Parent, out var oldPath) || string.IsNullOrEmpty(oldPath)) return;
             var newPath = (name.Parent.CreateCAEXWrapper() as CAEXObject)?.CAEXPath();
             if (newPath == oldPath || name.Document?.Root == null) return;

@@ -13,6 +13,13 @@ namespace Aml.Engine.AmlObjects.Extensions
         /// </summary>
         public static string AutomationMLVersion(this CAEXDocument document) => document == null ? null : new AMLFile(document.CAEXFile.Node).AutomationMLVersion;
 
+        /// <summary>
+        /// The AutomationML content of the file.
+        /// </summary>
+        public static AMLFile AMLFile(this CAEXFileType caexFile) => new(caexFile.Node);
+
+        public static string AutomationMLVersion(this CAEXFileType caexFile) => new AMLFile(caexFile.Node).AutomationMLVersion;
+
         public static bool IsAMLGroup(this InternalElementType element) => element != null && new AMLGroup(element.Node).IsGroup;
 
         public static AMLFacet AMLFacet(this InternalElementType element) => new(element.Node);
