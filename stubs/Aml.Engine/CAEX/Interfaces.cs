@@ -38,8 +38,6 @@ namespace Aml.Engine.CAEX
 
         string Description { get; set; }
 
-        ICAEXWrapper CAEXParent { get; }
-
         /// <summary>
         /// The path of the base class (for attributes, of the attribute type; for internal
         /// elements, of the system unit class).

@@ -319,8 +319,6 @@ namespace Aml.Engine.CAEX
 
         string AttributeDataType { get; }
 
-        ICAEXWrapper CAEXParent { get; }
-
         IList<CaexValue> ValueAttributes { get; }
 
         CaexValue GetCaexValue(string valueName);

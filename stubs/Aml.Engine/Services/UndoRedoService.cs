@@ -27,6 +27,8 @@ namespace Aml.Engine.Services
             public int Pauses;
             public XObject PendingValueOwner;
             public string PendingValue;
+            public Step Implicit;
+            public int Depth;
         }
 
         private readonly Dictionary<CAEXDocument, History> _histories = new();
@@ -184,12 +186,14 @@ namespace Aml.Engine.Services
             => _replaying || _allPauses > 0 || document == null ? null : Of(document) is { Pauses: 0 } history ? history : null;
 
         /// <summary>
-        /// Notes what a change is about to remove or overwrite.
+        /// Notes what a change is about to remove or overwrite. A change outside a transaction
+        /// opens a step that also takes the changes it causes, until it has been made.
         /// </summary>
         internal void OnChanging(CAEXDocument document, XObject changing, XObjectChange change)
         {
             var history = Recording(document);
             if (history == null) return;
+            if (history.Open == null && history.Depth++ == 0) history.Implicit = new Step();
             switch (changing)
             {
                 case XAttribute attribute when change == XObjectChange.Remove:
@@ -250,18 +254,20 @@ namespace Aml.Engine.Services
             }
         }
 
-        private void Record(History history, Action undo, Action redo)
+        /// <summary>
+        /// Ends the change that OnChanging began; the outermost one makes its step an undo step.
+        /// </summary>
+        internal void EndChange(CAEXDocument document)
         {
-            if (history.Open != null)
-            {
-                history.Open.Changes.Add((undo, redo));
-                return;
-            }
-            var step = new Step();
-            step.Changes.Add((undo, redo));
+            if (document == null || !_histories.TryGetValue(document, out var history) || history.Depth == 0 || --history.Depth > 0) return;
+            var step = history.Implicit;
+            history.Implicit = null;
+            if (step == null || step.Changes.Count == 0) return;
             history.Undo.Push(step);
             history.Redo.Clear();
             Changed();
         }
+
+        private static void Record(History history, Action undo, Action redo) => (history.Open ?? history.Implicit)?.Changes.Add((undo, redo));
     }
 }

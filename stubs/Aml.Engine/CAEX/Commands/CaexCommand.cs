@@ -74,6 +74,7 @@ namespace Aml.Engine.CAEX.Commands
                 ServiceLocator.GetService<UndoRedoService>()?.OnChanged(document, sender as XObject, e.ObjectChange);
                 ServiceLocator.GetService<LookupService>()?.OnChanged(sender as XObject);
                 Raise(document, sender as XObject, e.ObjectChange);
+                ServiceLocator.GetService<UndoRedoService>()?.EndChange(document);
             };
             xml.Changing += changing;
             xml.Changed += changed;
