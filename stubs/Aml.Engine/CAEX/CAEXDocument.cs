@@ -208,6 +208,17 @@ namespace Aml.Engine.CAEX
             return stream;
         }
 
+        public async Task<Stream> SaveToStreamAsync(bool prettyPrint, CancellationToken token = default)
+        {
+            var stream = new MemoryStream();
+            var settings = WriterSettings(prettyPrint);
+            settings.Async = true;
+            await using (var writer = XmlWriter.Create(stream, settings))
+                await XDocument.SaveAsync(writer, token);
+            stream.Position = 0;
+            return stream;
+        }
+
         public void SaveToFile(string path, bool prettyPrint)
         {
             using (var writer = XmlWriter.Create(path, WriterSettings(prettyPrint)))
