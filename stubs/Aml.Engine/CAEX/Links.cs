@@ -28,9 +28,23 @@ namespace Aml.Engine.CAEX
             return owner?.Elements(XName("ExternalInterface")).FirstOrDefault(e => e.Attribute("Name")?.Value == name)?.CreateCAEXWrapper() as ExternalInterfaceType;
         }
 
-        public ExternalInterfaceType AInterface => Partner(RefPartnerSideA);
+        /// <summary>
+        /// How the link names an interface: by its ID in CAEX 3.0, by "ID of its owner:name" in CAEX 2.15.
+        /// </summary>
+        private static string ReferenceTo(ExternalInterfaceType externalInterface)
+            => externalInterface == null ? null : externalInterface.AssociatedObject is SystemUnitClassType owner ? owner.InternalLinkReferencePath(externalInterface) : externalInterface.ID;
 
-        public ExternalInterfaceType BInterface => Partner(RefPartnerSideB);
+        public ExternalInterfaceType AInterface
+        {
+            get => Partner(RefPartnerSideA);
+            set => RefPartnerSideA = ReferenceTo(value);
+        }
+
+        public ExternalInterfaceType BInterface
+        {
+            get => Partner(RefPartnerSideB);
+            set => RefPartnerSideB = ReferenceTo(value);
+        }
 
         public SystemUnitClassType ASystemUnitClass => AInterface?.AssociatedObject as SystemUnitClassType;
 

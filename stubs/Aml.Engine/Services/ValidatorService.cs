@@ -37,6 +37,16 @@ namespace Aml.Engine.Services
     }
 
     /// <summary>
+    /// The state of a validation result: an error, a warning, or repaired.
+    /// </summary>
+    public enum ValidationResult
+    {
+        Invalid,
+        Warning,
+        Repaired,
+    }
+
+    /// <summary>
     /// The repairs that a validation result offers.
     /// </summary>
     [Flags]
@@ -85,6 +95,12 @@ namespace Aml.Engine.Services
         public RepairOptions AvailableRepairOptions { get; private set; }
 
         public bool IsRepaired { get; private set; }
+
+        /// <summary>
+        /// Repaired once repaired; a warning when the information says so; else invalid.
+        /// </summary>
+        public ValidationResult Result => IsRepaired ? ValidationResult.Repaired
+            : ValidationInformation?.Contains("warning") == true ? ValidationResult.Warning : ValidationResult.Invalid;
 
         /// <summary>
         /// Makes the repair (one of the available ones). False when it is not available.
@@ -156,6 +172,16 @@ namespace Aml.Engine.Services
             var service = new ValidatorService();
             ServiceLocator.Register<IValidator>(service);
             return service;
+        }
+
+        /// <summary>
+        /// Makes the first repair the result offers. False when it offers none.
+        /// </summary>
+        public bool Repair(ValidationElement result)
+        {
+            if (result == null) return false;
+            var option = Enum.GetValues<RepairOptions>().FirstOrDefault(o => o != RepairOptions.None && (result.AvailableRepairOptions & o) == o);
+            return result.Repair(option);
         }
 
         public (bool, string) NameValidation(CAEXObject caexObject, string name)
