@@ -21,19 +21,19 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// The alias of a reference into another document, or null when the reference has none.
         /// </summary>
-        public static string AliasFromReference(string reference, CAEXDocument.CAEXSchema schema = CAEXDocument.CAEXSchema.CAEX3_0)
+        public static string AliasFromReference(this string reference, CAEXDocument.CAEXSchema schema = CAEXDocument.CAEXSchema.CAEX3_0)
         {
             int at = AliasIndex(reference);
             return at > 0 ? reference.Substring(0, at) : null;
         }
 
-        public static string RemoveAlias(string reference)
+        public static string RemoveAlias(this string reference)
         {
             int at = AliasIndex(reference);
             return at >= 0 ? reference.Substring(at + 1) : reference;
         }
 
-        public static bool IsReferenceWithAlias(string reference, CAEXDocument.CAEXSchema schema) => AliasIndex(reference) > 0;
+        public static bool IsReferenceWithAlias(this string reference, CAEXDocument.CAEXSchema schema) => AliasIndex(reference) > 0;
 
         /// <summary>
         /// The path of the object prefixed by the alias of the document that holds it.
@@ -49,6 +49,21 @@ namespace Aml.Engine.CAEX
             var parts = Split(RemoveAlias(path), schema).Select(p => p.Name);
             return alias != null && !removeAlias ? parts.Prepend(alias) : parts;
         }
+
+        /// <summary>
+        /// The object names of a path without its alias.
+        /// </summary>
+        public static string[] PathNameArray(this string path, CAEXDocument.CAEXSchema schema) => PathPartObjectNames(path, schema).ToArray();
+
+        /// <summary>
+        /// Whether the XML attribute holds a class path (RefBaseClassPath and the like).
+        /// </summary>
+        public static bool IsClassReference(this string attributeName) => CAEXReference.ClassReferenceAttributes.Contains(attributeName);
+
+        /// <summary>
+        /// Whether the XML attribute names a partner of an internal link.
+        /// </summary>
+        public static bool IsInternalLinkAttribute(this string attributeName) => CAEXReference.InternalLinkAttributes.Contains(attributeName);
 
         /// <summary>
         /// The parts of a path without alias: each name, and whether it names an attribute.

@@ -158,6 +158,8 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// The CLR type that values of the schema type decode to.
         /// </summary>
+        public static XmlTypeCode XmlTypeCodeFromSchemaType(this string attributeDataType) => CaexValue.TypeCode(attributeDataType);
+
         public static Type AttributeType(this XmlTypeCode code)
             => XmlSchemaType.GetBuiltInSimpleType(code)?.Datatype?.ValueType ?? typeof(string);
 
