@@ -53,6 +53,12 @@ namespace Aml.Engine.AmlObjects
             Package = Package.Open(stream, FileMode.Open, stream.CanWrite ? FileAccess.ReadWrite : FileAccess.Read);
         }
 
+        public AutomationMLContainer(Stream stream, FileMode mode, FileAccess access)
+        {
+            _stream = stream;
+            Package = Package.Open(stream, mode, access);
+        }
+
         public AutomationMLContainer(string path, FileMode mode, FileAccess access)
         {
             Package = Package.Open(path, mode, access);

@@ -58,6 +58,12 @@ namespace Aml.Engine.CAEX
             => caex?.Node == null ? Enumerable.Empty<T>() : caex.Node.Descendants().Select(e => e.CreateCAEXWrapper()).OfType<T>();
 
         /// <summary>
+        /// The CAEX objects of the type below the object.
+        /// </summary>
+        public static IEnumerable<CAEXWrapper> Descendants(this ICAEXWrapper caex, Type type)
+            => caex?.Node == null ? Enumerable.Empty<CAEXWrapper>() : caex.Node.Descendants().Select(e => e.CreateCAEXWrapper()).Where(type.IsInstanceOfType);
+
+        /// <summary>
         /// The nearest object above the object that is a T.
         /// </summary>
         public static T FirstAncestor<T>(this ICAEXWrapper caex) where T : class

@@ -43,7 +43,7 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// The object names of a path (with the alias as its first part unless removeAlias).
         /// </summary>
-        public static IEnumerable<string> PathPartObjectNames(string path, CAEXDocument.CAEXSchema schema, bool removeAlias = true)
+        public static IEnumerable<string> PathPartObjectNames(this string path, CAEXDocument.CAEXSchema schema, bool removeAlias = true)
         {
             var alias = AliasFromReference(path);
             var parts = Split(RemoveAlias(path), schema).Select(p => p.Name);

@@ -247,7 +247,7 @@ namespace Aml.Engine.CAEX
         /// <summary>
         /// Whether the attribute is one the parent class has from a base class.
         /// </summary>
-        public new bool IsInherited(IClassWithBaseClassReference parent) => parent.IsInherited(this);
+        public new bool IsInherited(IObjectWithAttributes parent) => parent is IClassWithBaseClassReference owner && owner.IsInherited(this);
 
         /// <summary>
         /// Whether the attribute replaces an attribute of the same name that its class would

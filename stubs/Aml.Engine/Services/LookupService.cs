@@ -176,11 +176,11 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
-        /// The interfaces of the document that name an external file by a refURI attribute.
+        /// The external interfaces of the document that name an external file by a refURI attribute.
         /// </summary>
-        public IEnumerable<InterfaceClassType> AllExternalDataReferences(CAEXDocument document)
-            => document?.XDocument.Root.Descendants().Where(e => e.Name.LocalName is "ExternalInterface" or "InterfaceClass")
-                .Select(e => e.CreateCAEXWrapper()).OfType<InterfaceClassType>().Where(i => i.RefURIAttribute != null) ?? Enumerable.Empty<InterfaceClassType>();
+        public IEnumerable<ExternalInterfaceType> AllExternalDataReferences(CAEXDocument document)
+            => document?.XDocument.Root.Descendants().Where(e => e.Name.LocalName == "ExternalInterface")
+                .Select(e => e.CreateCAEXWrapper()).OfType<ExternalInterfaceType>().Where(i => i.RefURIAttribute != null) ?? Enumerable.Empty<ExternalInterfaceType>();
 
         #endregion
 

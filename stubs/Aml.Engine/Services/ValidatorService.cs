@@ -14,7 +14,7 @@ namespace Aml.Engine.Services
         /// <summary>
         /// Whether the name is valid for the object; if not, why.
         /// </summary>
-        (bool, string) NameValidation(CAEXObject caexObject, string name);
+        (bool, string) NameValidation(CAEXBasicObject caexObject, string name);
 
         (bool, string) IDValidation(CAEXObject caexObject, string id);
     }
@@ -184,7 +184,7 @@ namespace Aml.Engine.Services
             return result.Repair(option);
         }
 
-        public (bool, string) NameValidation(CAEXObject caexObject, string name)
+        public (bool, string) NameValidation(CAEXBasicObject caexObject, string name)
         {
             if (string.IsNullOrWhiteSpace(name)) return (false, "A name is required.");
             if (caexObject?.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX2_15 && name.Contains(CAEXPathBuilder.ObjectSeparator))
