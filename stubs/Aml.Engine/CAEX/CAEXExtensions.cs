@@ -41,21 +41,9 @@ namespace Aml.Engine.CAEX
         public static CAEXFileType CAEXFile(this ICAEXWrapper caex) => caex?.Node?.AncestorsAndSelf().Last().CreateCAEXWrapper() as CAEXFileType;
 
         /// <summary>
-        /// The AutomationML edition of the object's document as an edition string ("AMLEd2" ...).
-        /// </summary>
-        public static string AutomationMLEdition(this ICAEXWrapper caex)
-            => Services.Model.AMLEditionEnumExtension.AMLEditionStringFromVersion(caex?.CAEXFile() is { } file ? new AmlObjects.AMLFile(file.Node).AutomationMLVersion : null);
-
-        /// <summary>
         /// The structure of the object's schema.
         /// </summary>
         public static Schema.AMLSchemaManager AMLSchemaManager(this ICAEXWrapper caex) => Schema.AMLSchemaManager.For(caex.CAEXSchema());
-
-        /// <summary>
-        /// The CAEX objects of type T below the object.
-        /// </summary>
-        public static IEnumerable<T> Descendants<T>(this ICAEXWrapper caex) where T : CAEXWrapper
-            => caex?.Node == null ? Enumerable.Empty<T>() : caex.Node.Descendants().Select(e => e.CreateCAEXWrapper()).OfType<T>();
 
         /// <summary>
         /// The CAEX objects of the type below the object.
