@@ -70,9 +70,19 @@ namespace Aml.Engine.CAEX
     }
 
     /// <summary>
+    /// The definition of a referenced document: its path and the alias that references use.
+    /// </summary>
+    public interface IExternalReferenceDefinition
+    {
+        string Path { get; set; }
+
+        string Alias { get; set; }
+    }
+
+    /// <summary>
     /// A reference to another CAEX document under an alias.
     /// </summary>
-    public partial class ExternalReferenceType : CAEXBasicObject
+    public partial class ExternalReferenceType : CAEXBasicObject, IExternalReferenceDefinition
     {
         public ExternalReferenceType(XElement node) : base(node)
         {

@@ -29,7 +29,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InternalElementType> InternalElement => new(this, "InternalElement");
     }
 
-    public partial class InterfaceClassLibType : CAEXObject, ICAEXLibrary, Services.Signing.IDigitalSigned
+    public partial class InterfaceClassLibType : CAEXObject, ICAEXLibrary, IDigitalSigned
     {
         public InterfaceClassLibType(XElement node) : base(node)
         {
@@ -38,7 +38,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<InterfaceFamilyType> InterfaceClass => new(this, "InterfaceClass");
     }
 
-    public partial class RoleClassLibType : CAEXObject, ICAEXLibrary, Services.Signing.IDigitalSigned
+    public partial class RoleClassLibType : CAEXObject, ICAEXLibrary, IDigitalSigned
     {
         public RoleClassLibType(XElement node) : base(node)
         {
@@ -47,7 +47,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<RoleFamilyType> RoleClass => new(this, "RoleClass");
     }
 
-    public partial class SystemUnitClassLibType : CAEXObject, ICAEXLibrary, Services.Signing.IDigitalSigned
+    public partial class SystemUnitClassLibType : CAEXObject, ICAEXLibrary, IDigitalSigned
     {
         public SystemUnitClassLibType(XElement node) : base(node)
         {
@@ -56,7 +56,7 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<SystemUnitFamilyType> SystemUnitClass => new(this, "SystemUnitClass");
     }
 
-    public partial class AttributeTypeLibType : CAEXObject, ICAEXLibrary, Services.Signing.IDigitalSigned
+    public partial class AttributeTypeLibType : CAEXObject, ICAEXLibrary, IDigitalSigned
     {
         public AttributeTypeLibType(XElement node) : base(node)
         {

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Aml.Engine.CAEX;
 
-namespace Aml.Engine.Services.Signing
+namespace Aml.Engine.CAEX
 {
     /// <summary>
     /// A CAEX object that can carry a digital signature: a class library.
@@ -47,6 +47,10 @@ namespace Aml.Engine.Services.Signing
         }
     }
 
+}
+
+namespace Aml.Engine.Services.Signing
+{
     /// <summary>
     /// Signs class libraries with ECDSA (SHA-256) and verifies their signatures. A signature is
     /// taken over the library's XML without whitespace and without the signature it carries.
