@@ -51,6 +51,12 @@ namespace Aml.Engine.CAEX
         }
 
         /// <summary>
+        /// The path of the object names, as the schema writes it.
+        /// </summary>
+        public static string CAEXPath(this IEnumerable<string> names, CAEXDocument.CAEXSchema schema)
+            => string.Join(ObjectSeparator, names.Select(n => Escape(n, schema)));
+
+        /// <summary>
         /// The object names of a path without its alias.
         /// </summary>
         public static string[] PathNameArray(this string path, CAEXDocument.CAEXSchema schema) => PathPartObjectNames(path, schema).ToArray();

@@ -54,6 +54,11 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public void SetXAttributeValue(string name, string value) => SetXAttributeValue((XName)name, value);
 
+        /// <summary>
+        /// Sets an XML attribute to the lexical form of the value; null removes it.
+        /// </summary>
+        public void SetXAttributeValue(string name, object value) => SetXAttributeValue((XName)name, XmlTypeCodeExtensions.Encode(value));
+
         public void SetXAttributeValue(XName name, string value)
         {
             if (Node.Attribute(name)?.Value == value) return;

@@ -1,6 +1,5 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
 using System.Xml.Linq;
-using Aml.Engine.Resources.Catalogue;
 
 namespace Aml.Engine.CAEX
 {
@@ -10,16 +9,9 @@ namespace Aml.Engine.CAEX
     public static class CAEX_CLASSModel_TagNames
     {
         /// <summary>
-        /// The tag of the library that holds the classes of a repository kind.
+        /// The tag of the elements that the wrapper type wraps (such as "RoleClassLib").
         /// </summary>
-        public static string TagName(ClassRepositoryEnum repositoryType) => repositoryType switch
-        {
-            ClassRepositoryEnum.System => "SystemUnitClassLib",
-            ClassRepositoryEnum.Role => "RoleClassLib",
-            ClassRepositoryEnum.Interface => "InterfaceClassLib",
-            ClassRepositoryEnum.Attribute => "AttributeTypeLib",
-            _ => "InstanceHierarchy",
-        };
+        public static string TagName(Type wrapperType) => CAEXWrapperFactory.TagName(wrapperType);
 
         /// <summary>
         /// The name without the tag at its end (such as "Lib" or "RoleClassLib").
