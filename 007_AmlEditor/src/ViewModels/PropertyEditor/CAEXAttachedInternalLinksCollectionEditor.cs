@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using Aml.Editor.Localization;
-using Aml.Editor.Plugin.Contracts.Data;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Services;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
 using Aml.Editor.Localization;
-using Aml.Editor.Plugin.Contracts.Data;
 using Aml.Editor.ViewModels.Manufacturers;
 using Aml.Engine.CAEX;
 using Aml.Engine.Services;

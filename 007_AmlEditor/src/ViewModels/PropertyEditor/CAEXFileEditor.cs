@@ -1,4 +1,3 @@
-using Aml.Editor.Plugin.Contracts.ViewModels;
 using Infragistics.Controls.Editors;
 using System;
 using System.Collections.Specialized;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
-using Aml.Editor.MVVMBase.Events;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.Util;
 using Aml.Engine.CAEX;

@@ -1,0 +1,36 @@
+using System.Windows.Input;
+using System.Windows.Media;
+using Aml.Editor.MVVMBase;
+
+namespace Aml.Editor.Plugin.Contracts
+{
+    /// <summary>
+    /// A command that a plug-in offers to the editor, with what the editor's buttons show for it.
+    /// A checkable command is shown as a toggle button bound to IsChecked.
+    /// </summary>
+    public class PluginCommand : ViewModelBase
+    {
+        private bool _isChecked;
+
+        public ICommand Command { get; set; }
+
+        /// <summary>
+        /// Shown on the button when the command has no icon.
+        /// </summary>
+        public object CommandButtonContent { get; set; }
+
+        public ImageSource CommandIcon { get; set; }
+
+        public string CommandName { get; set; }
+
+        public string CommandToolTip { get; set; }
+
+        public bool IsCheckable { get; set; }
+
+        public bool IsChecked
+        {
+            get => _isChecked;
+            set => Set(ref _isChecked, value);
+        }
+    }
+}
