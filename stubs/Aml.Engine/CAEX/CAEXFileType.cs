@@ -1,13 +1,19 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+using System.Collections;
 using System.Xml.Linq;
+using Aml.Engine.Xml.Extensions;
 
 namespace Aml.Engine.CAEX
 {
     /// <summary>
-    /// The root element of a CAEX document.
+    /// The root element of a CAEX document; enumerated, its class libraries.
     /// </summary>
-    public partial class CAEXFileType : CAEXBasicObject
+    public partial class CAEXFileType : CAEXBasicObject, IEnumerable<CAEXObject>
     {
+        public IEnumerator<CAEXObject> GetEnumerator() => Node.Elements().Select(e => e.CreateCAEXWrapper()).OfType<ICAEXLibrary>().Cast<CAEXObject>().ToList().GetEnumerator();
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
         public CAEXFileType(XElement node) : base(node)
         {
         }
@@ -38,12 +44,45 @@ namespace Aml.Engine.CAEX
         public NamedElementSequence<SystemUnitClassLibType> SystemUnitClassLib => new(this, "SystemUnitClassLib");
 
         public NamedElementSequence<AttributeTypeLibType> AttributeTypeLib => new(this, "AttributeTypeLib");
+
+        public InstanceHierarchyType ImportInstanceHierarchy(InstanceHierarchyType source) => this.Import(source) as InstanceHierarchyType;
+
+        public InterfaceClassLibType ImportInterfaceClassLib(InterfaceClassLibType source) => this.Import(source) as InterfaceClassLibType;
+
+        public RoleClassLibType ImportRoleClassLib(RoleClassLibType source) => this.Import(source) as RoleClassLibType;
+
+        public SystemUnitClassLibType ImportSystemUnitClassLib(SystemUnitClassLibType source) => this.Import(source) as SystemUnitClassLibType;
+
+        public AttributeTypeLibType ImportAttributeTypeLib(AttributeTypeLibType source) => this.Import(source) as AttributeTypeLibType;
+
+        /// <summary>
+        /// Whether the file holds no instance hierarchy and no library.
+        /// </summary>
+        public bool IsEmpty => !this.Any() && !InstanceHierarchy.Exists;
+
+        public IEnumerable<AmlObjects.MetaInformation> GetMetaInformation() => new AmlObjects.AMLFile(Node).GetMetaInformation();
+
+        public AmlObjects.MetaInformation GetMetaInformation(string writerId) => new AmlObjects.AMLFile(Node).GetMetaInformation(writerId);
+
+        public void SetMetaInformation(AmlObjects.MetaInformation meta) => new AmlObjects.AMLFile(Node).SetMetaInformation(meta);
+
+        public void DeleteMetaInformation(string writerId) => new AmlObjects.AMLFile(Node).DeleteMetaInformation(writerId);
+    }
+
+    /// <summary>
+    /// The definition of a referenced document: its path and the alias that references use.
+    /// </summary>
+    public interface IExternalReferenceDefinition
+    {
+        string Path { get; set; }
+
+        string Alias { get; set; }
     }
 
     /// <summary>
     /// A reference to another CAEX document under an alias.
     /// </summary>
-    public partial class ExternalReferenceType : CAEXBasicObject
+    public partial class ExternalReferenceType : CAEXBasicObject, IExternalReferenceDefinition
     {
         public ExternalReferenceType(XElement node) : base(node)
         {
@@ -59,6 +98,47 @@ namespace Aml.Engine.CAEX
         {
             get => GetXAttributeValue("Alias");
             set => SetXAttributeValue("Alias", value);
+        }
+
+        private const string VersionMark = "Version", NewVersionMark = "NewVersion", ExtensionMark = "Extension";
+
+        /// <summary>
+        /// Whether the reference names another version of the document (its Version says so),
+        /// not a library it uses.
+        /// </summary>
+        public bool IsVersionReference => Version is VersionMark or NewVersionMark;
+
+        /// <summary>
+        /// Whether the reference names a newer version of the document.
+        /// </summary>
+        public bool IsNewVersionReference => Version == NewVersionMark;
+
+        /// <summary>
+        /// Whether the reference names the document that this one extends.
+        /// </summary>
+        public bool IsExtensionReference => Version == ExtensionMark;
+
+        public void MakeVersionReference() => Version = VersionMark;
+
+        /// <summary>
+        /// Whether the reference's path names the same file as the path: equal after unescaping
+        /// and with '/' for '', or the same file relative to the document's folder.
+        /// </summary>
+        public bool PathAreEqual(string path)
+        {
+            static string Normal(string p) => Uri.UnescapeDataString(p ?? string.Empty).Replace('\\', '/').TrimStart('.', '/');
+            if (string.Equals(Normal(Path), Normal(path), StringComparison.OrdinalIgnoreCase)) return true;
+            var folder = System.IO.Path.GetDirectoryName(CAEXDocument?.FilePath ?? string.Empty);
+            if (string.IsNullOrEmpty(folder) || string.IsNullOrEmpty(Path) || string.IsNullOrEmpty(path)) return false;
+            try
+            {
+                string Full(string p) => System.IO.Path.GetFullPath(System.IO.Path.IsPathRooted(p) ? p : System.IO.Path.Combine(folder, p));
+                return !Uri.TryCreate(Path, UriKind.Absolute, out var uri) || uri.IsFile ? string.Equals(Full(Path), Full(path), StringComparison.OrdinalIgnoreCase) : false;
+            }
+            catch (ArgumentException)
+            {
+                return false;
+            }
         }
     }
 

@@ -12,6 +12,8 @@ namespace Aml.Engine.CAEX
     public interface ICAEXWrapper : IXMLWrapper
     {
         string TagName { get; }
+
+        ICAEXWrapper CAEXParent { get; }
     }
 
     /// <summary>
@@ -152,6 +154,20 @@ namespace Aml.Engine.CAEX
             Node.RemoveAnnotations<PendingParent>();
             AMLSchemaManager.AddChild(pending.Parent, Node);
         }
+
+        /// <summary>
+        /// The ChangeMode attribute; "state", the schema's default, when it is not set.
+        /// </summary>
+        public ChangeMode ChangeMode
+        {
+            get => Enum.TryParse<ChangeMode>(GetXAttributeValue("ChangeMode"), true, out var mode) ? mode : ChangeMode.State;
+            set => SetXAttributeValue("ChangeMode", value == ChangeMode.State ? null : value.ToString().ToLowerInvariant());
+        }
+
+        /// <summary>
+        /// The sequence of the element and its siblings with its tag; null for the root.
+        /// </summary>
+        public ICAEXSequence CAEXSequenceOfCAEXObject => Node?.Parent?.CreateCAEXWrapper() is { } parent ? new CAEXSequence<CAEXWrapper>(parent, TagName) : null;
 
         /// <summary>
         /// The XML document of the element, null for a detached or removed one.
