@@ -195,7 +195,7 @@ namespace Aml.Engine.CAEX
     /// </summary>
     public static class NamedElementSequence
     {
-        public static bool UniqueName { get; set; } = true;
+        public static bool UniqueName { get; set; }
     }
 
     /// <summary>
