@@ -12,6 +12,8 @@ namespace Aml.Engine.CAEX
     public interface ICAEXWrapper : IXMLWrapper
     {
         string TagName { get; }
+
+        ICAEXWrapper CAEXParent { get; }
     }
 
     /// <summary>
@@ -51,6 +53,11 @@ namespace Aml.Engine.CAEX
         /// Sets an XML attribute; a null value removes it.
         /// </summary>
         public void SetXAttributeValue(string name, string value) => SetXAttributeValue((XName)name, value);
+
+        /// <summary>
+        /// Sets an XML attribute to the lexical form of the value; null removes it.
+        /// </summary>
+        public void SetXAttributeValue(string name, object value) => SetXAttributeValue((XName)name, XmlTypeCodeExtensions.Encode(value));
 
         public void SetXAttributeValue(XName name, string value)
         {
@@ -152,6 +159,20 @@ namespace Aml.Engine.CAEX
             Node.RemoveAnnotations<PendingParent>();
             AMLSchemaManager.AddChild(pending.Parent, Node);
         }
+
+        /// <summary>
+        /// The ChangeMode attribute; "state", the schema's default, when it is not set.
+        /// </summary>
+        public ChangeMode ChangeMode
+        {
+            get => Enum.TryParse<ChangeMode>(GetXAttributeValue("ChangeMode"), true, out var mode) ? mode : ChangeMode.State;
+            set => SetXAttributeValue("ChangeMode", value == ChangeMode.State ? null : value.ToString().ToLowerInvariant());
+        }
+
+        /// <summary>
+        /// The sequence of the element and its siblings with its tag; null for the root.
+        /// </summary>
+        public ICAEXSequence CAEXSequenceOfCAEXObject => Node?.Parent?.CreateCAEXWrapper() is { } parent ? new CAEXSequence<CAEXWrapper>(parent, TagName) : null;
 
         /// <summary>
         /// The XML document of the element, null for a detached or removed one.

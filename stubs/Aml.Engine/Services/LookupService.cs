@@ -176,11 +176,11 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
-        /// The interfaces of the document that name an external file by a refURI attribute.
+        /// The external interfaces of the document that name an external file by a refURI attribute.
         /// </summary>
-        public IEnumerable<InterfaceClassType> AllExternalDataReferences(CAEXDocument document)
-            => document?.XDocument.Root.Descendants().Where(e => e.Name.LocalName is "ExternalInterface" or "InterfaceClass")
-                .Select(e => e.CreateCAEXWrapper()).OfType<InterfaceClassType>().Where(i => i.RefURIAttribute != null) ?? Enumerable.Empty<InterfaceClassType>();
+        public IEnumerable<ExternalInterfaceType> AllExternalDataReferences(CAEXDocument document)
+            => document?.XDocument.Root.Descendants().Where(e => e.Name.LocalName == "ExternalInterface")
+                .Select(e => e.CreateCAEXWrapper()).OfType<ExternalInterfaceType>().Where(i => i.RefURIAttribute != null) ?? Enumerable.Empty<ExternalInterfaceType>();
 
         #endregion
 
@@ -250,7 +250,7 @@ namespace Aml.Engine.Services
         /// </summary>
         internal void OnChanging(XObject changing, XObjectChange change)
         {
-            if (!IsAutoUpdateEnabled) return;
+            if (!IsAutoUpdateEnabled || CAEXDocument.Document(changing)?.SupportsAutoUpdate != true) return;
             if (changing is XAttribute { Name.LocalName: "Name" } name && name.Parent?.CreateCAEXWrapper() is CAEXObject renamed)
                 _pendingRenames[name.Parent] = renamed.CAEXPath();
             else if (changing is XElement removed && change == XObjectChange.Remove && removed.Document != null)
@@ -263,7 +263,7 @@ namespace Aml.Engine.Services
         /// </summary>
         internal void OnChanged(XObject changed)
         {
-            if (changed is not XAttribute { Name.LocalName: "Name" } name || name.Parent == null) return;
+            if (changed is not XAttribute { Name.LocalName: "Name" } name || name.Parent == null || !IsAutoUpdateEnabled) return;
             if (!_pendingRenames.Remove(name.Parent, out var oldPath) || string.IsNullOrEmpty(oldPath)) return;
             var newPath = (name.Parent.CreateCAEXWrapper() as CAEXObject)?.CAEXPath();
             if (newPath == oldPath || name.Document?.Root == null) return;
