@@ -107,12 +107,12 @@ namespace Aml.Engine.Resources.Catalogue
                 Versions.FirstOrDefault(v => v.Version == version && v.CAEXVersion == caexVersion);
 
             /// <summary>
-            /// The highest version, compared part by part as numbers, of those for the given CAEX
+            /// The highest version, compared as semantic versions, of those for the given CAEX
             /// schema version that are not archived; null if there is none.
             /// </summary>
             public LibraryVersion HighestVersion(string caexVersion) => Versions
                 .Where(v => v.CAEXVersion == caexVersion && !v.IsArchived)
-                .OrderByDescending(v => System.Version.TryParse(v.Version, out var number) ? number : new System.Version())
+                .OrderByDescending(v => v.SemanticVersion)
                 .FirstOrDefault();
         }
 
