@@ -11,14 +11,16 @@ namespace Aml.Engine.AmlObjects
     internal static class StandardClass
     {
         /// <summary>
-        /// Whether the class (or one of its base classes) is the standard class at the path, or the
-        /// class's reference names it, with or without an alias.
+        /// Whether the interface class (or one of its base classes; for an external interface, its
+        /// class) is the standard class at the path, or the reference names it, with or without an
+        /// alias.
         /// </summary>
-        public static bool Is(IClassWithBaseClassReference caexClass, string standardPath)
+        public static bool Is(InterfaceClassType caexInterface, string standardPath)
         {
-            if (caexClass == null) return false;
-            if (Names(caexClass.RefBaseClassPath, standardPath)) return true;
-            return caexClass.GetReferenceHierarchy().Any(c => Names(c.CAEXPath(), standardPath) || Names(c.RefBaseClassPath, standardPath));
+            if (caexInterface == null) return false;
+            if (Names(caexInterface.RefBaseClassPath, standardPath)) return true;
+            IClassWithBaseClassReference caexClass = caexInterface as InterfaceFamilyType ?? caexInterface.BaseClass;
+            return caexClass != null && caexClass.GetReferenceHierarchy().Any(c => Names(c.CAEXPath(), standardPath) || Names(c.RefBaseClassPath, standardPath));
         }
 
         private static bool Names(string path, string standardPath)

@@ -196,16 +196,10 @@ namespace Aml.Engine.CAEX
 
     /// <summary>
     /// An internal element is made from its system unit class, which it names by
-    /// RefBaseSystemUnitPath; it inherits from it as a class from its base class.
+    /// RefBaseSystemUnitPath.
     /// </summary>
-    public partial class InternalElementType : IClassWithBaseClassReference<SystemUnitFamilyType>
+    public partial class InternalElementType
     {
-        string IClassWithBaseClassReference.RefBaseClassPath
-        {
-            get => RefBaseSystemUnitPath;
-            set => RefBaseSystemUnitPath = value;
-        }
-
         public string ReferencedClassName => CAEXPathBuilder.PathPartObjectNames(RefBaseSystemUnitPath, this.CAEXSchema()).LastOrDefault();
 
         /// <summary>
@@ -216,26 +210,14 @@ namespace Aml.Engine.CAEX
             get => ClassInheritance.Resolve<SystemUnitFamilyType>(this, RefBaseSystemUnitPath);
             set => RefBaseSystemUnitPath = ClassInheritance.ReferenceTo(this, value);
         }
-
-        SystemUnitFamilyType IClassWithBaseClassReference<SystemUnitFamilyType>.BaseClass
-        {
-            get => SystemUnitClass;
-            set => SystemUnitClass = value;
-        }
     }
 
     /// <summary>
-    /// An attribute is made from its attribute type, which it names by RefAttributeType; it
-    /// inherits the nested attributes of it as a class from its base class.
+    /// An attribute is made from its attribute type, which it names by RefAttributeType; an
+    /// attribute type of a library derives from it as a class from its base class.
     /// </summary>
-    public partial class AttributeTypeType : IClassWithBaseClassReference<AttributeFamilyType>
+    public partial class AttributeTypeType
     {
-        string IClassWithBaseClassReference.RefBaseClassPath
-        {
-            get => RefAttributeType;
-            set => RefAttributeType = value;
-        }
-
         public string ReferencedClassName => CAEXPathBuilder.PathPartObjectNames(RefAttributeType, this.CAEXSchema()).LastOrDefault();
 
         public AttributeFamilyType BaseClass
@@ -256,6 +238,15 @@ namespace Aml.Engine.CAEX
         public bool IsOverridden
             => Node.Annotation<InheritedElement>() == null && CAEXParent is IClassWithBaseClassReference owner
                && owner.BaseClassObject() is IClassWithBaseClassReference baseClass && baseClass.GetInheritedAttributes(true).Any(a => a.Name == Name);
+    }
+
+    public partial class AttributeFamilyType : IClassWithBaseClassReference<AttributeFamilyType>
+    {
+        string IClassWithBaseClassReference.RefBaseClassPath
+        {
+            get => RefAttributeType;
+            set => RefAttributeType = value;
+        }
     }
 
     public partial class CAEXObject

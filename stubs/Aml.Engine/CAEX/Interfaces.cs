@@ -26,7 +26,9 @@ namespace Aml.Engine.CAEX
     }
 
     /// <summary>
-    /// A CAEX class that names its base class by a path.
+    /// A CAEX class (role, interface, system unit and attribute classes) that names its base
+    /// class by a path. Instances (internal elements, external interfaces and attributes) name
+    /// their class too, but are no classes.
     /// </summary>
     public interface IClassWithBaseClassReference : IObjectWithAttributes
     {
@@ -39,8 +41,7 @@ namespace Aml.Engine.CAEX
         string Description { get; set; }
 
         /// <summary>
-        /// The path of the base class (for attributes, of the attribute type; for internal
-        /// elements, of the system unit class).
+        /// The path of the base class (for attribute types, RefAttributeType).
         /// </summary>
         string RefBaseClassPath { get; set; }
 
@@ -48,6 +49,13 @@ namespace Aml.Engine.CAEX
         /// The name of the base class: the last part of its path.
         /// </summary>
         string ReferencedClassName { get; }
+    }
+
+    /// <summary>
+    /// A CAEX class that holds external interfaces (role, interface and system unit classes).
+    /// </summary>
+    public interface IClassWithExternalInterface : IClassWithBaseClassReference, IObjectWithExternalInterface
+    {
     }
 
     /// <summary>
