@@ -110,12 +110,13 @@ namespace Aml.Engine.AmlObjects
             => part.GetRelationshipsByType(type.Name).Select(r => PackUriHelper.ResolvePartUri(r.SourceUri, r.TargetUri)).Where(Package.PartExists).Select(Package.GetPart);
 
         /// <summary>
-        /// The relationships of the part (of the package, for none) by the type whose target part is
-        /// missing: (the source, the missing target).
+        /// The relationships of the part (of the package, for none) by the type: (the source, the
+        /// target, whether the target part exists).
         /// </summary>
-        public List<(Uri source, Uri related)> CheckRelatedParts(PackagePart part, RelationshipType type)
+        public List<(Uri source, Uri related, bool exists)> CheckRelatedParts(PackagePart part, RelationshipType type)
             => (part == null ? Package.GetRelationshipsByType(type.Name) : part.GetRelationshipsByType(type.Name))
-                .Select(r => (r.SourceUri, PackUriHelper.ResolvePartUri(r.SourceUri, r.TargetUri))).Where(r => !Package.PartExists(r.Item2)).ToList();
+                .Select(r => (r.SourceUri, PackUriHelper.ResolvePartUri(r.SourceUri, r.TargetUri)))
+                .Select(r => (r.SourceUri, r.Item2, Package.PartExists(r.Item2))).ToList();
 
         private PackagePart AddPart(PackagePart related, Stream content, Uri partUri, RelationshipType type, string mimeType, bool replace)
         {

@@ -66,15 +66,15 @@ namespace Aml.Engine.CAEX
 
         public CAEXFileType CAEXFile => (CAEXFileType)XDocument.Root.CreateCAEXWrapper();
 
-        public CAEXSequence<InstanceHierarchyType> InstanceHierarchy => CAEXFile.InstanceHierarchy;
+        public NamedElementSequence<InstanceHierarchyType> InstanceHierarchy => CAEXFile.InstanceHierarchy;
 
-        public CAEXSequence<InterfaceClassLibType> InterfaceClassLib => CAEXFile.InterfaceClassLib;
+        public NamedElementSequence<InterfaceClassLibType> InterfaceClassLib => CAEXFile.InterfaceClassLib;
 
-        public CAEXSequence<RoleClassLibType> RoleClassLib => CAEXFile.RoleClassLib;
+        public NamedElementSequence<RoleClassLibType> RoleClassLib => CAEXFile.RoleClassLib;
 
-        public CAEXSequence<SystemUnitClassLibType> SystemUnitClassLib => CAEXFile.SystemUnitClassLib;
+        public NamedElementSequence<SystemUnitClassLibType> SystemUnitClassLib => CAEXFile.SystemUnitClassLib;
 
-        public CAEXSequence<AttributeTypeLibType> AttributeTypeLib => CAEXFile.AttributeTypeLib;
+        public NamedElementSequence<AttributeTypeLibType> AttributeTypeLib => CAEXFile.AttributeTypeLib;
 
         /// <summary>
         /// Whether the lookup service updates the references to renamed objects of the document.

@@ -126,8 +126,7 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public bool PathAreEqual(string path)
         {
-            static string Normal(string p) => Uri.UnescapeDataString(p ?? string.Empty).Replace('\\', '/').TrimStart('.', '/');
-            if (string.Equals(Normal(Path), Normal(path), StringComparison.OrdinalIgnoreCase)) return true;
+            if (PathAreEqual(Path, path)) return true;
             var folder = System.IO.Path.GetDirectoryName(CAEXDocument?.FilePath ?? string.Empty);
             if (string.IsNullOrEmpty(folder) || string.IsNullOrEmpty(Path) || string.IsNullOrEmpty(path)) return false;
             try
@@ -139,6 +138,16 @@ namespace Aml.Engine.CAEX
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Whether the two paths name the same file: equal after unescaping, with forward slashes and
+        /// without a leading "./" or "/".
+        /// </summary>
+        public static bool PathAreEqual(string path1, string path2)
+        {
+            static string Normal(string p) => Uri.UnescapeDataString(p ?? string.Empty).Replace('\\', '/').TrimStart('.', '/');
+            return string.Equals(Normal(path1), Normal(path2), StringComparison.OrdinalIgnoreCase);
         }
     }
 

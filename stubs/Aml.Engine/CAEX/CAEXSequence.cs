@@ -48,6 +48,19 @@ namespace Aml.Engine.CAEX
 
         public T this[int index] => index >= 0 ? Wrap(Elements.ElementAtOrDefault(index)) : null;
 
+        /// <summary>
+        /// The first element whose value with the name (an XML attribute, or the child element
+        /// that holds it, as Append writes it) is the value; null when none is.
+        /// </summary>
+        public T this[(string Name, object Value) value]
+        {
+            get
+            {
+                var text = XmlTypeCodeExtensions.Encode(value.Value);
+                return Wrap(Elements.FirstOrDefault(e => (e.Attribute(value.Name)?.Value ?? e.Element(e.Name.Namespace + value.Name)?.Value) == text));
+            }
+        }
+
         public bool Exists => Elements.Any();
 
         public T First => this[0];

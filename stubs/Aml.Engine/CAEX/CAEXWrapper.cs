@@ -14,6 +14,8 @@ namespace Aml.Engine.CAEX
         string TagName { get; }
 
         ICAEXWrapper CAEXParent { get; }
+
+        void Remove(bool removeRelations = false);
     }
 
     /// <summary>
@@ -39,6 +41,19 @@ namespace Aml.Engine.CAEX
         /// True when the element is part of a document (it has not been removed).
         /// </summary>
         public bool Exists => Node?.Document != null;
+
+        /// <summary>
+        /// Whether the element is marked deleted (ChangeMode "delete") or has been removed from its
+        /// document (an inherited copy, which has no parent, is not removed).
+        /// </summary>
+        public bool IsDeleted => ChangeMode == ChangeMode.Delete
+                                 || (Node?.Annotation<InheritedElement>() == null && Node?.Parent == null && Node?.Document == null && CAEX.CAEXDocument.Document(Node) == null);
+
+        /// <summary>
+        /// The element that holds this one: its parent, or for an inherited copy the class it was
+        /// inherited into.
+        /// </summary>
+        public XElement Owner => Node?.Annotation<InheritedElement>()?.Owner ?? Node?.Parent;
 
         /// <summary>
         /// The full name of a child element or attribute in this element's namespace.

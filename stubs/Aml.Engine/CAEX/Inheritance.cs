@@ -255,11 +255,5 @@ namespace Aml.Engine.CAEX
         /// Whether the object is a copy of an element of a base class, shown in a derived class.
         /// </summary>
         public bool IsInherited => Node?.Annotation<InheritedElement>() != null;
-
-        /// <summary>
-        /// Whether the object is marked deleted (ChangeMode "delete") or has been removed from its
-        /// document.
-        /// </summary>
-        public bool IsDeleted => ChangeMode == ChangeMode.Delete || (!IsInherited && Node?.Parent == null && Node?.Document == null && CAEX.CAEXDocument.Document(Node) == null);
     }
 }

@@ -306,6 +306,11 @@ namespace Aml.Engine.CAEX
 
         public void RemoveAt(int index) => Elements.ElementAtOrDefault(index)?.Remove();
 
+        /// <summary>
+        /// Removes every element of the sequence.
+        /// </summary>
+        public void Remove() => Elements.ToList().ForEach(e => e.Remove());
+
         public IEnumerator<T> GetEnumerator() => ElementAndValues.Select(e => e.Value).GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -76,9 +76,17 @@ namespace Aml.Engine.Services
         /// moved parts through the alias. Returns the new document, or null when there is nothing
         /// to split or the alias is taken.
         /// </summary>
-        public CAEXDocument Split(CAEXDocument document, string alias, string path)
+        public CAEXDocument Split(CAEXDocument document, string alias, string path) => Split(document, SplitPoints(document).ToList(), alias, path);
+
+        /// <summary>
+        /// Moves the one library or instance hierarchy of the document into a new document for the
+        /// path, as Split does with the split points.
+        /// </summary>
+        public CAEXDocument Split(CAEXDocument document, ISplitPoint point, string alias, string path)
+            => Split(document, point?.Node != null && point.Node.Document == document?.XDocument ? new List<ISplitPoint> { point } : new List<ISplitPoint>(), alias, path);
+
+        private CAEXDocument Split(CAEXDocument document, List<ISplitPoint> points, string alias, string path)
         {
-            var points = SplitPoints(document).ToList();
             if (points.Count == 0 || string.IsNullOrEmpty(alias) || document.ExternalReferenceFromAlias(alias) != null) return null;
             var external = CAEXDocument.New_CAEXDocument(document.Schema);
             external.CAEXFile.FileName = Path.GetFileName(path);

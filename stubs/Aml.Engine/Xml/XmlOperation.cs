@@ -40,6 +40,13 @@ namespace Aml.Engine.Xml.Extensions
         public static bool IsExternalInterface(this XElement element) => element?.Name.LocalName == "ExternalInterface";
 
         /// <summary>
+        /// Whether the element is an internal element that mirrors another one (its
+        /// RefBaseSystemUnitPath names the master's ID).
+        /// </summary>
+        public static bool IsIEMirror(this XElement element)
+            => element?.Name.LocalName == "InternalElement" && Mirrors.MasterID(element.Attribute("RefBaseSystemUnitPath")?.Value) != null;
+
+        /// <summary>
         /// Whether the element is an internal element with the AutomationML Facet role.
         /// </summary>
         public static bool IsFacet(this XElement element) => element?.Name.LocalName == "InternalElement" && new AMLFacet(element).IsFacet;

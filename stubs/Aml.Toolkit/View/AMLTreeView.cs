@@ -1,6 +1,7 @@
 // Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the tree view that shows a tree of AML nodes.
 using System.Windows;
 using System.Windows.Controls;
+using Aml.Toolkit.ViewModel;
 
 namespace Aml.Toolkit.View
 {
@@ -9,7 +10,23 @@ namespace Aml.Toolkit.View
     /// </summary>
     public partial class AMLTreeView : TreeView
     {
+        private AMLTreeViewModel _treeViewModel;
+
         public TreeViewLinksAdorner InternalLinksAdorner { get; set; }
+
+        /// <summary>
+        /// The tree of AML nodes that the view shows; the view lists its visible nodes. Without
+        /// one, the view shows the tree of its data context.
+        /// </summary>
+        public AMLTreeViewModel TreeViewModel
+        {
+            get => _treeViewModel ?? DataContext as AMLTreeViewModel;
+            set
+            {
+                _treeViewModel = value;
+                ItemsSource = value?.VisibleChildren;
+            }
+        }
 
         /// <summary>Clears the selection of every item of the tree.</summary>
         public void DeselectAll() => Deselect(this);
