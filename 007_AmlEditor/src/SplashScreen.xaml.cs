@@ -15,6 +15,8 @@ namespace Aml.Editor
     {
         public bool AcceptRequired { get ; set ; }
 
+        public bool ShowAgain { get; set; } = true;
+
         public SplashScreen()
         {
         DataContext = this;

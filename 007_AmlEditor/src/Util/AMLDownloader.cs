@@ -18,7 +18,7 @@ namespace Aml.Editor.Util
         /// ".aml" a single file. An empty link or any other ending returns an empty list without a
         /// request. The endings are matched case-sensitively.
         /// </summary>
-        internal async Task<List<CAEXDocument>> DownloadAml(string downloadLink, CancellationToken ct)
+        internal async Task<List<CAEXDocument>> DownloadAml(string downloadLink, CancellationToken ct = default)
         {
             if (string.IsNullOrEmpty(downloadLink))
             {
@@ -32,7 +32,7 @@ namespace Aml.Editor.Util
                         {
                             // When the link cannot be reached, the user is told through the start
                             // page.
-                            _ = StartPageViewModel.AccessToLinkedDataNotPossible(downloadLink);
+                            StartPageViewModel.AccessToLinkedDataNotPossible(downloadLink);
                             return;
                         }).ConfigureAwait(false);
             }
@@ -42,7 +42,7 @@ namespace Aml.Editor.Util
                 return await WebAccess.DownloadStream(downloadLink, LoadAMLFile,
                                         () =>
                                         {
-                                            _ = StartPageViewModel.AccessToLinkedDataNotPossible(downloadLink);
+                                            StartPageViewModel.AccessToLinkedDataNotPossible(downloadLink);
                                             return;
                                         }).ConfigureAwait(false);
             }

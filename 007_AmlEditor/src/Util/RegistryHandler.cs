@@ -1,5 +1,3 @@
-using Aml.Editor.Ioc;
-using Aml.Editor.Services.Interfaces;
 using System;
 using System.IO;
 using System.Linq;

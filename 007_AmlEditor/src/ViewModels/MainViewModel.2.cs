@@ -14,8 +14,9 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Aml.DataContracts;
 using Aml.Editor.Logger;
+using Aml.Engine.CAEX;
+using Aml.Engine.Services;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.EditorViewModels;
 
@@ -27,18 +28,13 @@ using System.Windows.Input;
 using static Aml.Editor.ViewModels.Configuration.MessageViewModel;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.TreeViewModels;
-using Aml.Editor.ViewModels.ToolReferenceViewModel;
 using static Aml.Editor.Util.Licensing;
 using Aml.Tools.Licensing;
 using System.Collections.Generic;
 using Aml.Editor.PlugInManager.ViewModels;
 using Aml.Editor.Views.Dialogs;
 using Aml.Editor.Views;
-using Aml.Editor.CAEXObjects;
 using Microsoft.Xaml.Behaviors;
-using Aml.Editor.ApplicationComponents;
-using Aml.Editor.ViewModels.Comparison;
-using Aml.Editor.ExceptionList;
 
 namespace Aml.Editor.ViewModels
 {
@@ -447,7 +443,7 @@ namespace Aml.Editor.ViewModels
 
         internal async Task DownloadResources()
         {
-            await StartData.GetModelInformation().ConfigureAwait(false);
+            await MessageViewModel.StartData.GetModelInformation().ConfigureAwait(false);
         }
 
         /// <summary>

@@ -21,7 +21,6 @@ using Aml.Editor.MVVMBase;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.Util;
 using Aml.Editor.Views.Dialogs;
-using Aml.Editor.ViewModels.Actions;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.Dialogs;
 using Aml.Editor.ViewModels.Items;
@@ -140,7 +139,7 @@ namespace Aml.Editor.ViewModels
             await LibrarySignature.LoadDocumentLibraries(doc, !ReferenceEquals(doc, CAEXDocument)).ConfigureAwait(false);
         }
 
-        internal bool Validate(CAEXDocument document, bool save)
+        internal bool Validate(CAEXDocument document, bool save = false)
         {
             // An invalid document is either offered for saving anyway (save true) or shown in an
             // error window; valid documents always return true.

@@ -809,7 +809,7 @@ namespace Aml.Editor.ViewModels
                     {
                         if( CurrentPartEditor.RelatedPartEditor is null)
                         {
-                            p = AMLContainerEditor.AddPartFromFile("Library", vm.Path);
+                            p = AMLContainerEditor.AddPartFromFile("Library", vm.Path, null, null);
                             AMLContainerEditor.ContainerContent.Update();
                         }
                         else

@@ -7,10 +7,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml;
-using Aml.Editor.Exceptions;
 using Aml.Editor.MVVMBase;
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.Services;
 using Aml.Editor.Util;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.Dialogs;
@@ -65,7 +63,7 @@ namespace Aml.Editor.ViewModels
                 if (versionSelection.IsValidExtension && versionSelection.IsDeltaExtension)
                     success = await CreateLibraryExtendedDeltaVersions(externalFilesViewModel, externalDocument, versionSelection);
                 else
-                    success = await CreateLibraryVersionsWithIncludedData(externalFilesViewModel, externalDocument, versionSelection);
+                    success = await CreateDocumentVersionAsync(externalFilesViewModel, externalDocument, versionSelection);
                 // The flag is not reset if a versioning step throws, so it stays set for later
                 // calls.
                 IsVersioning = false;
@@ -139,7 +137,7 @@ namespace Aml.Editor.ViewModels
             if (versionSelection.IsValidExtension && versionSelection.IsDeltaExtension)
                 success = await CreateLibraryExtendedDeltaVersions(externalFilesViewModel, CAEXDocument1, versionSelection);
             else
-                success = await CreateLibraryVersionsWithIncludedData(externalFilesViewModel, CAEXDocument1, versionSelection, true);
+                success = await CreateDocumentVersionAsync(externalFilesViewModel, CAEXDocument1, versionSelection);
             IsVersioning = false;
             return success;
         }

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using Aml.Editor.ViewModels.Publication.Conformance;
 using Aml.Editor.ViewModels.TreeViewModels;
 using Aml.Engine.CAEX;
-using Aml.Toolkit.Attributes;
 using Aml.Toolkit.ViewModel;
 
 namespace Aml.Editor.ViewModels;
@@ -51,8 +50,8 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
             library.SelectionChanged += LibrarySelectionChanged;
         }
 
-        ReferenceToAMLCommand = new Plugin.Contracts.RelayCommand<object>(ReferenceToAMLCommandCanExecute, ReferenceToAMLCommandExecute);
-        LoadExternalFileCommand = new Plugin.Contracts.RelayCommand<object>(LoadExternalFileCommandCanExecute, LoadExternalFileCommandExecute);
+        ReferenceToAMLCommand = new Plugin.Contracts.RelayCommand<object>(ReferenceToAMLCommandExecute, ReferenceToAMLCommandCanExecute);
+        LoadExternalFileCommand = new Plugin.Contracts.RelayCommand<object>(LoadExternalFileCommandExecute, LoadExternalFileCommandCanExecute);
         ReferenceToServerCommand = new Plugin.Contracts.RelayCommand<object>(
                                                                              o => CAEXDocument != null,
                                                                              ReferenceToServerCommandExecute);
@@ -285,7 +284,7 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
 
         // The dialog opens only after the library space has answered. Otherwise a warning is shown
         // and nothing is added.
-        if (!await vm.LoadFilesFromAMLAsync())
+        if (!await vm.LoadFilesFromAMLAsync(Aml.Engine.Resources.Files.AMLFileContentType.Library))
         {
             MessageBox.Show("AutomationML Library Space is not connected or offline!\nCheck Options/General regarding offline mode.", "AMLEditor", MessageBoxButton.OK, MessageBoxImage.Warning);
             return;

@@ -6,7 +6,6 @@ using Aml.Editor.MVVMBase;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.PlugInManager.ViewModels;
 using Aml.Editor.Util;
-using Aml.Editor.ViewModels.Actions;
 using Aml.Editor.ViewModels.Communication;
 using Aml.Editor.ViewModels.Configuration;
 using Aml.Editor.ViewModels.Dialogs;
@@ -216,7 +215,7 @@ namespace Aml.Editor.ViewModels
 			}
 			UndoRedoService = UndoRedoService.Register();
 
-			UniqueNameService = UniqueNameService.Register();
+			UniqueNameService = Aml.Engine.Services.UniqueNameService.Register();
 
 			TransformationService = CAEXSchemaTransformer.Register();
 
@@ -430,7 +429,7 @@ namespace Aml.Editor.ViewModels
 
 					((DispatcherObject)View)?.Dispatcher.InvokeAsync(async () =>
 					{
-						await UpdateLibrarySignaturesAsync(updateLibrarySignature: false).ConfigureAwait(false);
+						await UpdateLibrarySignaturesAsync(force: false).ConfigureAwait(false);
 					});
 
 					NotifyPluginsWhenDocumentLoaded();

@@ -623,7 +623,7 @@ namespace Aml.Editor.ViewModels
     {
       if (!MainViewModel.Instance.IsOffline)
       {
-        await WebAccess.DownloadStream(About.QuaviFenEditorDownloadLink, InstallEditorPackage, () => AccessToLinkedDataNotPossible(About.QuaviFenEditorDownloadLink));
+        await WebAccess.DownloadStream(About.AutomationMLEditorDownloadLink, InstallEditorPackage, () => AccessToLinkedDataNotPossible(About.AutomationMLEditorDownloadLink));
       }
     }
 
@@ -634,18 +634,18 @@ namespace Aml.Editor.ViewModels
       {
         if (MessageBox.Show("To use the update function, the AMLEditorInstaller must be installed first.\n Would you like to install it now?", "AMLEditor", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
-          await WebAccess.DownloadStream(About.QuaviFenEditorInstallerDownloadLink, InstallUpdaterPackage, () => AccessToLinkedDataNotPossible(About.QuaviFenEditorInstallerDownloadLink));
+          await WebAccess.DownloadStream(About.AutomationMLEditorInstallerDownloadLink, InstallUpdaterPackage, () => AccessToLinkedDataNotPossible(About.AutomationMLEditorInstallerDownloadLink));
         }
         return;
       }
       var installerVersion = new Version(version);
-      var installerCurrent = new Version(About.QuaviFenEditorInstallerVersion);
+      var installerCurrent = new Version(About.AutomationMLEditorInstallerVersion);
 
       if (installerCurrent > installerVersion)
       {
         if (MessageBox.Show("To use the update function, an updated version of the AMLEditorInstaller must be installed first.\n Would you like to install it now?", "AMLEditor", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
-          await WebAccess.DownloadStream(About.QuaviFenEditorInstallerDownloadLink, InstallUpdaterPackage, () => AccessToLinkedDataNotPossible(About.QuaviFenEditorInstallerDownloadLink));
+          await WebAccess.DownloadStream(About.AutomationMLEditorInstallerDownloadLink, InstallUpdaterPackage, () => AccessToLinkedDataNotPossible(About.AutomationMLEditorInstallerDownloadLink));
         }
         return;
       }

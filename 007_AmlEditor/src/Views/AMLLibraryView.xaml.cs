@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using Aml.Editor.ViewModels.TreeViewModels;
-using Aml.Editor.ViewModels.Contracts;
 using Aml.Editor.Views.Dialogs;
 
 namespace Aml.Editor.Views

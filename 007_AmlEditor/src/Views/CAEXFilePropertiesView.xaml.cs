@@ -15,11 +15,11 @@ namespace Aml.Editor.Views
             Init(ViewModels.MainViewModel.Instance.CAEXFileEditor);
             // Listens for a replaced property editor, so the handler can attach to the new
             // editor's container changes.
-            PropertyChangedEventManager.AddHandler(ViewModels.MainViewModel.Instance.CAEXFileEditor, AutomationMLContainerChanged, nameof(ViewModels.PropertyEditor.CAEXFileEditor.PropertyEditor));
+            PropertyChangedEventManager.AddHandler(ViewModels.MainViewModel.Instance.CAEXFileEditor, AutomationMLContainerChanged, nameof(ViewModels.EditorViewModels.CAEXFileEditorViewModel.PropertyEditor));
             // The editor may not exist yet; the handler attaches to it later when the
             // PropertyEditor change arrives.
             if (ViewModels.MainViewModel.Instance.CAEXFileEditor.Editor != null)
-                PropertyChangedEventManager.AddHandler(ViewModels.MainViewModel.Instance.CAEXFileEditor.Editor, AutomationMLContainerChanged, nameof(ViewModels.PropertyEditor.CAEXFileEditor.Editor.AutomationMLContainer));
+                PropertyChangedEventManager.AddHandler(ViewModels.MainViewModel.Instance.CAEXFileEditor.Editor, AutomationMLContainerChanged, nameof(ViewModels.EditorViewModels.CAEXFileEditorViewModel.Editor.AutomationMLContainer));
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace Aml.Editor.Views
             if (sender is ViewModels.EditorViewModels.CAEXFileEditorViewModel vm)
             {
                 if (vm.Editor == null) return;
-                PropertyChangedEventManager.AddHandler(vm.Editor, AutomationMLContainerChanged, nameof(ViewModels.PropertyEditor.CAEXFileEditor.Editor.AutomationMLContainer));
+                PropertyChangedEventManager.AddHandler(vm.Editor, AutomationMLContainerChanged, nameof(ViewModels.EditorViewModels.CAEXFileEditorViewModel.Editor.AutomationMLContainer));
                 return;
             }
             else if (!(sender is ViewModels.PropertyEditor.CAEXFileEditor vm2))

@@ -155,7 +155,7 @@ namespace Aml.Editor.Views
         private void SelectAndReset(ICAEXWrapper caex, bool changedMode)
         {
             // Navigation tab is always frozen here, regardless of the previous reactive mode.
-            ViewModels.MainViewModel.Instance.Select(caex, false, changeModeFreezeNavigationTab: true);
+            ViewModels.MainViewModel.Instance.Select(caex, false, notify: false);
             if (changedMode)
                 _vm.IsReactive = true;
         }

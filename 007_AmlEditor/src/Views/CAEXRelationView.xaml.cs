@@ -165,7 +165,7 @@ namespace Aml.Editor.Views
         {
             // The navigation tab is frozen only when reactive mode was already off before the
             // click.
-            ViewModels.MainViewModel.Instance.Select(caex, false, changeModeFreezeNavigationTab: !changedMode);
+            ViewModels.MainViewModel.Instance.Select(caex, false, notify: changedMode);
             if (changedMode)
                 _vm.IsReactive = true;
         }

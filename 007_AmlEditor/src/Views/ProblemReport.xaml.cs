@@ -38,7 +38,7 @@ public partial class ProblemReport : MetroWindow
         {
             // A mail is built only if Result is OK; closing the window any other way sends
             // nothing.
-            if (!(this.DataContext is ReportViewModel viewModel) || (viewModel.Result != DialogResult.OK))
+            if (!(this.DataContext is ReportViewModel viewModel) || (viewModel.Result != System.Windows.Forms.DialogResult.OK))
             {
                 return;
             }

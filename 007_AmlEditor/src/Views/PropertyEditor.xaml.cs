@@ -18,7 +18,6 @@ namespace Aml.Editor.Views
     using System.Xml.Schema;
     using Aml.Editor.Logger;
     using Aml.Editor.Plugin.Contracts;
-    using Aml.Editor.Plugin.DataObjects;
     using Aml.Editor.Util;
     using Infragistics.Controls.Editors;
     using Infragistics.Controls.Editors.Primitives;
@@ -541,9 +540,9 @@ namespace Aml.Editor.Views
                     // Regenerating the properties rebuilds every grid item, which would collapse
                     // them all. The expansion state is captured first and reapplied afterwards, so
                     // the user's open nodes survive.
-                    var expansion = PropertyGrid.Items.ToList().ExpandedItems();
+                    var expansion = CAEXAttributeView.ExpandedItems(PropertyGrid.Items.ToList());
                     PropertyGrid.RegenerateProperties();
-                    expansion.ExpandItems(PropertyGrid.Items.ToList());
+                    CAEXAttributeView.ExpandItems(expansion, PropertyGrid.Items.ToList());
                 }
                 else if (pitemItem.PropertyName == "RefBaseClassPath")
                 {
@@ -787,8 +786,8 @@ namespace Aml.Editor.Views
                 // properties keep their existing Tag.
                 view.Tag = propertyItem.PropertyName switch
                 {
-                    nameof(ContainerDocument.ExtractionDirectory) => "Extract to folder",
-                    nameof(ContainerDocument.ContainerFilename) => "Save container and all parts",
+                    nameof(AMLContainerEditor.ExtractionDirectory) => "Extract to folder",
+                    nameof(AMLContainerEditor.ContainerFilename) => "Save container and all parts",
                     nameof(IExternalReferenceDefinition.Path) => "Merge into document",
                     _ => view.Tag
                 }; 

@@ -1,4 +1,3 @@
-using Aml.Editor.Resources;
 using Aml.Editor.Util;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Engine.AmlObjects;

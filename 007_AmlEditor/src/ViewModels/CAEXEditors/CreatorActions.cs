@@ -1,9 +1,7 @@
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
 using Aml.Editor.ViewModels.Dialogs.ClassCatalog;
-using Aml.Editor.ViewModels.Dialogs.ClassSelection;
 using Aml.Editor.ViewModels.LibraryServer;
-using Aml.Editor.ViewModels.ReferenceResolution;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

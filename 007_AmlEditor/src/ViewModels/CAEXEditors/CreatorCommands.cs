@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using Aml.Editor.Services.AnalyticsService;
 using System.Windows.Media.Converters;
 using System.Windows.Forms;
 

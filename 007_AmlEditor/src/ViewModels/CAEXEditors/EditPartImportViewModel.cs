@@ -7,7 +7,6 @@ using Aml.Engine.Services;
 using Aml.Engine.Services.Interfaces;
 using System.IO;
 using Aml.Editor.MVVMBase;
-using Aml.Editor.Services;
 using Aml.Engine.AmlObjects;
 
 namespace Aml.Editor.ViewModels.CAEXEditors

@@ -8,7 +8,6 @@ using Aml.Toolkit.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;
-using Aml.Editor.Services.AnalyticsService;
 using System.Windows.Media.Converters;
 using System.Windows.Forms;
 using Aml.Engine.Schema;

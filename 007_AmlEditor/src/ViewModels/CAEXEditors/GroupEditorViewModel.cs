@@ -60,7 +60,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
 
             // The group tree shows only InternalElement nodes, and ModelChilds further narrows
             // them to mirrors.
-            GroupTree = new GroupTreeModel(Group.Node, new HashSet<string>() { nameof(InternalElement) })
+            GroupTree = new GroupTreeModel(Group.Node, new HashSet<string>() { nameof(InternalElementType.InternalElement) })
             {
                 IsExpanded = true
             };
@@ -253,7 +253,8 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             Facets = new ObservableCollection<AmlObjectViewModel>(Group.AssociableFacets().Select(f =>
                 new AmlObjectViewModel(f, "Facet")
                 {
-                    Command = ChangeFacet
+                    Command = ChangeFacet,
+                    EvaluateName = EvaluateFacet
                 }));
 
             // Marks the facet currently linked to the group, if any; with no match nothing is
@@ -292,7 +293,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             }
 
             // Copies the edited name into the CAEX object only once it is known valid.
-            facet.Caex.Name = facet.Name;
+            ((CAEXObject)facet.Caex).Name = facet.Name;
             ErrorMessage = "";
 
             return "";

@@ -5,10 +5,8 @@ using System.Windows.Input;
 using Aml.Engine.CAEX;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Toolkit.ViewModel;
-using Aml.Editor.Tools;
 using Aml.Editor.Logger;
 using Aml.Engine.Services;
-using Aml.Tools.Logger;
 
 namespace Aml.Editor.ViewModels.CAEXEditors;
 

@@ -27,7 +27,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
         internal readonly CAEXDocument TargetDocument;
         public readonly List<LibraryImportFromFileViewModel> FileImports = new List<LibraryImportFromFileViewModel>();
 
-        public static string AutomationMLDownloadPage => StartPageViewModel.AutomationMLDownloadPage;
+        public static string AutomationMLDownloadPage => StartPageViewModel.QuaviFenDownloadPage;
 
 
         public CAEXCollectionSelectionViewModel<CAEXObjectSelectionViewModel> ExternalAutomationMLSources { get; }

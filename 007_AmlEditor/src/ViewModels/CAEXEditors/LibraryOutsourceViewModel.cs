@@ -7,7 +7,6 @@ using Aml.Editor.MVVMBase;
 using Aml.Engine.CAEX;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Engine.Resources.Catalogue;
-using Aml.Editor.ViewModels.Attributes;
 
 namespace Aml.Editor.ViewModels.CAEXEditors;
 

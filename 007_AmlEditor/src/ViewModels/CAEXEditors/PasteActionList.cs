@@ -1,4 +1,3 @@
-using Aml.Editor.Plugin.Interfaces;
 using Aml.Engine.CAEX;
 using Aml.Toolkit.ViewModel;
 using System;
@@ -58,7 +57,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
         {
             DefaultAction = defaultAction;
         }
-        public PasteActionList(IEnumerable<PasteAction> actions, int defaultAction) : base(actions) 
+        public PasteActionList(IEnumerable<PasteAction> actions, int defaultAction = 0) : base(actions) 
         {       
             // If the index is out of range, no default is set and DefaultAction stays null. For
             // example, with 3 actions an index of 3 gives no default.

@@ -80,12 +80,12 @@ namespace Aml.Editor.ViewModels.Configuration
         /// Only these three part types count as AML; every other type disables both import
         /// commands.
         /// </summary>
-        public bool IsAML => this.PartType == ModelPartTypeEnum.CAEXEditable ||
-                             this.PartType == ModelPartTypeEnum.AMLLibrary || this.PartType == ModelPartTypeEnum.CAEXContainer;
+        public bool IsAML => this.PartType == ModelPartTypeEnum.AMLDocument ||
+                             this.PartType == ModelPartTypeEnum.AMLLibrary || this.PartType == ModelPartTypeEnum.AMLContainer;
 
         public bool IsDocument => this.PartType == ModelPartTypeEnum.AdditionalDocument;
 
-        public bool IsEditableAML => this.PartType == ModelPartTypeEnum.CAEXContainer || this.PartType == ModelPartTypeEnum.CAEXEditable;
+        public bool IsEditableAML => this.PartType == ModelPartTypeEnum.AMLContainer || this.PartType == ModelPartTypeEnum.AMLDocument;
 
         public bool IsSelected
         {
@@ -319,7 +319,7 @@ namespace Aml.Editor.ViewModels.Configuration
                     {
                         // Editable CAEX is read straight from the stream; other types are copied
                         // to a temp file first.
-                        if (this.PartType == ModelPartTypeEnum.CAEXEditable)
+                        if (this.PartType == ModelPartTypeEnum.AMLDocument)
                         {
                             MainViewModel.Instance.LoadFromStream(stream, true);
                             return;

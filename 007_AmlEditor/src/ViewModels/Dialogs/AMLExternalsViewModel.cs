@@ -1,10 +1,6 @@
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.Resources;
-using Aml.Editor.Streaming;
-using Aml.Editor.ViewModels.Annotation;
 using Aml.Engine.CAEX;
 using Aml.Engine.Resources.Files;
-using Aml.Toolkit.Annotations;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

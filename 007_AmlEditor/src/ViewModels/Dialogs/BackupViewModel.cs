@@ -1,6 +1,5 @@
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.ViewModels.CAEXEditors;
-using Aml.Toolkit.Annotations;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

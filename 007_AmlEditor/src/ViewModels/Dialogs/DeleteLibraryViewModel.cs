@@ -2,7 +2,6 @@ using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Editor.Views.Controls;
-using Aml.Engine.Adapter;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Resources.Catalogue;
@@ -413,7 +412,7 @@ namespace Aml.Editor.ViewModels.Dialogs
             {
                 // Each older version is loaded through the reference resolver. Any load or upload
                 // failure aborts the whole delete before the catalogues or the file are touched.
-                var (Document, _)  = this.MainViewModel.ReferenceResolverService.ResolveExternalDocument(metaModel.URL, false);
+                var (Document, _)  = MainViewModel.ReferenceResolverService.ResolveExternalDocument(metaModel.URL, false);
                 if (Document != null)
                 {
                     var (uploaded, newSignature) = await DeleteForwardVersionReferences(Document, metaModel);

@@ -8,7 +8,6 @@ using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Editor.Views.Dialogs;
-using Aml.Toolkit.Base;
 using Libraries = Aml.Engine.Services.Model;
 
 namespace Aml.Editor.ViewModels.Dialogs

@@ -17,8 +17,6 @@ using Aml.Editor.Plugin.Contracts;
 using Aml.Engine.XML;
 using System.Net.Http;
 using System.Windows.Threading;
-using Aml.Editor.CoreV2;
-using Aml.Editor.Tools;
 using System.Collections.Specialized;
 using Aml.Engine.CAEX;
 using Aml.Engine.AmlObjects;
@@ -162,7 +160,7 @@ namespace Aml.Editor.ViewModels.Dialogs
         }
 
         public ICommand StartCommand =>
-            _startCommand ??= new RelayCommand<object>(StartCanExecute, StartExecute);
+            _startCommand ??= new RelayCommand<object>(StartExecute, StartCanExecute);
 
         bool _isStarted;
         private AMLLibraryServerViewModel _source;

@@ -19,7 +19,6 @@ using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.Publication.Conformance;
 using Aml.Editor.ViewModels.TreeViewModels;
 using Aml.Engine.AmlObjects;
-using Aml.Engine.AutomationObjects;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Resources.Files;
@@ -242,7 +241,7 @@ namespace Aml.Editor.ViewModels.Dialogs
                     ReviewProtokoll = new ConformanceReviewProtocollViewModel(),
                    
                 };
-                validation.CheckConformance(MainViewModel.Instance.CAEXDocument);
+                validation.CheckConformance(MainViewModel.Instance.CAEXDocument, null);
                 // The handler is attached after CheckConformance is called. A check that finishes
                 // at once would not report.
                 validation.CheckCompleted += Validation_CheckCompleted;

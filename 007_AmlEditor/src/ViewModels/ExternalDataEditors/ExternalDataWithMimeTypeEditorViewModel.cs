@@ -19,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Aml.Editor.ViewModels.PropertyEditor;
-using Aml.Engine.Extensions;
 
 namespace Aml.Editor.ViewModels.ExternalDataEditors
 {

@@ -1,7 +1,5 @@
 using Aml.Editor.MVVMBase;
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.Resources;
-using Aml.Editor.Services;
 using Aml.Editor.ViewModels.Dialogs;
 using Aml.Editor.ViewModels.Publication;
 using Aml.Editor.ViewModels.Publication.Conformance.Repair;

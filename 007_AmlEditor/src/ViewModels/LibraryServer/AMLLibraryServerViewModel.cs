@@ -1,18 +1,15 @@
 using Aml.Editor.Logger;
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.Resources;
 using Aml.Editor.Util;
 using Aml.Editor.ViewModels;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Editor.Views.Controls;
-using Aml.Editor.Views.Dialogs.LibraryServer;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.AmlObjects.Extensions;
 using Aml.Engine.CAEX;
 using Aml.Engine.Resources.Catalogue;
 using Aml.Engine.Resources.Files;
 using Aml.Engine.Services;
-using Aml.Engine.Services.ExternalReferenceResolver;
 using Aml.Engine.Services.Interfaces;
 using Aml.Engine.Services.LibraryService;
 using Aml.Engine.Services.Model;
@@ -1007,7 +1004,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// </summary>
         /// <param name="data">The server data.</param>
         /// <returns>A tuple of a list of <see cref="AMLFileMetaModel"/>s or an empty one and a status message.</returns>
-        public async Task<(List<AMLFileMetaModel>,string)> GetFilesAsync(AMLLibraryServerDataProfile data)
+        public async Task<(List<AMLFileMetaModel> files, string message)> GetFilesAsync(AMLLibraryServerDataProfile data)
         {
             try
             {
@@ -2220,7 +2217,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// Loads the signature data.
         /// </summary>
         /// <returns>The product data and and error message</returns>
-        internal async Task<(Product, string)> LoadSignatureData()
+        internal async Task<(Product catalog, string message)> LoadSignatureData()
         {
             if (!HasSignatureData)
             {
@@ -2586,7 +2583,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// </summary>
         /// <param name="filePath">The key file path.</param>
         /// <returns>A tuple with the upload status and a message.</returns>
-        internal async Task<(bool, string)> UploadKeyFileAsync(string filePath)
+        internal async Task<(bool success, string message)> UploadKeyFileAsync(string filePath)
         {
             try
             {

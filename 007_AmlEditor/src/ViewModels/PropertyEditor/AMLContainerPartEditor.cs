@@ -17,7 +17,6 @@ using Aml.Editor.Views.Dialogs;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
-using Aml.Engine.Transformation;
 using Aml.Engine.XML;
 
 namespace Aml.Editor.ViewModels.PropertyEditor
@@ -64,6 +63,41 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         /// </value>
         [Browsable(false)]
         internal PackagePart PackagePart { get; set; }
+
+        private byte[] _partContent;
+
+        /// <summary>
+        /// The content of the part, read from the container when it is first asked for (by plug-ins
+        /// that load container parts on demand); set to null, it is read anew at the next request.
+        /// </summary>
+        [Browsable(false)]
+        public byte[] AMLContainerPartContent
+        {
+            get
+            {
+                if (_partContent == null && PackagePart != null)
+                {
+                    using var stream = PackagePart.GetStream(FileMode.Open, FileAccess.Read);
+                    using var memory = new MemoryStream();
+                    stream.CopyTo(memory);
+                    _partContent = memory.ToArray();
+                }
+                return _partContent;
+            }
+            set => _partContent = value;
+        }
+
+        /// <summary>
+        /// Drops the content read so far; with refreshPart the package part is taken again from the
+        /// container (e.g. after the container was saved), so its current content is read.
+        /// </summary>
+        internal void ReloadPartContent(bool refreshPart)
+        {
+            var container = AMLContainerEditor?.AMLContainer;
+            if (refreshPart && PackagePart != null && container != null && container.PartExists(PackagePart.Uri))
+                PackagePart = container.GetPart(PackagePart.Uri);
+            _partContent = null;
+        }
 
         #endregion
 

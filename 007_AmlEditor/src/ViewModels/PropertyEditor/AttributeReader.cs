@@ -31,7 +31,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             return source.ToString();
         }
 
-        public static T GetEnumValueFromDescription<T>(string description, out bool isValid)
+        public static T GetEnumValueFromDescription<T>(this string description, out bool isValid)
         {
             isValid = true;
             Type type = typeof(T);

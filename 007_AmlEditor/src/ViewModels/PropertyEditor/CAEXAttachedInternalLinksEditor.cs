@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Linq;
-using Aml.Editor.Localization;
-using Aml.Editor.ViewModels.Manufacturers;
 using Aml.Engine.CAEX;
 using Aml.Engine.Services;
 using Infragistics.Controls.Editors;

@@ -6,15 +6,11 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using Aml.Editor.Logger;
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.Services;
-using Aml.Editor.Services.Interfaces;
-using Aml.Editor.UI.Update.Interfaces;
 using Aml.Editor.ViewModels.Dialogs;
 using Aml.Editor.ViewModels.Publication.Conformance.Repair;
 using Aml.Editor.Views.Dialogs;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
-using Aml.Engine.CAEX.Enums;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Services;
 using Aml.Engine.Xml.Extensions;
@@ -378,7 +374,7 @@ public class CAEXAttributeEditor : CAEXPropertyEditor
     {
         if(MainViewModel.Instance.CAEXDocument == null) return;
 
-        if(e.ChangeMode != ChangeMode.Delete || e.CAEXElement != CAEXObject.Node) return;
+        if(e.ChangeMode != Aml.Engine.CAEX.Commands.CAEXElementChangeMode.Delete || e.CAEXElement != CAEXObject.Node) return;
 
         RaisePropertyChanged("AttributeDataType");
         RaisePropertyChanged("Constraint");

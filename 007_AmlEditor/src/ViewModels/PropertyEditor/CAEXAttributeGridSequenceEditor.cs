@@ -3,9 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Aml.Editor.ViewModels.Events;
-using Aml.Editor.ViewModels.PropertyEditor.MultiSelection;
-using Aml.Editor.ViewModels.TreeViewItem;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
 using Aml.Engine.Services;
@@ -45,7 +42,7 @@ public class CAEXAttributeGridEditor : CAEXCustomTypeAttributeEditor
     {
         base.CaexCommand_CAEXElementChangingEvent(sender, e);
 
-        if(e.ChangeMode.HasFlag(ChangeMode.Insert) && IsOverridden)
+        if(e.ChangeMode.HasFlag(Aml.Engine.CAEX.Commands.CAEXElementChangeMode.Add) && IsOverridden)
             ReArrange?.Invoke(this);
         RaisePropertyChanged("IsDeleted");
         RaisePropertyChanged("IsDerived");

@@ -1,5 +1,4 @@
 using Aml.Engine.CAEX;
-using Aml.Engine.CAEX.Enums;
 using Aml.Engine.CAEX.Extensions;
 using Infragistics.Controls.Editors;
 using System;

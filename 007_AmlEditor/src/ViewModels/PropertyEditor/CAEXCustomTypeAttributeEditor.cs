@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using Aml.Engine.CAEX;
+using Aml.Engine.CAEX.Commands;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Xml.Extensions;
 using Aml.Editor.Util;
@@ -183,7 +184,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         {
             // Any name other than Value, including unknown names, returns the DefaultValue
             // descriptor.
-            return name == nameof(Value) ? ValueProperty : DefaultValueProperty;
+            return name == "Value" ? ValueProperty : DefaultValueProperty;
         }
 
 
@@ -343,8 +344,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                 }
 
                 RaisePropertyChanged(nameof(AttributeDataType));
-                RaisePropertyChanged(nameof(Value));
-                RaisePropertyChanged(nameof(DefaultValue));
+                RaisePropertyChanged("Value");
+                RaisePropertyChanged("DefaultValue");
                 RaisePropertyChanged(nameof(Unit));
             }
         }

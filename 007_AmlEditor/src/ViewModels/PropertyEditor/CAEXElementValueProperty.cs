@@ -35,7 +35,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         private readonly bool _isDerived;
         private bool _multiLineEditor;
 
-        public CAEXElementValueProperty(IAttributeValueType owner, CaexValue caexValue, bool isDerived, Attribute[] attributes) : base(
+        public CAEXElementValueProperty(IAttributeValueType owner, CaexValue caexValue, bool isDerived, params Attribute[] attributes) : base(
             caexValue.ValueAttributeName, attributes)
         {
             Owner = owner;

@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Xml.Linq;
 using Aml.Editor.Plugin.Contracts;
-using Aml.Editor.ViewModels.BaseClasses;
 using Aml.Engine.AmlObjects.Extensions;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;

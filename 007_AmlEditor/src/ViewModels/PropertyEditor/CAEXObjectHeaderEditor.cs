@@ -111,7 +111,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             {
                 // The old ID is recorded before overwriting, so the indexer can restore it.
                 _lastId = CaexObject.ID;
-                CaexObject.ID = value == "NewGuid" ? CAEXObject.NewGUID : value;
+                CaexObject.ID = value == "NewGuid" ? Aml.Engine.CAEX.CAEXObject.NewGUID : value;
                 RaisePropertyChanged("ID");
             }
         }

@@ -134,31 +134,31 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             {
                 switch (columnName)
                 {
-                    case nameof(CAEXOrdinalConstraintEditor.RequiredMinValue):
+                    case "RequiredMinValue":
                     {
                             // The check runs only when both bounds can be compared. If the maximum
                             // is missing or not IComparable, the base result is used. If the
                             // minimum is null, the base result is also used.
-                            if (OrdinalConstraint[nameof(CAEXOrdinalConstraintEditor.RequiredMaxValue)] is not IComparable maxValue)
+                            if (OrdinalConstraint["RequiredMaxValue"] is not IComparable maxValue)
                             {
                                 return base[columnName];
                             }
 
-                            var minValue = OrdinalConstraint[nameof(CAEXOrdinalConstraintEditor.RequiredMinValue)] as IComparable;
+                            var minValue = OrdinalConstraint["RequiredMinValue"] as IComparable;
                             // Equal bounds are allowed. For example, a minimum of 5 and a maximum
                             // of 5 gives CompareTo = 0, so there is no error. A minimum of 7 and a
                             // maximum of 5 is rejected.
                             return minValue == null || maxValue.CompareTo(minValue) >= 0 
                                 ? base[columnName] : "the minimum value must be less than the maximum value.";
                         }
-                    case nameof(CAEXOrdinalConstraintEditor.RequiredMaxValue):
+                    case "RequiredMaxValue":
                     {
-                        if (OrdinalConstraint[nameof(CAEXOrdinalConstraintEditor.RequiredMaxValue)] is not IComparable maxValue)
+                        if (OrdinalConstraint["RequiredMaxValue"] is not IComparable maxValue)
                         {
                             return base[columnName];
                         }
 
-                        var minValue = OrdinalConstraint[nameof(CAEXOrdinalConstraintEditor.RequiredMinValue)] as IComparable;
+                        var minValue = OrdinalConstraint["RequiredMinValue"] as IComparable;
                         // This is the same comparison as for the minimum, but with a message
                         // worded from the maximum's side. The grid then marks both fields when the
                         // bounds cross.

@@ -162,19 +162,19 @@ namespace Aml.Editor.ViewModels.PropertyEditor
 
                     switch (e.CAEXAttributeName)
                     {
-                        case nameof(CAEXAttributeType.CorrespondingAttributePath):
+                        case nameof(RefSemanticType.CorrespondingAttributePath):
                             // A change to the corresponding attribute path is also reported under
                             // the element's tag name. This refreshes properties that are named
                             // after the element.
                             this.RaisePropertyChanged(e.CAEXElement.Name.LocalName);
                             break;
                         case nameof(AttributeType.RefAttributeType):
-                            this.RaisePropertyChanged(nameof(RoleRequirementType.RefBaseClassPath));
+                            this.RaisePropertyChanged(nameof(RoleClassType.RefBaseClassPath));
                             break;
-                        case nameof(CAEXAttributeType.Name):
-                            this.RaisePropertyChanged(nameof(CAEXAttributeType.CaexName));
+                        case nameof(CAEXAttributeEditor.Name):
+                            this.RaisePropertyChanged(nameof(CAEXAttributeEditor.CaexName));
                             break;
-                        case nameof(CAEXAttributeType.Value):
+                        case nameof(AttributeType.Value):
                             this.RaisePropertyChanged(nameof(AttributeType.Values));
                             break;
                     }

@@ -22,7 +22,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         {
             if (!string.IsNullOrEmpty(deletedItem.OldVersion))
             {
-                CAEXObject oldVersionObject = deletedItem.CAEXObject.OldVersionObject;
+                CAEXObject oldVersionObject = ((RevisionType)deletedItem.CAEXObject).OldVersionObject;
 
                 if (oldVersionObject != null)
                 {

@@ -1,5 +1,4 @@
 using Aml.Engine.CAEX;
-using Aml.Engine.CAEX.Enums;
 using Infragistics.Controls.Editors;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Aml.Editor.Plugin.ViewModel;
 using Aml.Engine.CAEX;
 using Aml.Engine.Services;
 using Infragistics.Controls.Editors;

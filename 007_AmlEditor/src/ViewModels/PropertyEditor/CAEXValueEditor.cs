@@ -1,4 +1,3 @@
-using Aml.Editor.Plugin.Interfaces;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Xml.Extensions;

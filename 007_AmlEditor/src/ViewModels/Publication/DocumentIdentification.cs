@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml;
 
 using Aml.Editor.ViewModels.CAEXEditors;
-using Aml.Editor.ViewModels.Interfaces;
 using Aml.Editor.ViewModels.Publication.Conformance;
 using Aml.Editor.ViewModels.Publication.Conformance.Repair;
 using Aml.Editor.ViewModels.Publication.Conformance.Validation;

@@ -1,6 +1,4 @@
 using Aml.Editor.MVVMBase;
-using Aml.Editor.Services;
-using Aml.Editor.Tools;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Editor.ViewModels.Publication.Conformance;
 using Aml.Editor.ViewModels.Publication.Conformance.Validation;
@@ -205,7 +203,7 @@ namespace Aml.Editor.ViewModels.Publication
             if (document != null)
             {
                 var result = ViewModels.MainViewModel.ReferenceResolverService?.ResolveExternalDocument(path, false);
-                IsListed = result?.doc != null;
+                IsListed = result?.document != null;
                 ListedVersion = document.Version;
                 Replace = true;
                 PublishedUri = path;

@@ -22,7 +22,6 @@ namespace Aml.Editor.ViewModels.TreeViewModels
     using Aml.Editor.Helper;
     using Aml.Editor.Plugin.Contracts;
     using Aml.Editor.Util;
-    using Aml.Editor.ViewModels.Actions;
     using Aml.Editor.ViewModels.CAEXEditors;
     using Aml.Editor.ViewModels.Dialogs;
     using Aml.Editor.ViewModels.Dialogs.ClassCatalog;
@@ -1069,7 +1068,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         /// Gets the command to add an instance of a type from an external referenced library.
         /// </summary>
         public RelayCommand<object> AddFromExternalTypeCommand =>
-            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandCanExecute, AddFromExternalTypeCommandExecute);
+            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandExecute, AddFromExternalTypeCommandCanExecute);
 
         private async void AddFromExternalTypeCommandExecute(object obj)
         {
@@ -3685,10 +3684,10 @@ namespace Aml.Editor.ViewModels.TreeViewModels
             // Excluding an inherited element writes a same-named local element marked
             // ChangeMode.Delete into the derived class; this overrides the base element with a
             // deletion marker rather than changing the base class.
-            var result = targetObject switch
+            CAEXObject result = targetObject switch
             {
                 AttributeType _ => parentClass.Attribute.Append(targetObject.Name),
-                ExternalInterfaceType _ => (parentClass as IClassWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
+                ExternalInterfaceType _ => (parentClass as IObjectWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
                 InternalElementType _ => (parentClass as SystemUnitClassType)?.InternalElement.Append(targetObject.Name),
                 _ => null,
             };

@@ -7,7 +7,6 @@ using Aml.Editor.ViewModels;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.EditorViewModels;
 using Aml.Editor.ViewModels.PropertyEditor;
-using Aml.Editor.ViewModels.PropertyEditor.ContainerEditor;
 
 namespace Aml.Editor.Views.Dialogs
 {

@@ -1,5 +1,3 @@
-using Aml.Editor.ViewModels.Exchange;
-using Aml.Editor.ViewModels.Exchange.PLCopenAutomationML.Variables;
 using System.Windows;
 using System.Windows.Controls;
 

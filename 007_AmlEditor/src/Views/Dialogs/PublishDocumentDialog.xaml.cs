@@ -31,7 +31,7 @@ public partial class PublishDocumentDialog : MetroWindow
     private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         // Any change notification for IsClosed closes the window, whatever the new value.
-        if (e.PropertyName == nameof(((PublishingViewModel)sender).IsClosed))
+        if (e.PropertyName == nameof(PublishingViewModel.IsClosed))
         {
             Close();
         }

@@ -29,6 +29,8 @@ public enum ReviewResultEnum
     /// </summary>
     Verified = 0b00000001,      // 1
     Hint = 0b00000100,          // 4
+    Warning = Hint,
+    Recommendation = Hint,
     Error = 0b00001000,         // 8
     Unverified = 0b00010000,    // 16
     /// <summary>

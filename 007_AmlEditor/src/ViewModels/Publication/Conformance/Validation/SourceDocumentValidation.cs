@@ -59,7 +59,7 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
             // document keeps it.
             if (IsValid)
             {
-                MetaDataInformationViewModel.DeleteAmlEditorMetaInformation(aFile);
+                MetaDataInformationViewModel.DeleteAmlEditorMetaInformation(caexFile.CAEXFile);
             }
         }
     }

@@ -11,6 +11,8 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
 {
     class VersionFormatValidation : ConformanceCheck
     {
+        public VersionFormatValidation(DocumentTypeViewModel documentType) : base(documentType) { }
+
         internal override void Validate(IAMLFile document)
         {
             this.Errors = new List<ReviewIssue>();

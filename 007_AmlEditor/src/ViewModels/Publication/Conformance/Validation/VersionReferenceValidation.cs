@@ -67,7 +67,7 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
                     // if the library has been published before, there has to be a reference to the old version in the new version
                     if (pLibVM.PublishedOldVersion != null)
                     {
-                        Errors.Add(new ClassVersionRelationIssue(library, pLibVM.PublishedOldVersion)
+                        Errors.Add(new VersionRelationIssue(library, pLibVM.PublishedOldVersion)
                         {
                             Category = "Versioning of Classes and Libraries",
                             Description = $"'{library.Name}' has been published before. A reference to old version {pLibVM.PublishedOldVersion.Version} is missing in '{library.Name}'.",
@@ -88,7 +88,7 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
                         var versionAlias = amlFileModel.Version.VersionAliasName();
                         if (pLibVM.OldLibraryVersion.Revision.FirstOrDefault(r => r.NewVersion.AliasFromReference(library.CAEXSchema()) == versionAlias) == null)
                         {
-                            Errors.Add(new ClassVersionRelationIssue(library, pLibVM.PublishedOldVersion)
+                            Errors.Add(new VersionRelationIssue(library, pLibVM.PublishedOldVersion)
                             {
                                 Category = "Versioning of Classes and Libraries",
                                 Description = $"A reference to new version {library.Version} is missing in the previous version {pLibVM.PublishedOldVersion.Version} of '{library.Name}'.",

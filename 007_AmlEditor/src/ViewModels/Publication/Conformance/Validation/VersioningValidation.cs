@@ -6,7 +6,6 @@ using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Resources.Files;
-using Aml.Engine.Services.Extensions;
 
 namespace Aml.Editor.ViewModels.Publication.Conformance.Validation;
 
