@@ -17,6 +17,16 @@ namespace Aml.Editor.ViewModels.TreeViewModels
     /// </summary>
     public class AMLLibraryPreviewModel : ViewModelBase
     {
+        /// <summary>
+        /// The icons of the preview's tabs, one for each library kind and one for the external
+        /// references.
+        /// </summary>
+        public static AMLIcon ExternalsIcon { get; } = new("ExternalReference");
+        public static AMLIcon InstanceHierarchyIcon { get; } = new("InstanceHierarchy");
+        public static AMLIcon AttributeTypesIcon { get; } = new("AttributeTypeLib");
+        public static AMLIcon InterfaceClassesIcon { get; } = new("InterfaceClassLib");
+        public static AMLIcon RoleClassesIcon { get; } = new("RoleClassLib");
+        public static AMLIcon SystemUnitClassesIcon { get; } = new("SystemUnitClassLib");
 
 
         private CAEXDocument _document;
