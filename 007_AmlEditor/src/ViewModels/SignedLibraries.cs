@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using Aml.Editor.MVVMBase;
 using Aml.Editor.ViewModels.LibraryServer;
 using Aml.Engine.CAEX;
+using Aml.Engine.Resources.Catalogue;
 using Aml.Engine.Services.Signing;
 
 namespace Aml.Editor.ViewModels
@@ -58,14 +59,18 @@ namespace Aml.Editor.ViewModels
                 if (!server.IsPublicLibraryVersion(caexLibrary, out var version))
                     continue;
                 var signer = new ECDSASigningService();
-                var signatures = new[] { version.Signature }.Concat(version.AllDownloadLinks.Select(l => l.Item2.Signature)).Distinct();
+                var signatures = new List<string>();
+                for (ISignedLibraryVersion state = version; state != null; state = state.Revision)
+                    signatures.Add(state.Signature);
+                // The version's own key comes first; the key of the catalogue is the fallback.
+                var publicKey = string.IsNullOrEmpty(version.PublicKey) ? server.LibraryCatalog?.PublicKey : version.PublicKey;
                 var verified = new AMLLibraryServerConfiguration.VerifiedLibrary
                 {
                     LibraryName = caexLibrary.Name,
                     LibType = caexLibrary.TagName,
                     Version = version,
                     IsExternal = isExternal,
-                    Verified = signatures.Any(signature => signer.VerifySignature(caexLibrary, signature, version.PublicKey))
+                    Verified = signatures.Any(signature => signer.VerifySignature(caexLibrary, signature, publicKey))
                 };
                 _services[verified] = server.ServiceName;
                 return (caexLibrary.Node, verified);
