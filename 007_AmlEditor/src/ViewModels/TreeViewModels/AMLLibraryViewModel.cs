@@ -22,7 +22,6 @@ namespace Aml.Editor.ViewModels.TreeViewModels
     using Aml.Editor.Helper;
     using Aml.Editor.Plugin.Contracts;
     using Aml.Editor.Util;
-    using Aml.Editor.ViewModels.Actions;
     using Aml.Editor.ViewModels.CAEXEditors;
     using Aml.Editor.ViewModels.Dialogs;
     using Aml.Editor.ViewModels.Dialogs.ClassCatalog;
@@ -1069,7 +1068,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         /// Gets the command to add an instance of a type from an external referenced library.
         /// </summary>
         public RelayCommand<object> AddFromExternalTypeCommand =>
-            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandCanExecute, AddFromExternalTypeCommandExecute);
+            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandExecute, AddFromExternalTypeCommandCanExecute);
 
         private async void AddFromExternalTypeCommandExecute(object obj)
         {
@@ -1905,9 +1904,6 @@ namespace Aml.Editor.ViewModels.TreeViewModels
                     MainViewModel.Instance.Select(icl.CAEXParent);
                     break;
 
-                case IClassWithBaseClassReference icl:
-                    MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(icl.RefBaseClassPath));
-                    break;
                 case InternalElementType ied:
                     MainViewModel.Instance.Select(ied.SystemUnitClass);
                     break;
@@ -1920,6 +1916,9 @@ namespace Aml.Editor.ViewModels.TreeViewModels
 
                 case AttributeType iat when iat.Master is null && !string.IsNullOrEmpty(iat.RefAttributeType):
                     MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(iat.RefAttributeType));
+                    break;
+                case IClassWithBaseClassReference icl:
+                    MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(icl.RefBaseClassPath));
                     break;
             }
         }
@@ -3685,10 +3684,10 @@ namespace Aml.Editor.ViewModels.TreeViewModels
             // Excluding an inherited element writes a same-named local element marked
             // ChangeMode.Delete into the derived class; this overrides the base element with a
             // deletion marker rather than changing the base class.
-            var result = targetObject switch
+            CAEXObject result = targetObject switch
             {
                 AttributeType _ => parentClass.Attribute.Append(targetObject.Name),
-                ExternalInterfaceType _ => (parentClass as IClassWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
+                ExternalInterfaceType _ => (parentClass as IObjectWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
                 InternalElementType _ => (parentClass as SystemUnitClassType)?.InternalElement.Append(targetObject.Name),
                 _ => null,
             };
