@@ -14,8 +14,6 @@ namespace Aml.Engine.CAEX
         string TagName { get; }
 
         ICAEXWrapper CAEXParent { get; }
-
-        void Remove(bool removeRelations = false);
     }
 
     /// <summary>

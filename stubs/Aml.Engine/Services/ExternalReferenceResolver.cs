@@ -5,23 +5,6 @@ using Aml.Engine.CAEX;
 namespace Aml.Engine.Services
 {
     /// <summary>
-    /// A document that the resolver loaded (null when it could not) and the message that tells
-    /// why not; callers name the document also Document, doc and Item1.
-    /// </summary>
-    public readonly record struct ResolvedDocument(CAEXDocument document, string message)
-    {
-        public CAEXDocument Document => document;
-
-        public CAEXDocument doc => document;
-
-        public CAEXDocument Item1 => document;
-
-        public static implicit operator ResolvedDocument((CAEXDocument document, string message) result) => new(result.document, result.message);
-
-        public static implicit operator (CAEXDocument document, string message)(ResolvedDocument result) => (result.document, result.message);
-    }
-
-    /// <summary>
     /// Loads the documents that external references name (from files, web addresses, or the
     /// loaders registered with it), keeps them loaded, and tells to which external reference an
     /// element of a loaded document belongs. A reference path can be redirected to another place.
@@ -110,10 +93,10 @@ namespace Aml.Engine.Services
         /// <summary>
         /// The document at the address (a file or a web address), loaded once and then kept.
         /// </summary>
-        public ResolvedDocument ResolveExternalDocument(string address, bool refreshCache = false)
+        public (CAEXDocument document, string message) ResolveExternalDocument(string address, bool refreshCache = false)
             => ResolveExternalDocumentAsync(address, refreshCache).GetAwaiter().GetResult();
 
-        public async Task<ResolvedDocument> ResolveExternalDocumentAsync(string address, bool refreshCache = false)
+        public async Task<(CAEXDocument document, string message)> ResolveExternalDocumentAsync(string address, bool refreshCache = false)
         {
             if (string.IsNullOrEmpty(address)) return (null, "No document address is given.");
             var location = Redirected(address);
