@@ -7,7 +7,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role class.
     /// </summary>
-    public partial class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IClassWithExternalInterface
+    public partial class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IObjectWithExternalInterface
     {
         public RoleClassType(XElement node) : base(node)
         {
@@ -68,7 +68,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An interface class with its derived interface classes.
     /// </summary>
-    public partial class InterfaceFamilyType : InterfaceClassType, IClassWithBaseClassReference<InterfaceFamilyType>, IClassWithExternalInterface
+    public partial class InterfaceFamilyType : InterfaceClassType, IClassWithBaseClassReference<InterfaceFamilyType>
     {
         public InterfaceFamilyType(XElement node) : base(node)
         {
@@ -115,7 +115,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A system unit class with its derived system unit classes.
     /// </summary>
-    public partial class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassReference<SystemUnitFamilyType>, IClassWithExternalInterface
+    public partial class SystemUnitFamilyType : SystemUnitClassType, IClassWithBaseClassReference<SystemUnitFamilyType>
     {
         public SystemUnitFamilyType(XElement node) : base(node)
         {

@@ -52,13 +52,6 @@ namespace Aml.Engine.CAEX
     }
 
     /// <summary>
-    /// A CAEX class that holds external interfaces (role, interface and system unit classes).
-    /// </summary>
-    public interface IClassWithExternalInterface : IClassWithBaseClassReference, IObjectWithExternalInterface
-    {
-    }
-
-    /// <summary>
     /// A CAEX class whose base class is of type T.
     /// </summary>
     public interface IClassWithBaseClassReference<T> : IClassWithBaseClassReference where T : CAEXObject
