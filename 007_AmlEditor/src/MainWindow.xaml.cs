@@ -1347,12 +1347,14 @@ namespace Aml.Editor
 
         private void OpenCommunication()
         {
-            // Handlers are added after Connect. Calling this twice would add the handlers a second
-            // time, so callers check the connection state first.
-            Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Connect();
-            Aml.Editor.ViewModels.MainViewModel.Instance.IsConnected = true;
+            // Handlers are added before Connect, which starts reading, so that no command that
+            // arrives at once is lost, and a channel that cannot be reached is reported as
+            // disconnected. Calling this twice would add the handlers a second time, so callers
+            // check the connection state first.
             Aml.Editor.ViewModels.MainViewModel.Instance.Communication.DataReceived += OnCommunicationDataReceived;
             Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Disconnected += OnCommunicationDisconnected;
+            Aml.Editor.ViewModels.MainViewModel.Instance.IsConnected = true;
+            Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Connect();
         }
 
         private void OpenDocumentFromCommand(CommunicationViewModel Communication, EditorCommand Command)

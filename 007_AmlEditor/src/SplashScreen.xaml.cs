@@ -15,6 +15,11 @@ namespace Aml.Editor
     {
         public bool AcceptRequired { get ; set ; }
 
+        /// <summary>
+        /// Held so that the timer is not collected, and stopped, before it fires.
+        /// </summary>
+        private readonly System.Threading.Timer _closeTimer;
+
         public SplashScreen()
         {
         DataContext = this;
@@ -25,7 +30,7 @@ namespace Aml.Editor
 
              // The window closes itself once this one-shot timer fires after five seconds, unless
              // terms still need accepting; the period of -1 means it never repeats.
-             new System.Threading.Timer(TimerCallback, null, 5000, -1); 
+             _closeTimer = new System.Threading.Timer(TimerCallback, null, 5000, -1); 
 
 
         }

@@ -432,6 +432,10 @@ namespace Aml.Editor.ViewModels
       {
         await WebAccess.DownloadStream(RemoteProductKeysJson, LoadProductKeys, InitProductData).ConfigureAwait(false);
       }
+      else
+      {
+        InitProductData();
+      }
     }
 
     private void InitProductData()
