@@ -1904,6 +1904,9 @@ namespace Aml.Editor.ViewModels.TreeViewModels
                     MainViewModel.Instance.Select(icl.CAEXParent);
                     break;
 
+                case IClassWithBaseClassReference icl:
+                    MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(icl.RefBaseClassPath));
+                    break;
                 case InternalElementType ied:
                     MainViewModel.Instance.Select(ied.SystemUnitClass);
                     break;
@@ -1916,9 +1919,6 @@ namespace Aml.Editor.ViewModels.TreeViewModels
 
                 case AttributeType iat when iat.Master is null && !string.IsNullOrEmpty(iat.RefAttributeType):
                     MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(iat.RefAttributeType));
-                    break;
-                case IClassWithBaseClassReference icl:
-                    MainViewModel.Instance.Select(MainViewModel.Instance.CAEXDocument.FindByPath(icl.RefBaseClassPath));
                     break;
             }
         }
