@@ -56,6 +56,7 @@ namespace Aml.Engine.Services
         /// </summary>
         public void UnloadDocument(string path)
         {
+            path = FilePath(path);
             foreach (var key in _documents.Keys.Where(k => k.Equals(path, StringComparison.OrdinalIgnoreCase) || k.EndsWith(Normalize(path), StringComparison.OrdinalIgnoreCase)).ToList())
                 _documents.Remove(key);
         }
@@ -79,6 +80,11 @@ namespace Aml.Engine.Services
         private static string Normalize(string path) => path?.Replace('\\', '/');
 
         /// <summary>
+        /// A file URI (file:///...) as the local path of its file; other addresses as they are.
+        /// </summary>
+        private static string FilePath(string address) => Uri.TryCreate(address, UriKind.Absolute, out var uri) && uri.IsFile ? uri.LocalPath : address;
+
+        /// <summary>
         /// The full place of a reference path, relative paths taken from the folder of the
         /// referencing document.
         /// </summary>
@@ -86,6 +92,7 @@ namespace Aml.Engine.Services
         {
             var path = Redirected(reference.Path);
             if (string.IsNullOrEmpty(path) || Uri.TryCreate(path, UriKind.Absolute, out var uri) && !uri.IsFile) return path;
+            path = FilePath(path);
             var folder = Path.GetDirectoryName(reference.CAEXDocument?.FilePath ?? string.Empty);
             return Path.IsPathRooted(path) || string.IsNullOrEmpty(folder) ? Path.GetFullPath(path) : Path.GetFullPath(Path.Combine(folder, path));
         }
@@ -99,7 +106,7 @@ namespace Aml.Engine.Services
         public async Task<(CAEXDocument document, string message)> ResolveExternalDocumentAsync(string address, bool refreshCache = false)
         {
             if (string.IsNullOrEmpty(address)) return (null, "No document address is given.");
-            var location = Redirected(address);
+            var location = FilePath(Redirected(address));
             if (!refreshCache && _documents.TryGetValue(location, out var cached)) return (cached, string.Empty);
             try
             {

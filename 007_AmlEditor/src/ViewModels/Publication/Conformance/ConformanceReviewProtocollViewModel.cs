@@ -25,10 +25,6 @@ namespace Aml.Editor.ViewModels.Publication.Conformance
             Publishing = publishingViewModel;
             // The first entry must be ALL, because it is used as the starting selection.
             Categories = [ALL, AMLSTANDARD, NAMING, VERSIONING, STRUCTURE, SELFIDENT, MODELING];
-            _issuesCollection = new CollectionViewSource()
-            {
-                Source = Reviews
-            };
             PropertyGroupDescription groupDescription = new("Category");
             Issues.GroupDescriptions?.Add(groupDescription);
             Issues.Filter = new Predicate<object>(FilterIssues);
@@ -37,9 +33,17 @@ namespace Aml.Editor.ViewModels.Publication.Conformance
             ShowRecommendations = PublishingViewModel.RecommendationsAreReviewd;
         }
 
+        /// <summary>
+        /// Without a publishing dialog (e.g. the validation after a version upgrade) the issues are
+        /// collected unfiltered; AddIssue refreshes their view all the same.
+        /// </summary>
         public ConformanceReviewProtocollViewModel()
         {
             Reviews = [];
+            _issuesCollection = new CollectionViewSource()
+            {
+                Source = Reviews
+            };
         }
 
         private CollectionViewSource _issuesCollection;
