@@ -209,9 +209,8 @@ namespace Aml.Editor.ViewModels.Publication
             SigningItem.TestConnection()];
             await Task.WhenAll(taskList);
             CanStart = Target.Success;
-            // The start command must exist before this call, so StartCommand has to be read first,
-            // for example by the view binding.
-            _startCommand.RaiseCanExecuteChanged();
+            // Republishing shows no task dialog, so nothing has built the start command.
+            _startCommand?.RaiseCanExecuteChanged();
             CursorForms.Current = Cursors.Default;
 
         }

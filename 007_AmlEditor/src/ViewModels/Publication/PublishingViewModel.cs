@@ -817,9 +817,8 @@ namespace Aml.Editor.ViewModels.Publication
 			_isUpdateComplete = true;
 			if (MainDocument == null) return;
 			_isUpdateComplete = false;
-			// This is only reached once ReviewConventionsCommand has been read at least once;
-			// otherwise the field is null here.
-			_reviewConventionsCommand.RaiseCanExecuteChanged();
+			// Republishing has no dialog, so nothing has built the review command.
+			_reviewConventionsCommand?.RaiseCanExecuteChanged();
 			MainViewModel.Instance.CloseAllExternalViews();
 			// The allowed local URIs are reset on every rebuild, so earlier targets leave no
 			// entries behind.
@@ -834,7 +833,7 @@ namespace Aml.Editor.ViewModels.Publication
 			{
 				await PopulateAllowedLocalUris();
 				_isUpdateComplete = true;
-				_reviewConventionsCommand.RaiseCanExecuteChanged();
+				_reviewConventionsCommand?.RaiseCanExecuteChanged();
 				return;
 			}
 			foreach (var externalType in MainDocument.CAEXDocument.CAEXFile.ExternalReference)
@@ -897,7 +896,7 @@ namespace Aml.Editor.ViewModels.Publication
 				}
 			}
 			_isUpdateComplete = true;
-			_reviewConventionsCommand.RaiseCanExecuteChanged();
+			_reviewConventionsCommand?.RaiseCanExecuteChanged();
 		}
 
 		private async Task PopulateAllowedLocalUris()
