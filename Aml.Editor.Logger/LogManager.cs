@@ -11,7 +11,8 @@ namespace Aml.Editor.Logger
         /// <param name="folder">An existing folder that receives the log file.</param>
         public LogManager(string folder)
         {
-            LogFile = Path.Combine(folder, "AMLEditor.log");
+            // Named as the editor configuration's "Error Log" tab lists the logs: Error*.txt.
+            LogFile = Path.Combine(folder, "ErrorLog.txt");
         }
 
         /// <summary>

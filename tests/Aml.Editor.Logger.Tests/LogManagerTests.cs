@@ -15,7 +15,8 @@ namespace Aml.Editor.Logger.Tests
                 logger.WriteLog(LogLevel.Fatal, "Unhandled exception");
                 logger.WriteException(new InvalidOperationException("plug-in failed"));
 
-                Assert.Equal(folder, Path.GetDirectoryName(logger.LogFile));
+                // The editor configuration's "Error Log" tab lists the folder's Error*.txt files.
+                Assert.Equal(logger.LogFile, Assert.Single(Directory.GetFiles(folder, "Error*.txt")));
                 var lines = File.ReadAllLines(logger.LogFile);
                 Assert.Equal(2, lines.Length);
                 Assert.Contains("[Fatal] Unhandled exception", lines[0]);

@@ -697,6 +697,7 @@ namespace Aml.Editor.ViewModels
     internal void PopulateRecentFiles()
     {
       Documents = new List<FileInfo>(AMLUtils.GetFileHistoryMenuItems().OrderByDescending(f => f.LastAccessTime));
+      RaisePropertyChanged(nameof(Documents));
     }
 
     private void UpdateEditor(object args)
