@@ -26,6 +26,7 @@ using System.Collections.Concurrent;
 using System;
 using System.Windows.Input;
 using static Aml.Editor.ViewModels.Configuration.MessageViewModel;
+using Aml.Editor.ViewModels.Items;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Editor.ViewModels.TreeViewModels;
 using static Aml.Editor.Util.Licensing;
@@ -149,6 +150,21 @@ namespace Aml.Editor.ViewModels
                 if (_undoCommand == null) _undoCommand = new RelayCommand<object>(UndoCommandExecute, UndoCommandCanExecute);
                 return _undoCommand;
             }
+        }
+
+        /// <summary>
+        /// The steps that undo reverts, the next one first, for the undo drop-down: choosing a
+        /// step undoes it and every step listed before it.
+        /// </summary>
+        public List<ItemBrowserViewModel> UndoActions => UndoRedoSteps(UndoRedoService.UndoNames(CAEXDocument), UndoRedoService.Undo);
+
+        public List<ItemBrowserViewModel> RedoActions => UndoRedoSteps(UndoRedoService.RedoNames(CAEXDocument), UndoRedoService.Redo);
+
+        private static List<ItemBrowserViewModel> UndoRedoSteps(IEnumerable<string> names, Action<CAEXDocument> action)
+        {
+            var steps = new List<ItemBrowserViewModel>();
+            steps.AddRange(names.Select(name => new ItemBrowserViewModel(steps, name) { Action = action }));
+            return steps;
         }
 
         public MainWindow View { get; internal set; }

@@ -104,9 +104,14 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
-        /// The name of the step that Undo would revert, or null.
+        /// The names of the steps that Undo would revert, the next one first.
         /// </summary>
-        public string UndoName(CAEXDocument document) => CanUndo(document) ? _histories[document].Undo.Peek().Name : null;
+        public IEnumerable<string> UndoNames(CAEXDocument document) => CanUndo(document) ? _histories[document].Undo.Select(s => s.Name).ToList() : [];
+
+        /// <summary>
+        /// The names of the steps that Redo would repeat, the next one first.
+        /// </summary>
+        public IEnumerable<string> RedoNames(CAEXDocument document) => CanRedo(document) ? _histories[document].Redo.Select(s => s.Name).ToList() : [];
 
         public void Undo(CAEXDocument document)
         {
