@@ -188,13 +188,11 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                 return;
 
             MainViewModel.Instance.CAEXFileEditor.BeginContainerAction();
-            // The part is loaded only when the current document was actually saved; if the user
-            // cancels or declines, the loaded document stays. EndContainerAction runs in every
-            // case to balance BeginContainerAction.
-            if (MainViewModel.Instance.SaveIfModified(true, out bool saved))
+            // The part is loaded unless the user cancels when asked to save the current document.
+            // EndContainerAction runs in every case to balance BeginContainerAction.
+            if (MainViewModel.Instance.SaveIfModified(true, out _))
             {
-                if (saved)
-                    MainViewModel.Instance.LoadContainerPart(this);
+                MainViewModel.Instance.LoadContainerPart(this);
             }
             MainViewModel.Instance.CAEXFileEditor.EndContainerAction();
         }
