@@ -136,7 +136,8 @@ namespace Aml.Engine.CAEX
         }
 
         /// <summary>
-        /// A new document with an empty CAEXFile of the schema.
+        /// A new document with an empty CAEXFile of the schema; a CAEX 3.0 file starts with the one
+        /// source document information its schema asks for, which the caller fills in.
         /// </summary>
         public static CAEXDocument New_CAEXDocument(CAEXSchema schema = CAEXSchema.CAEX3_0)
         {
@@ -150,7 +151,12 @@ namespace Aml.Engine.CAEX
                     new XAttribute("FileName", string.Empty),
                     new XAttribute(XNamespace.Xmlns + "xsi", XsiNamespace),
                     new XAttribute(xsi + "schemaLocation", CAEX3Namespace + " CAEX_ClassModel_V.3.0.xsd"),
-                    new XElement(ns + "SuperiorStandardVersion", "AutomationML 2.10"));
+                    new XElement(ns + "SuperiorStandardVersion", "AutomationML 2.10"),
+                    new XElement(ns + "SourceDocumentInformation",
+                        new XAttribute("OriginName", "unspecified"),
+                        new XAttribute("OriginID", Guid.NewGuid().ToString()),
+                        new XAttribute("OriginVersion", "1.0.0"),
+                        new XAttribute("LastWritingDateTime", XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Unspecified))));
             }
             else
             {
