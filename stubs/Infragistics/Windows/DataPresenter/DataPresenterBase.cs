@@ -27,6 +27,19 @@ namespace Infragistics.Windows.DataPresenter
             DependencyProperty.Register(nameof(SelectedDataItem), typeof(object), typeof(DataPresenterBase),
                 new PropertyMetadata(null, (d, e) => ((DataPresenterBase)d).RaiseEvent(new SelectedItemsChangedEventArgs(SelectedItemsChangedEvent, d))));
 
+        /// <summary>
+        /// The data shown, one record for each item: the items of the control.
+        /// </summary>
+        public static readonly DependencyProperty DataSourceProperty =
+            DependencyProperty.Register(nameof(DataSource), typeof(System.Collections.IEnumerable), typeof(DataPresenterBase),
+                new PropertyMetadata(null, (d, e) => ((DataPresenterBase)d).ItemsSource = (System.Collections.IEnumerable)e.NewValue));
+
+        public System.Collections.IEnumerable DataSource
+        {
+            get => (System.Collections.IEnumerable)GetValue(DataSourceProperty);
+            set => SetValue(DataSourceProperty, value);
+        }
+
         private readonly List<Record> _records = new();
         private Record _activeRecord;
         private Cell _activeCell;
