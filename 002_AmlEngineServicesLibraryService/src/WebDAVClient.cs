@@ -632,7 +632,8 @@ namespace Aml.Engine.Services.LibraryService
 
         /// <summary>
         /// Returns null when the URL cannot be built or the request throws; ResponseMessage then
-        /// holds the reason for the exception case.
+        /// holds the reason for the exception case. A refused login is counted by the callers,
+        /// once for the response.
         /// </summary>
         private async Task<PropfindResponse> FindResourcesAsync(AMLLibraryServerDataProfile data)
         {
@@ -645,10 +646,7 @@ namespace Aml.Engine.Services.LibraryService
                 {
                     var response = await client.Propfind(uri).ConfigureAwait(false);
                     if (!response.IsSuccessful)
-                    {
-                        CheckResponse(response);
                         ResponseMessage = ServerProfile.ServerName + ": " + response.Description;
-                    }
                     else
                         ServerProfile.ResetFailedLogins();
                     return response;

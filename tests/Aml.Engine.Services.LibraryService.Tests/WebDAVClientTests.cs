@@ -160,9 +160,12 @@ namespace Aml.Engine.Services.LibraryService.Tests
             using var share = LibraryShare.WebDav(password: "wrong");
             var client = await ClientFor(share);
 
+            // A listing reads the archive and the folder: two refused logins, each counted once.
             Assert.Empty(await client.GetDocumentsAsync(share.Libraries));
             Assert.Contains("Unauthorized", client.ResponseMessage);
+            Assert.True(share.Profile.CanTryLogin);
 
+            Assert.Empty(await client.GetDocumentsAsync(share.Libraries));
             Assert.False(share.Profile.CanTryLogin);
             Assert.Contains("maximum number of unauthorized logins",
                 (await client.PutStreamAsync(share.Libraries, "a.txt", new MemoryStream(new byte[] { 1 }))).Item2);

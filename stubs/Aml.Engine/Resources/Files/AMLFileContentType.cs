@@ -9,27 +9,28 @@ namespace Aml.Engine.Resources.Files
     /// <list type="bullet">
     /// <item>libraries: the editor's Library (ApplicationInterface in the administration view), the
     /// documents the WebDAV client loads (Document) and the file client loads (DefaultLibrary);</item>
-    /// <item>examples: Example (PreferredInterface), DecentralDocument, Project, and the names of
-    /// instance-based documents;</item>
-    /// <item>library collections: LibraryCollection (Parameter), Interface, and the names of
+    /// <item>library collections: LibraryCollection (PreferredInterface), Interface, and the names of
     /// collection-based documents;</item>
+    /// <item>examples: Example (Parameter), DecentralDocument, Project, and the names of
+    /// instance-based documents;</item>
     /// <item>the library catalogue: LibraryCatalog, LibraryClassCatalog, and the folders whose default
     /// file is the catalogue (Catalog, PublicLibrary, PublicLibraryCatalog);</item>
     /// <item>the signature key file: Signature, SignData, SignatureCertificate, and the folders whose
     /// default file is the ".key.json" file (Key, VersionCatalog);</item>
     /// <item>backups: Backup and VersionArchive.</item>
     /// </list>
-    /// The administration view indexes its folder list by the values 0 to 5 in this order.
+    /// The administration view indexes its folder list by the values 0 to 5 in this order, and the
+    /// file transfer reads that list at these positions (libraries, collections, examples, ...).
     /// </summary>
     [TypeConverter(typeof(EnumDescriptionTypeConverter))]
     public enum AMLFileContentType
     {
         [Description("Library")]
         Library = 0,
-        [Description("Example")]
-        Example = 1,
         [Description("Library Collection")]
-        LibraryCollection = 2,
+        LibraryCollection = 1,
+        [Description("Example")]
+        Example = 2,
         [Description("Library Catalogue")]
         LibraryCatalog = 3,
         [Description("Class Catalogue")]
@@ -52,7 +53,7 @@ namespace Aml.Engine.Resources.Files
         AutomationComponentLibrary = Library,
         SystemUnitClassLibrary = Library,
 
-        PreferredInterface = Example,
+        Parameter = Example,
         DecentralDocument = Example,
         Project = Example,
         AMLExample = Example,
@@ -60,7 +61,7 @@ namespace Aml.Engine.Resources.Files
         InstanceBased = Example,
         AutomationObjectModel = Example,
 
-        Parameter = LibraryCollection,
+        PreferredInterface = LibraryCollection,
         Interface = LibraryCollection,
         AMLLibraryCollection = LibraryCollection,
         AMLLibraryReverseFeature = LibraryCollection,
