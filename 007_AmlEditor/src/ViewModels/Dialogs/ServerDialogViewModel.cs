@@ -90,14 +90,15 @@ namespace Aml.Editor.ViewModels.Dialogs
 
         /// <summary>
         /// Refreshes only when the active server's name changed while the config dialog was open,
-        /// so cancelling leaves the selection alone.
+        /// so cancelling leaves the selection alone. The new server is selected first, so that the
+        /// refresh reads it.
         /// </summary>
         protected void ServerConfigDialogClosed( object sender, EventArgs e )
         {
             if( LibraryServerName != AMLLibraryServerConfiguration.ActiveServer?.ServiceName )
             {
-                ServerSelectionDone();
                 SetSelectedServer();
+                ServerSelectionDone();
             }
         }
 

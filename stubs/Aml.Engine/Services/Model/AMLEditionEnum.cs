@@ -40,13 +40,16 @@ namespace Aml.Engine.Services.Model
         }
 
         /// <summary>
-        /// The edition string of an AutomationML version: its major number after the prefix, e.g.
-        /// "3.0" gives "AMLEd3".
+        /// The edition string of an AutomationML version, as the editor pairs them with the edition
+        /// of a file name: "2.0" (CAEX 2.15 documents) gives "AMLEd1", "2.1" and "2.10" (CAEX 3.0
+        /// documents) give "AMLEd2"; another version gives its major number after the prefix.
         /// </summary>
         public static string AMLEditionStringFromVersion(this string amlVersion)
         {
-            var major = amlVersion?.Split('.')[0].Trim();
-            return string.IsNullOrEmpty(major) ? "" : Prefix + major;
+            var version = amlVersion?.Trim();
+            if (string.IsNullOrEmpty(version))
+                return "";
+            return Prefix + (version == "2.0" ? "1" : version.StartsWith("2.1") ? "2" : version.Split('.')[0]);
         }
 
         public static AMLEditionEnum AMLEditionFromVersion(this string amlVersion)

@@ -133,7 +133,7 @@ namespace Aml.Editor.ViewModels.Dialogs.ClassCatalog
             base.ServerSelectionDone();
             // Reloads only when a server is chosen and it differs from the one already loaded;
             // picking the same server keeps the current tree.
-            if (!string.IsNullOrEmpty(LibraryServerName) && _service?.ServerName != LibraryServerName) 
+            if (!string.IsNullOrEmpty(LibraryServerName) && _service?.ServiceName != LibraryServerName) 
             {
                 SelectedClass = null;
                 LibrariesTree.Clear();
