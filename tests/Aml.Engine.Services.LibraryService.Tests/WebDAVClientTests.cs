@@ -137,6 +137,28 @@ namespace Aml.Engine.Services.LibraryService.Tests
             Assert.True((await client.RestoreAsync(share.Libraries, "plant.aml")).Item1);
             Assert.Equal(content, File.ReadAllText(share.PathOf(share.Libraries, "plant.aml")));
             Assert.Empty(Directory.GetFiles(Path.Combine(share.Root, "backup")));
+
+            // The administration restores a file of the backup folder by the name in its address.
+            Assert.True((await client.DeleteAsync(share.Libraries, "plant.aml", true)).Item1);
+            backup = Assert.Single(await client.GetDocumentsAsync(share.Profile.BackupData));
+            Assert.True((await client.RestoreAsync(share.Profile.BackupData, Path.GetFileName(backup.URL))).Item1);
+            Assert.Equal(content, File.ReadAllText(share.PathOf(share.Libraries, "plant.aml")));
+        }
+
+        [Fact]
+        public async Task ASignatureFolderHoldsOneKeyFile()
+        {
+            using var share = LibraryShare.WebDav();
+            var keys = new AMLLibraryServerDataProfile(Resources.Files.AMLFileContentType.Signature) { Folder = "admin" };
+            share.Profile.AdministrationData.Add(keys);
+            var client = await ClientFor(share);
+
+            Assert.True((await client.PutStreamAsync(keys, "old.key.json", new MemoryStream(Encoding.UTF8.GetBytes("old")), true)).Item1);
+            Assert.True((await client.PutStreamAsync(keys, "new.key.json", new MemoryStream(Encoding.UTF8.GetBytes("new")), true)).Item1);
+
+            using var reader = new StreamReader(await ((Interfaces.IAMLLibraryService)client).GetStreamAsync(share.Profile.SignatureData));
+            Assert.Equal("new", reader.ReadToEnd());
+            Assert.Equal(new[] { "new.key.json" }, Directory.GetFiles(share.PathOf(keys, "")).Select(Path.GetFileName).Where(f => f.EndsWith(".key.json")));
         }
 
         [Fact]

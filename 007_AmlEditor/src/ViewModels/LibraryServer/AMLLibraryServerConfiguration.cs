@@ -463,12 +463,15 @@ namespace Aml.Editor.ViewModels.LibraryServer
 
         /// <summary>
         /// Tells whether the address lies in a folder of the content type on one of the servers the
-        /// editor can read from.
+        /// editor can read from. The credentials that the service writes into its addresses are
+        /// not compared.
         /// </summary>
         public static bool IsFromLibraryServer(string url, AMLFileContentType contentType = AMLFileContentType.Library)
         {
             if (string.IsNullOrEmpty(url))
                 return false;
+            if (Uri.TryCreate(url, UriKind.Absolute, out var address))
+                url = address.GetComponents(UriComponents.AbsoluteUri & ~UriComponents.UserInfo, UriFormat.UriEscaped);
             foreach (var server in Instance.ReadServerCollection)
             {
                 var profile = server.LibraryServer;
