@@ -20,11 +20,13 @@ public sealed class ProgramTests : IDisposable
         return Process.Start(info)!;
     }
 
-    // A script in the installer's or editor's place that writes its arguments, one a line, to a file.
+    // A script in the installer's or editor's place that writes its arguments, one a line, to a file. It ends
+    // as printf: a process that ends as AMLEditor.exe stays, until it is reaped, a process named AMLEditor,
+    // which every updater started meanwhile on this machine waits for.
     private string Script(string name, string output)
     {
         var path = Path.Combine(_dir, name);
-        File.WriteAllText(path, $"#!/bin/sh\nprintf '%s\\n' \"$@\" > '{output}'\n");
+        File.WriteAllText(path, $"#!/bin/sh\nexec printf '%s\\n' \"$@\" > '{output}'\n");
         File.SetUnixFileMode(path, (UnixFileMode)0b111_101_101);
         return path;
     }
