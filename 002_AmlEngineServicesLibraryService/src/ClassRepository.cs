@@ -143,7 +143,7 @@ public class ClassRepository : IClassRepository
                 _matches[i] = new List<string>();
             LevenstheinSearch(name);
         }
-        else if (StringComparisonAlgorithm == StringComparisonAlgorithmEnum.Phonetic)
+        else if (StringComparisonAlgorithm == StringComparisonAlgorithmEnum.PhoneticFuzzy)
         {
             PhoneticSearch(name);
         }

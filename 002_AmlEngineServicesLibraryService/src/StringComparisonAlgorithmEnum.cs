@@ -18,9 +18,5 @@ public enum StringComparisonAlgorithmEnum
     /// <summary>
     /// Names that start with the searched text.
     /// </summary>
-    StringMatching,
-
-    Phonetic = PhoneticFuzzy,
-    FuzzySearch = PhoneticFuzzy,
-    CharCompare = StringMatching
+    StringMatching
 }

@@ -10,7 +10,7 @@ using System.ComponentModel;
 public enum FeatureTypeEnum
 {
     /// <summary>
-    /// Values are implicit from zero, LicenseModel 0 to Unknown 7, then AMLEditor 8 and AMLValidator 9; inserting or reordering members
+    /// Values are implicit from zero, LicenseModel 0 to Unknown 7; inserting or reordering members
     /// shifts any stored number.
     /// </summary>
     [Description("The main license model, summarizing the features")]

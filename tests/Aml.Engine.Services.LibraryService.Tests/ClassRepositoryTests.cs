@@ -32,8 +32,8 @@ namespace Aml.Engine.Services.LibraryService.Tests
 
             Assert.Equal(new[] { "Valve" }, Search(repository, StringComparisonAlgorithmEnum.Levensthein, "valves", 1));
             Assert.Empty(Search(repository, StringComparisonAlgorithmEnum.Levensthein, "valueless", 1));
-            Assert.Equal(new[] { "Sensor" }, Search(repository, StringComparisonAlgorithmEnum.FuzzySearch, "censor", 2));
-            Assert.Equal(new[] { "Centrifugal" }, Search(repository, StringComparisonAlgorithmEnum.CharCompare, "centri", 2));
+            Assert.Equal(new[] { "Sensor" }, Search(repository, StringComparisonAlgorithmEnum.PhoneticFuzzy, "censor", 2));
+            Assert.Equal(new[] { "Centrifugal" }, Search(repository, StringComparisonAlgorithmEnum.StringMatching, "centri", 2));
             Assert.Empty(Search(repository, StringComparisonAlgorithmEnum.StringMatching, "c", 2));
         }
 

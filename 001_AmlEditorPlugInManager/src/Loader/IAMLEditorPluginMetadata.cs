@@ -5,10 +5,5 @@ namespace Aml.Editor.PlugInManager.Loader
     /// </summary>
     public interface IAMLEditorPluginMetadata
     {
-        string Name { get; }
-
-        System.Version Version { get; }
-
-        string FilePath { get; }
     }
 }

@@ -545,11 +545,11 @@ namespace Aml.Editor.ViewModels.Dialogs.ClassCatalog
             }
             else if (FuzzyMatch)
             {
-                _classRepository.StringComparisonAlgorithm = StringComparisonAlgorithmEnum.FuzzySearch;
+                _classRepository.StringComparisonAlgorithm = StringComparisonAlgorithmEnum.PhoneticFuzzy;
             }
             else if (CharCompare)
             {
-                _classRepository.StringComparisonAlgorithm = StringComparisonAlgorithmEnum.CharCompare;
+                _classRepository.StringComparisonAlgorithm = StringComparisonAlgorithmEnum.StringMatching;
             }
             else
             {
