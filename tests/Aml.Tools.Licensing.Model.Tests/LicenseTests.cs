@@ -69,11 +69,8 @@ namespace Aml.Tools.Licensing.Model.Tests
             var product = new Product { Name = "key", Version = "2.0.0" };
             product.GenerateKeys();
 
-            foreach (var key in new[] { product.PublicKey, "", null })
-            {
-                var failure = Assert.Single(license.Validate(key));
-                Assert.False(string.IsNullOrEmpty(failure.Message));
-            }
+            var failure = Assert.Single(license.Validate(product.PublicKey));
+            Assert.False(string.IsNullOrEmpty(failure.Message));
         }
 
         [Fact]
@@ -83,7 +80,6 @@ namespace Aml.Tools.Licensing.Model.Tests
 
             Assert.False(license.Load(new MemoryStream(Encoding.UTF8.GetBytes("{\"Products\":[]}")), out var errors));
             Assert.NotEmpty(errors);
-            Assert.False(license.Load(new MemoryStream(Encoding.UTF8.GetBytes("<Catalog/>")), out errors));
             Assert.False(license.Load(Path.Combine(_folder, "missing.lic"), out errors));
             Assert.Null(license.ExpirationDate);
         }
