@@ -373,7 +373,7 @@ namespace Aml.Editor
 
                     // check for icon property
                     PluginCommand plugInCommand = command as PluginCommand;
-                    // A PluginCommand's own icon takes precedence over the interface icon. Without
+                    // A PlugInCommand's own icon takes precedence over the interface icon. Without
                     // an icon, the command's button content is used.
                     System.Windows.Media.ImageSource? icon = plugInCommand != null ? plugInCommand.CommandIcon : command.CommandIcon;
                     if (icon != null)
@@ -1347,14 +1347,12 @@ namespace Aml.Editor
 
         private void OpenCommunication()
         {
-            // Handlers are added before Connect, which starts reading, so that no command that
-            // arrives at once is lost, and a channel that cannot be reached is reported as
-            // disconnected. Calling this twice would add the handlers a second time, so callers
-            // check the connection state first.
+            // Handlers are added after Connect. Calling this twice would add the handlers a second
+            // time, so callers check the connection state first.
+            Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Connect();
+            Aml.Editor.ViewModels.MainViewModel.Instance.IsConnected = true;
             Aml.Editor.ViewModels.MainViewModel.Instance.Communication.DataReceived += OnCommunicationDataReceived;
             Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Disconnected += OnCommunicationDisconnected;
-            Aml.Editor.ViewModels.MainViewModel.Instance.IsConnected = true;
-            Aml.Editor.ViewModels.MainViewModel.Instance.Communication.Connect();
         }
 
         private void OpenDocumentFromCommand(CommunicationViewModel Communication, EditorCommand Command)

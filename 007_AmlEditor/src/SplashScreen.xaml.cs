@@ -17,11 +17,6 @@ namespace Aml.Editor
 
         public bool ShowAgain { get; set; } = true;
 
-        /// <summary>
-        /// Held so that the timer is not collected, and stopped, before it fires.
-        /// </summary>
-        private readonly System.Threading.Timer _closeTimer;
-
         public SplashScreen()
         {
         DataContext = this;
@@ -32,7 +27,7 @@ namespace Aml.Editor
 
              // The window closes itself once this one-shot timer fires after five seconds, unless
              // terms still need accepting; the period of -1 means it never repeats.
-             _closeTimer = new System.Threading.Timer(TimerCallback, null, 5000, -1); 
+             new System.Threading.Timer(TimerCallback, null, 5000, -1); 
 
 
         }

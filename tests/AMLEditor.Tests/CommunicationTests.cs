@@ -30,10 +30,10 @@ public class CommunicationTests
         {
             editor.Connect();
             await connected.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.True(editor.IsConnected);
             var reader = new StreamReader(server);
             var writer = new StreamWriter(server) { AutoFlush = true };
             var greeting = await reader.ReadLineAsync();
+            Assert.True(editor.IsConnected);
             await writer.WriteLineAsync(JsonSerializer.Serialize(new SendMessage { Command = command }, Options));
             var line = await reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(10));
             return (greeting, JsonSerializer.Deserialize<ResponseMessage>(line, Options));

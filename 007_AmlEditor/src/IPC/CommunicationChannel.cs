@@ -58,9 +58,9 @@ namespace Aml.Editor.IPC
         }
 
         /// <summary>
-        /// Connects to the pipe at the given path and reads its messages on a background thread,
-        /// handing each to messageReceived. terminated is called when the other end closes the
-        /// pipe or cannot be reached, but not after <see cref="Close"/>.
+        /// Connects to the pipe at the given path on a background thread, writes the greeting and
+        /// reads the messages there, handing each to messageReceived. terminated is called when the
+        /// pipe cannot be reached or the other end closes it, but not after <see cref="Close"/>.
         /// </summary>
         public void ConnectToPipe(string pipePath, Action<SendMessage> messageReceived, Action terminated)
         {
@@ -68,22 +68,7 @@ namespace Aml.Editor.IPC
                 ? pipePath.Substring(PipePathPrefix.Length)
                 : pipePath;
             _pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-            try
-            {
-                _pipe.Connect(ConnectTimeout);
-            }
-            catch (Exception e) when (e is TimeoutException || e is IOException)
-            {
-                terminated();
-                return;
-            }
-
-            var encoding = new UTF8Encoding(false);
-            _writer = new StreamWriter(_pipe, encoding) { AutoFlush = true };
-            var reader = new StreamReader(_pipe, encoding);
-            WriteLine(_greeting);
-
-            new Thread(() => Read(reader, messageReceived, terminated)) { IsBackground = true, Name = nameof(CommunicationChannel) }.Start();
+            new Thread(() => Run(messageReceived, terminated)) { IsBackground = true, Name = nameof(CommunicationChannel) }.Start();
         }
 
         public void SendResponse(ResponseMessage message)
@@ -100,10 +85,16 @@ namespace Aml.Editor.IPC
         /// <summary>
         /// A line that is no message is skipped.
         /// </summary>
-        private void Read(StreamReader reader, Action<SendMessage> messageReceived, Action terminated)
+        private void Run(Action<SendMessage> messageReceived, Action terminated)
         {
             try
             {
+                _pipe.Connect(ConnectTimeout);
+                var encoding = new UTF8Encoding(false);
+                _writer = new StreamWriter(_pipe, encoding) { AutoFlush = true };
+                var reader = new StreamReader(_pipe, encoding);
+                WriteLine(_greeting);
+
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
@@ -123,9 +114,9 @@ namespace Aml.Editor.IPC
                     }
                 }
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+            catch (Exception e) when (e is TimeoutException || e is IOException || e is ObjectDisposedException)
             {
-                // The pipe broke or was closed; both end the channel.
+                // The pipe could not be reached, broke or was closed; each ends the channel.
             }
 
             if (!_closed)

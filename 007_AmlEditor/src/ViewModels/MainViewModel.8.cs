@@ -50,8 +50,8 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
             library.SelectionChanged += LibrarySelectionChanged;
         }
 
-        ReferenceToAMLCommand = new Plugin.Contracts.RelayCommand<object>(ReferenceToAMLCommandExecute, ReferenceToAMLCommandCanExecute);
-        LoadExternalFileCommand = new Plugin.Contracts.RelayCommand<object>(LoadExternalFileCommandExecute, LoadExternalFileCommandCanExecute);
+        ReferenceToAMLCommand = new Plugin.Contracts.RelayCommand<object>(ReferenceToAMLCommandCanExecute, ReferenceToAMLCommandExecute);
+        LoadExternalFileCommand = new Plugin.Contracts.RelayCommand<object>(LoadExternalFileCommandCanExecute, LoadExternalFileCommandExecute);
         ReferenceToServerCommand = new Plugin.Contracts.RelayCommand<object>(
                                                                              o => CAEXDocument != null,
                                                                              ReferenceToServerCommandExecute);

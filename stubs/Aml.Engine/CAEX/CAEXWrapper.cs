@@ -14,6 +14,8 @@ namespace Aml.Engine.CAEX
         string TagName { get; }
 
         ICAEXWrapper CAEXParent { get; }
+
+        void Remove(bool removeRelations = false);
     }
 
     /// <summary>

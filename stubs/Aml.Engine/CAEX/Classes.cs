@@ -7,7 +7,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A role class.
     /// </summary>
-    public partial class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IObjectWithExternalInterface
+    public partial class RoleClassType : CAEXObject, IClassWithBaseClassReference<RoleFamilyType>, IClassWithExternalInterface
     {
         public RoleClassType(XElement node) : base(node)
         {
@@ -39,7 +39,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// An interface class.
     /// </summary>
-    public partial class InterfaceClassType : CAEXObject, IObjectWithAttributes, IObjectWithExternalInterface
+    public partial class InterfaceClassType : CAEXObject, IObjectWithAttributes, IClassWithExternalInterface
     {
         public InterfaceClassType(XElement node) : base(node)
         {
@@ -95,7 +95,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// A system unit class.
     /// </summary>
-    public partial class SystemUnitClassType : CAEXObject, IObjectWithAttributes, IObjectWithExternalInterface, IInternalElementContainer
+    public partial class SystemUnitClassType : CAEXObject, IObjectWithAttributes, IClassWithExternalInterface, IInternalElementContainer
     {
         public SystemUnitClassType(XElement node) : base(node)
         {

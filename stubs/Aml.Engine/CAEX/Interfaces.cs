@@ -18,6 +18,13 @@ namespace Aml.Engine.CAEX
     }
 
     /// <summary>
+    /// A CAEX class (role, interface and system unit classes) that holds external interfaces.
+    /// </summary>
+    public interface IClassWithExternalInterface : IObjectWithExternalInterface
+    {
+    }
+
+    /// <summary>
     /// A CAEX object that holds internal elements.
     /// </summary>
     public interface IInternalElementContainer : ICAEXWrapper

@@ -103,7 +103,7 @@ namespace Aml.Engine.Services
         public (CAEXDocument document, string message) ResolveExternalDocument(string address, bool refreshCache = false)
             => ResolveExternalDocumentAsync(address, refreshCache).GetAwaiter().GetResult();
 
-        public async Task<(CAEXDocument document, string message)> ResolveExternalDocumentAsync(string address, bool refreshCache = false)
+        public async Task<(CAEXDocument Document, string message)> ResolveExternalDocumentAsync(string address, bool refreshCache = false)
         {
             if (string.IsNullOrEmpty(address)) return (null, "No document address is given.");
             var location = FilePath(Redirected(address));

@@ -181,7 +181,7 @@ namespace Aml.Editor.ViewModels.Dialogs
                 {
                     var referenceResolverService = MainViewModel.ReferenceResolverService;
                     var document = await referenceResolverService.ResolveExternalDocumentAsync(exchange.Key);
-                    libraries = new List<CAEXDocument>(1) { document.document };
+                    libraries = new List<CAEXDocument>(1) { document.Document };
                 }
 
                 // A copy of the library list is iterated because Import and Remove change the

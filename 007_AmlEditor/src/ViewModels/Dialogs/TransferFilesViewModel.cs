@@ -160,7 +160,7 @@ namespace Aml.Editor.ViewModels.Dialogs
         }
 
         public ICommand StartCommand =>
-            _startCommand ??= new RelayCommand<object>(StartExecute, StartCanExecute);
+            _startCommand ??= new RelayCommand<object>(StartCanExecute, StartExecute);
 
         bool _isStarted;
         private AMLLibraryServerViewModel _source;

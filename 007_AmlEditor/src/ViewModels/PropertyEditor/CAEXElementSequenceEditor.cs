@@ -56,7 +56,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         /// </summary>
         protected virtual void RemoveElement(EDITTYPE deletedItem)
         {
-            ((CAEXWrapper)deletedItem.CAEXObject).Remove(true);
+            deletedItem.CAEXObject.Remove(true);
         }
 
         int System.Collections.IList.Add(object value)

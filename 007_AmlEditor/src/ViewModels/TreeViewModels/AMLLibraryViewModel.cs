@@ -1068,7 +1068,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         /// Gets the command to add an instance of a type from an external referenced library.
         /// </summary>
         public RelayCommand<object> AddFromExternalTypeCommand =>
-            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandExecute, AddFromExternalTypeCommandCanExecute);
+            _addFromExternalTypeCommand ??= new RelayCommand<object>(AddFromExternalTypeCommandCanExecute, AddFromExternalTypeCommandExecute);
 
         private async void AddFromExternalTypeCommandExecute(object obj)
         {
@@ -3687,7 +3687,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
             CAEXObject result = targetObject switch
             {
                 AttributeType _ => parentClass.Attribute.Append(targetObject.Name),
-                ExternalInterfaceType _ => (parentClass as IObjectWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
+                ExternalInterfaceType _ => (parentClass as IClassWithExternalInterface)?.ExternalInterface.Append(targetObject.Name),
                 InternalElementType _ => (parentClass as SystemUnitClassType)?.InternalElement.Append(targetObject.Name),
                 _ => null,
             };

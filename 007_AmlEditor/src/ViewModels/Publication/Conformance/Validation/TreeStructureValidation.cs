@@ -148,7 +148,7 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
                     CheckInternalElementTypeReference(suf);
                 }
 
-                if (iClass is IObjectWithExternalInterface cwei)
+                if (iClass is IClassWithExternalInterface cwei)
                 {
                     CheckExternalInterfaceTypeReference(cwei);
                 }
