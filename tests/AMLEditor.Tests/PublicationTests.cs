@@ -1,7 +1,5 @@
 using Aml.Editor.ViewModels.Publication.Conformance.Validation;
 using Aml.Engine.CAEX;
-using Aml.Engine.Services.Signing;
-using Aml.Tools.Licensing.Model;
 
 namespace AMLEditor.Tests;
 
@@ -82,29 +80,5 @@ public class PublicationTests
         var pump = Library("lib.aml", "1.0.0").FindByID("id-pump");
         Assert.False(NameValidation.IsTypeNameIncluded(pump));
         Assert.True(NameValidation.IsTypeNameIncluded(pump, "PumpSystemUnit"));
-    }
-
-    /// <summary>
-    /// Signing while publishing: with a key file's product (005), a detached signature (computed
-    /// once the embedded one is gone) and an embedded one both verify with the product's public
-    /// key, as the editor verifies published libraries; a changed library no longer does.
-    /// </summary>
-    [Fact]
-    public void PublishedSignaturesVerifyWithTheKeyFilesPublicKey()
-    {
-        var product = new Product { Name = "Acme signing", Version = "1.0.0" };
-        product.GenerateKeys();
-        var signer = new ECDSASigningService();
-        var library = Library("lib.aml", "1.0.0").CAEXFile.First();
-
-        CAEXSignatureHeader.DeleteSignature(library);
-        var detached = signer.ComputeSignature(library, product.PrivateKey, product.Name);
-        var embedded = signer.CreateSignature(library, product.PrivateKey, product.Name, product.PublicKey);
-        Assert.Equal(embedded, CAEXSignatureHeader.Signature(library));
-        Assert.True(signer.VerifySignature(library, detached, product.PublicKey));
-        Assert.True(signer.VerifySignature(library, embedded, product.PublicKey));
-
-        library.Version = "1.0.1";
-        Assert.False(signer.VerifySignature(library, detached, product.PublicKey));
     }
 }

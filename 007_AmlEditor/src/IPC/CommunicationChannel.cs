@@ -21,7 +21,7 @@ namespace Aml.Editor.IPC
         /// <summary>
         /// The command line argument that is followed by the client and the server channel path.
         /// </summary>
-        public const string ConnectionMarker = "--connection";
+        private const string ConnectionMarker = "--connection";
 
         private const int ConnectTimeout = 5000;
 

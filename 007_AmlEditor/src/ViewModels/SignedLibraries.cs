@@ -140,16 +140,5 @@ namespace Aml.Editor.ViewModels
             _services.TryGetValue(verified, out service);
             return verified.Verified;
         }
-
-        /// <summary>
-        /// The check result of the document's library of this name and CAEX tag name, or null when
-        /// the library is not published.
-        /// </summary>
-        public AMLLibraryServerConfiguration.VerifiedLibrary VerifiedLibrary(CAEXDocument document, string name, string tagName)
-        {
-            if (document == null || !PublishedDocuments.TryGetValue(document, out var libraries))
-                return null;
-            return libraries.Values.FirstOrDefault(l => l.LibraryName == name && l.LibType == tagName);
-        }
     }
 }

@@ -5,7 +5,7 @@ using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
 using Aml.Engine.CAEX.Extensions;
 using Aml.Engine.Services.Model;
-using static Aml.Editor.ViewModels.LibraryServer.AMLLibraryServerConfiguration;
+using Aml.Editor.ViewModels.LibraryServer.AMLLibraryServerConfiguration;
 using Aml.Editor.ViewModels.Publication.Conformance.Repair;
 
 namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
