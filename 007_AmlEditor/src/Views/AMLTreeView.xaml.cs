@@ -78,6 +78,11 @@ public partial class AMLTreeView : UserControl
 		_treeViewModel.AcceptSelection(true);
 	}
 
+	private void AddElementBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+	{
+		_treeViewModel?.AddCAEXObjectCommand.Execute(e);
+	}
+
 	private void ListBoxItemKeyUp(object sender, KeyEventArgs e)
 	{
 

@@ -486,6 +486,11 @@ namespace Aml.Editor.Views
             if (treeGrid.ActiveCell?.Record.DataItem is not CAEXAttributeGridEditor editor) return;
             _viewModel.ChangeEditor(editor);
         }
+        private void TreeGrid_SelectedItemsChanged(object? sender, SelectedItemsChangedEventArgs e)
+        {
+            _viewModel.AttributeTableSelectionChangedCommand.Execute(e);
+        }
+
         private void TreeGridRecordActivating(object? sender, RecordActivatingEventArgs e)
         {
             // Editors are refreshed on activation so a data type or constraint that changed since

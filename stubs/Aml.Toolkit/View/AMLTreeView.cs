@@ -12,6 +12,17 @@ namespace Aml.Toolkit.View
     {
         private AMLTreeViewModel _treeViewModel;
 
+        public AMLTreeView()
+        {
+            DataContextChanged += (sender, e) =>
+            {
+                if (_treeViewModel == null)
+                {
+                    ItemsSource = (e.NewValue as AMLTreeViewModel)?.VisibleChildren;
+                }
+            };
+        }
+
         public TreeViewLinksAdorner InternalLinksAdorner { get; set; }
 
         /// <summary>

@@ -74,6 +74,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             // The document changes below are grouped in one transaction, so one undo step reverts
             // the whole facet edit.
             MainViewModel.BeginTransaction($"Edit {caex.Node.Name.LocalName}");
+            facet.Name = facetViewModel.Name;
 
             // The current facet attributes and interfaces are removed first, then only the ones
             // still selected are added back by name.

@@ -1,0 +1,89 @@
+using Aml.Editor.ViewModels.CAEXEditors;
+using Aml.Editor.ViewModels.PropertyEditor;
+using Aml.Engine.CAEX;
+using Aml.Toolkit.ViewModel;
+
+namespace AMLEditor.Tests;
+
+public class EditingTests
+{
+    private static CAEXDocument Libraries() => CAEXDocument.LoadFromString(
+        """
+        <CAEXFile FileName="libs.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+          <InterfaceClassLib Name="Interfaces">
+            <Version>1.0.0</Version>
+            <InterfaceClass Name="Port" />
+          </InterfaceClassLib>
+          <AttributeTypeLib Name="Types">
+            <Version>1.0.0</Version>
+            <AttributeType Name="Length" AttributeDataType="xs:double" />
+          </AttributeTypeLib>
+          <RoleClassLib Name="Roles">
+            <Version>1.0.0</Version>
+            <RoleClass Name="Motor">
+              <Attribute Name="Shaft" RefAttributeType="Types/Length" />
+              <ExternalInterface Name="Power" RefBaseClassPath="Interfaces/Port" />
+            </RoleClass>
+          </RoleClassLib>
+        </CAEXFile>
+        """);
+
+    [Fact]
+    public void DependenciesOfALibraryFormAGraphSortedFromUsedToUsing()
+    {
+        var roles = Libraries().CAEXFile.RoleClassLib.First;
+        var graph = new LibraryDependencyGraph(roles);
+
+        graph.AnalyzeDependencies();
+
+        var motorLib = graph.NodeCollection.Single(n => n.Label == "Roles");
+        Assert.Equal(new[] { "Interfaces", "Types" }, motorLib.Connections.Select(c => c.Target.Label).Order());
+        Assert.All(motorLib.Connections, c => Assert.Equal(LibraryDependencyGraph.DEPENDENCY, c.Relation.Relation));
+        Assert.Contains("Roles v1.0.0", graph.NodeCollection.Single(n => n.Label == "Types").UsedBy.Single());
+        Assert.Equal(new[] { "Types", "Interfaces", "Roles" }, graph.TopologicalSort(false).Select(l => l.Name));
+    }
+
+    [Fact]
+    public void AttributeDataTypesMapToTheirSchemaNames()
+    {
+        Assert.Equal("xs:double", AttributeDataTypeEnum.xsDouble.DescriptionAttr());
+        Assert.Equal(AttributeDataTypeEnum.xsIDREF, "xs:IDREF".GetEnumValueFromDescription<AttributeDataTypeEnum>(out var known));
+        Assert.True(known);
+        Assert.Equal(AttributeDataTypeEnum.Empty, "".GetEnumValueFromDescription<AttributeDataTypeEnum>(out known));
+        Assert.True(known);
+        "xs:unknown".GetEnumValueFromDescription<AttributeDataTypeEnum>(out known);
+        Assert.False(known);
+    }
+
+    [Fact]
+    public void EditingANodeOpensTheEditorOfItsKind()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="plant.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <SystemUnitClassLib Name="Lib">
+                <SystemUnitClass Name="Pump">
+                  <ExternalInterface Name="Inlet" />
+                  <InternalElement Name="View"><RoleRequirements RefBaseRoleClassPath="AutomationMLBaseRoleClassLib/AutomationMLBaseRole/Facet" /></InternalElement>
+                  <InternalElement Name="Parts"><RoleRequirements RefBaseRoleClassPath="AutomationMLBaseRoleClassLib/AutomationMLBaseRole/Group" /></InternalElement>
+                  <InternalElement Name="Motor"><ExternalInterface Name="Power" /></InternalElement>
+                </SystemUnitClass>
+              </SystemUnitClassLib>
+              <RoleClassLib Name="Roles">
+                <RoleClass Name="Drive"><ExternalInterface Name="Shaft" /></RoleClass>
+              </RoleClassLib>
+            </CAEXFile>
+            """);
+        var pump = document.CAEXFile.SystemUnitClassLib.First.SystemUnitClass.First;
+        var commands = new EditorCommands();
+        string Editor(ICAEXWrapper element) => commands.CAEXObjectEditorCommand(new AMLNodeViewModel(null, element.Node))?.Parameter as string;
+
+        Assert.Equal("Facet", Editor(pump.InternalElement["View"]));
+        Assert.Equal("Group", Editor(pump.InternalElement["Parts"]));
+        Assert.Equal("InternalLink", Editor(pump.ExternalInterface["Inlet"]));
+        Assert.Equal("InternalLink", Editor(pump.InternalElement["Motor"].ExternalInterface["Power"]));
+        // Links join interfaces of elements and system unit classes, not those of role classes.
+        Assert.Null(Editor(document.CAEXFile.RoleClassLib.First.RoleClass.First.ExternalInterface.First));
+        Assert.Null(Editor(pump.InternalElement["Motor"]));
+    }
+}
