@@ -2726,7 +2726,12 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         internal bool IsReadonly
         {
             get => _isReadonly;
-            set => Set(ref _isReadonly, value);
+            set
+            {
+                Set(ref _isReadonly, value);
+                // The tree's own flag is what node-level checks such as CanEditName read.
+                base.IsReadonly = value;
+            }
         }
 
         /// <summary>
