@@ -1,4 +1,4 @@
-// Stand-in for the GitHub REST interface, which can't be reached here: serves a folder on 127.0.0.1.
+// Stand-in for the GitHub REST interface, which can't be reached here: a working replacement that serves a folder on 127.0.0.1.
 // usage: GitHubServer <folder> [port]   (prints its address, then serves until it is stopped)
 if (args.Length < 1)
 {

@@ -53,11 +53,6 @@ namespace ICSharpCode.AvalonEdit
     /// <summary>A place in the text view, as a document location.</summary>
     public struct TextViewPosition
     {
-        public TextViewPosition(TextLocation location)
-        {
-            Location = location;
-        }
-
         public TextLocation Location { get; }
     }
 }

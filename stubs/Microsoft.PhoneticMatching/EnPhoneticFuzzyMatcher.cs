@@ -1,4 +1,4 @@
-// Stand-in for the phonetic matching library (Microsoft.PhoneticMatching), which no registry here serves.
+// Stand-in for the phonetic matching library (Microsoft.PhoneticMatching), which no registry here serves: a working replacement.
 using System.Text;
 
 namespace Microsoft.PhoneticMatching

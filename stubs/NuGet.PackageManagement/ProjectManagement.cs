@@ -1,9 +1,5 @@
 // Stand-in for NuGet.PackageManagement (namespace NuGet.ProjectManagement), which no registry here serves:
 // a plain stand-in of the types that a project context implementation names.
-using System;
-using System.Xml.Linq;
-using NuGet.Common;
-using NuGet.Packaging;
 
 namespace NuGet.ProjectManagement
 {
@@ -33,19 +29,8 @@ namespace NuGet.ProjectManagement
     {
     }
 
-    /// <summary>The context in which packages are installed into a project.</summary>
+    /// <summary>The context in which packages are installed into a project; nothing here installs packages, so no member is asked for.</summary>
     public interface INuGetProjectContext
     {
-        NuGetActionType ActionType { get; set; }
-        ExecutionContext ExecutionContext { get; }
-        Guid OperationId { get; set; }
-        XDocument OriginalPackagesConfig { get; set; }
-        PackageExtractionContext PackageExtractionContext { get; set; }
-        ISourceControlManagerProvider SourceControlManagerProvider { get; }
-        void Log(MessageLevel level, string message, params object[] args);
-        void Log(ILogMessage message);
-        void ReportError(string message);
-        void ReportError(ILogMessage message);
-        FileConflictAction ResolveFileConflict(string message);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the WebDAV client library (WebDav.Client), which no registry here serves.
+// Stand-in for the WebDAV client library (WebDav.Client), which no registry here serves: a working replacement over HttpClient.
 using System.Net;
 using System.Net.Http.Headers;
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.IO.Packaging;
 
 namespace Aml.Engine.AmlObjects
@@ -35,8 +35,6 @@ namespace Aml.Engine.AmlObjects
             public static RelationshipType PLCopenXml { get; } = new("PLCopenXml", "text/xml");
             public static RelationshipType PLCopenXmlSchema { get; } = new("PLCopenXmlSchema", "text/xml");
             public static RelationshipType AnyContent { get; } = new("AnyContent", "application/octet-stream");
-
-            public static IEnumerable<RelationshipType> All => new[] { Root, Library, CAEXSchema, Collada, ColladaSchema, PLCopenXml, PLCopenXmlSchema, AnyContent };
 
             public override string ToString() => Name;
         }
@@ -225,8 +223,6 @@ namespace Aml.Engine.AmlObjects
             Package?.Close();
             Package = null;
         }
-
-        public void Unload() => Close();
 
         public void Dispose()
         {

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 namespace Aml.Engine.AmlObjects
 {
     /// <summary>
@@ -6,9 +6,5 @@ namespace Aml.Engine.AmlObjects
     /// </summary>
     public interface IAMLFile : IDisposable
     {
-        /// <summary>
-        /// Releases the file's content; it is not used afterwards.
-        /// </summary>
-        void Unload();
     }
 }

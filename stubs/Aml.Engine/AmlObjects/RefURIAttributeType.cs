@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.CAEX;
 
@@ -25,19 +25,6 @@ namespace Aml.Engine.AmlObjects
                 if (string.IsNullOrEmpty(value)) return value;
                 int hash = value.IndexOf('#');
                 return Uri.UnescapeDataString(hash < 0 ? value : value.Substring(0, hash));
-            }
-        }
-
-        /// <summary>
-        /// The fragment of the URI (what follows '#'), or null.
-        /// </summary>
-        public string Fragment
-        {
-            get
-            {
-                var value = Value;
-                int hash = value?.IndexOf('#') ?? -1;
-                return hash < 0 ? null : value.Substring(hash + 1);
             }
         }
 

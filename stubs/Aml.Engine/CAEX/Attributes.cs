@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -110,11 +110,6 @@ namespace Aml.Engine.CAEX
         public NominalScaledTypeType NominalScaledType => LazyChild<NominalScaledTypeType>("NominalScaledType");
 
         public UnknownTypeType UnknownType => LazyChild<UnknownTypeType>("UnknownType");
-
-        /// <summary>
-        /// The attribute the constraint belongs to.
-        /// </summary>
-        public AttributeTypeType AttributeTypeDefiningAttribute => Node.Parent?.CreateCAEXWrapper() as AttributeTypeType;
     }
 
     /// <summary>
@@ -140,10 +135,6 @@ namespace Aml.Engine.CAEX
         public OrdinalScaledTypeType(XElement node) : base(node)
         {
         }
-
-        public string RequiredMaxValue { get => ChildValue("RequiredMaxValue"); set => SetChildValue("RequiredMaxValue", value); }
-        public string RequiredValue { get => ChildValue("RequiredValue"); set => SetChildValue("RequiredValue", value); }
-        public string RequiredMinValue { get => ChildValue("RequiredMinValue"); set => SetChildValue("RequiredMinValue", value); }
     }
 
     /// <summary>
@@ -154,8 +145,6 @@ namespace Aml.Engine.CAEX
         public NominalScaledTypeType(XElement node) : base(node)
         {
         }
-
-        public ValueSequence<string> RequiredValue => new(Node, "RequiredValue");
     }
 
     /// <summary>

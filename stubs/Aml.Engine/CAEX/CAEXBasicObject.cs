@@ -1,11 +1,11 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 
 namespace Aml.Engine.CAEX
 {
     /// <summary>
-    /// The values of the CAEX ChangeMode attribute (state, create, delete, change), and the marks
-    /// the editor gives imported and inserted content.
+    /// The values of the CAEX ChangeMode attribute (state, create, delete, change), and the mark
+    /// the editor gives imported content.
     /// </summary>
     public enum ChangeMode
     {
@@ -14,7 +14,6 @@ namespace Aml.Engine.CAEX
         Delete,
         Change,
         Import,
-        Insert,
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -17,11 +17,6 @@ namespace Aml.Engine.CAEX
         /// The CAEX path of the object in its document.
         /// </summary>
         public static string CAEXPath(this ICAEXWrapper caex) => caex?.Node == null ? null : CAEXPathBuilder.BuildPath(caex.Node, caex.CAEXSchema());
-
-        /// <summary>
-        /// The CAEX path of the object written for a document of the schema.
-        /// </summary>
-        public static string CAEXPath(this ICAEXWrapper caex, CAEXDocument.CAEXSchema schema) => caex?.Node == null ? null : CAEXPathBuilder.BuildPath(caex.Node, schema);
 
         /// <summary>
         /// The Name of the object, or null for objects without one.

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Collections;
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
@@ -25,11 +25,6 @@ namespace Aml.Engine.CAEX
         }
 
         public string SchemaVersion => GetXAttributeValue("SchemaVersion");
-
-        /// <summary>
-        /// The versions of the superior standards (CAEX 3.0), such as "AutomationML 2.10".
-        /// </summary>
-        public IEnumerable<string> SuperiorStandardVersion => Node.Elements(XName("SuperiorStandardVersion")).Select(e => e.Value);
 
         public CAEXSequence<SourceDocumentInformationType> SourceDocumentInformation => new(this, "SourceDocumentInformation");
 
@@ -75,8 +70,6 @@ namespace Aml.Engine.CAEX
     public interface IExternalReferenceDefinition
     {
         string Path { get; set; }
-
-        string Alias { get; set; }
     }
 
     /// <summary>
@@ -166,7 +159,6 @@ namespace Aml.Engine.CAEX
         public string OriginRelease { get => GetXAttributeValue("OriginRelease"); set => SetXAttributeValue("OriginRelease", value); }
         public string OriginVendor { get => GetXAttributeValue("OriginVendor"); set => SetXAttributeValue("OriginVendor", value); }
         public string OriginVendorURL { get => GetXAttributeValue("OriginVendorURL"); set => SetXAttributeValue("OriginVendorURL", value); }
-        public string OriginURL { get => GetXAttributeValue("OriginURL"); set => SetXAttributeValue("OriginURL", value); }
         public string OriginProjectTitle { get => GetXAttributeValue("OriginProjectTitle"); set => SetXAttributeValue("OriginProjectTitle", value); }
         public string OriginProjectID { get => GetXAttributeValue("OriginProjectID"); set => SetXAttributeValue("OriginProjectID", value); }
 

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -15,19 +15,9 @@ namespace Aml.Engine.CAEX
         /// </summary>
         CAEXBasicObject CaexObject { get; }
 
-        /// <summary>
-        /// The element that holds the reference value.
-        /// </summary>
-        XElement Element { get; }
-
         string ReferenceAttributeName { get; }
 
         string ReferenceAttributeValue { get; }
-
-        /// <summary>
-        /// The alias of the external document the reference points into, or null.
-        /// </summary>
-        string Alias { get; }
 
         void SetValue(string value);
     }

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Collections;
 using System.Xml.Linq;
 using Aml.Engine.Schema;
@@ -143,15 +143,6 @@ namespace Aml.Engine.CAEX
             return inserted;
         }
 
-        public bool Remove(T element)
-        {
-            if (element?.Node?.Parent != Owner) return false;
-            element.Remove();
-            return true;
-        }
-
-        public void RemoveAt(int index) => this[index]?.Remove();
-
         /// <summary>
         /// Removes every element of the sequence.
         /// </summary>
@@ -167,8 +158,6 @@ namespace Aml.Engine.CAEX
     /// </summary>
     public interface ICAEXSequence
     {
-        int Count { get; }
-
         CAEXWrapper First { get; }
 
         CAEXWrapper Last { get; }
@@ -221,8 +210,6 @@ namespace Aml.Engine.CAEX
         }
 
         public T this[string name] => this.FirstOrDefault(e => e.Name == name);
-
-        public bool Contains(string name) => this[name] != null;
 
         /// <summary>
         /// Adds a new element with the name (made unique among its siblings when

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Schema;
 using Aml.Engine.XML;
@@ -60,8 +60,6 @@ namespace Aml.Engine.CAEX
 
         public string GetXAttributeValue(string name) => Node?.Attribute(name)?.Value;
 
-        public string GetXAttributeValue(XName name) => Node?.Attribute(name)?.Value;
-
         /// <summary>
         /// Sets an XML attribute; a null value removes it.
         /// </summary>
@@ -116,9 +114,6 @@ namespace Aml.Engine.CAEX
             }
             return child;
         }
-
-        protected T ChildWrapper<T>(string tagName, bool create = false) where T : CAEXWrapper
-            => Child(tagName, create)?.CreateCAEXWrapper() as T;
 
         /// <summary>
         /// Inserts a CAEX element as a child at its place in the schema's order (before the

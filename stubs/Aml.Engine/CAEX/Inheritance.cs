@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Services;
 using Aml.Engine.Xml.Extensions;
@@ -200,8 +200,6 @@ namespace Aml.Engine.CAEX
     /// </summary>
     public partial class InternalElementType
     {
-        public string ReferencedClassName => CAEXPathBuilder.PathPartObjectNames(RefBaseSystemUnitPath, this.CAEXSchema()).LastOrDefault();
-
         /// <summary>
         /// The system unit class the element is made from.
         /// </summary>

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 
 namespace Aml.Engine.CAEX
@@ -13,8 +13,6 @@ namespace Aml.Engine.CAEX
         string ID { get; set; }
 
         string Version { get; set; }
-
-        string Description { get; set; }
     }
 
     /// <summary>

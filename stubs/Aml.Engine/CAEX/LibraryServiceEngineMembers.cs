@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 // The engine members that the library service (002) calls and the engine stand-in did not yet hold.
 using Aml.Engine.Xml.Extensions;
 
@@ -6,12 +6,6 @@ namespace Aml.Engine.CAEX
 {
     public static class LibraryServiceEngineMembers
     {
-        /// <summary>
-        /// The document written to a new stream, positioned at its start.
-        /// </summary>
-        public static Task<Stream> SaveToStreamAsync(this CAEXDocument document, bool prettyPrint)
-            => Task.Run(() => document.SaveToStream(prettyPrint));
-
         /// <summary>
         /// The AutomationML edition of the object's document as it stands in file names: "AMLEd1"
         /// for CAEX 2.15 documents, "AMLEd2" for CAEX 3.0 documents.

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -24,8 +24,6 @@ namespace Aml.Engine.CAEX
         public CAEXSequence<AttributeNameMappingType> AttributeNameMapping => new(this, "AttributeNameMapping");
 
         public CAEXSequence<InterfaceNameMappingType> InterfaceNameMapping => new(this, "InterfaceNameMapping");
-
-        public CAEXSequence<InterfaceIDMappingType> InterfaceIDMapping => new(this, "InterfaceIDMapping");
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Services;
 using Aml.Engine.Xml.Extensions;
@@ -17,8 +17,6 @@ namespace Aml.Engine.CAEX
         /// Whether other objects mirror this one.
         /// </summary>
         bool IsMaster { get; }
-
-        string MasterID { get; }
 
         CAEXObject Master { get; }
 
@@ -64,8 +62,6 @@ namespace Aml.Engine.CAEX
 
         public bool IsMaster => ServiceLocator.QueryService.ExternalInterfaceMirrors(this).Any();
 
-        public string MasterID => Mirrors.MasterID(RefBaseClassPath);
-
         public ExternalInterfaceType Master => Mirrors.Master(this, RefBaseClassPath) as ExternalInterfaceType;
 
         CAEXObject IMirror.Master => Master;
@@ -78,8 +74,6 @@ namespace Aml.Engine.CAEX
         public bool IsMirror => Mirrors.MasterID(RefAttributeType) != null;
 
         public bool IsMaster => ServiceLocator.QueryService.AttributeMirrors(this).Any();
-
-        public string MasterID => Mirrors.MasterID(RefAttributeType);
 
         public AttributeType Master => Mirrors.Master(this, RefAttributeType) as AttributeType;
 

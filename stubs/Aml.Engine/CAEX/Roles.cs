@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -48,8 +48,6 @@ namespace Aml.Engine.CAEX
     /// </summary>
     internal static class Instances
     {
-        private static readonly string[] ContentTags = { "Attribute", "ExternalInterface", "InternalElement", "SupportedRoleClass", "InternalLink" };
-
         /// <summary>
         /// The content of the class that an instance gets, in schema order: its own and its
         /// inherited elements of the tags.

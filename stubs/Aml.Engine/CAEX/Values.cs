@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Collections;
 using System.Xml;
 using System.Xml.Linq;
@@ -284,10 +284,6 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public IEnumerable<(XElement Node, T Value)> ElementAndValues => Elements.ToList().Select(e => (e, ValueConverter.GetElementValue(e)));
 
-        public int Count => Elements.Count();
-
-        public T this[int index] => ValueConverter.GetElementValue(Elements.ElementAtOrDefault(index));
-
         public int IndexOf(XElement element) => Elements.ToList().IndexOf(element);
 
         /// <summary>
@@ -327,8 +323,6 @@ namespace Aml.Engine.CAEX
         string AttributeDataType { get; }
 
         IList<CaexValue> ValueAttributes { get; }
-
-        CaexValue GetCaexValue(string valueName);
     }
 
     public partial class AttributeTypeType : IAttributeValueType

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
@@ -75,8 +75,6 @@ namespace Aml.Engine.Schema
         /// other schema: (parent tag, child tag, most).
         /// </summary>
         protected virtual (string Parent, string Child, int Max)[] Limits => Array.Empty<(string, string, int)>();
-
-        public abstract CAEXDocument.CAEXSchema Schema { get; }
 
         public abstract XNamespace Namespace { get; }
 
@@ -238,8 +236,6 @@ namespace Aml.Engine.Schema
 
         protected override (string, string, int)[] Limits { get; } = { ("InternalElement", "RoleRequirements", 1) };
 
-        public override CAEXDocument.CAEXSchema Schema => CAEXDocument.CAEXSchema.CAEX2_15;
-
         public override XNamespace Namespace => XNamespace.None;
 
         public override string SchemaFileName => "CAEX_ClassModel_V2.15.xsd";
@@ -264,8 +260,6 @@ namespace Aml.Engine.Schema
         {
             ("SupportedRoleClass", "MappingObject"), ("SystemUnitClass", "MappingObject"), ("SystemUnitClass", "RoleRequirements"), ("Constraint", "@ID"),
         };
-
-        public override CAEXDocument.CAEXSchema Schema => CAEXDocument.CAEXSchema.CAEX3_0;
 
         public override XNamespace Namespace => CAEXDocument.CAEX3Namespace;
 

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.CAEX;
 using Aml.Engine.Xml.Extensions;
@@ -44,11 +44,6 @@ namespace Aml.Engine.Services
             var service = new LookupService();
             ServiceLocator.Register(service);
             return service;
-        }
-
-        public static void UnRegister(LookupService service)
-        {
-            if (ServiceLocator.GetService<LookupService>() == service) ServiceLocator.UnRegister<LookupService>();
         }
 
         public bool IsAutoUpdateEnabled { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.ComponentModel;
 using System.Xml.Linq;
 using Aml.Engine.CAEX;
@@ -102,11 +102,6 @@ namespace Aml.Engine.Services
             history.Redo.Clear();
             Changed();
         }
-
-        /// <summary>
-        /// The name of the step that Undo would revert, or null.
-        /// </summary>
-        public string UndoName(CAEXDocument document) => CanUndo(document) ? _histories[document].Undo.Peek().Name : null;
 
         public void Undo(CAEXDocument document)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.AmlObjects;
 using Aml.Engine.CAEX;
@@ -80,8 +80,6 @@ namespace Aml.Engine.Services
         /// The element with the problem.
         /// </summary>
         public XElement Element { get; }
-
-        public CAEXWrapper CAEXObject => Element?.CreateCAEXWrapper();
 
         /// <summary>
         /// The XML attribute with the problem, if any.

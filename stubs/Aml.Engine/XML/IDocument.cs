@@ -1,15 +1,10 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
-using System.Xml.Linq;
-
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 namespace Aml.Engine.XML
 {
     /// <summary>
-    /// A document held as XML that can be written to a stream.
+    /// A document the editor holds: a CAEX document or the content of an external data reference.
     /// </summary>
     public interface IDocument
     {
-        XDocument XDocument { get; }
-
-        Stream SaveToStream(bool prettyPrint);
     }
 }

@@ -262,12 +262,6 @@ namespace Aml.Toolkit.ViewModel
         public AMLTreeViewModel Tree => this as AMLTreeViewModel ?? _tree;
 
         /// <summary>
-        /// The signature state of the node's object as the tree verifies it (null when it is not
-        /// signed), and the service that verified it.
-        /// </summary>
-        public bool? VerificationState => Tree?.GetVerificationState(CAEXObject as CAEXObject, out _);
-
-        /// <summary>
         /// The children that pass the tree's search filter.
         /// </summary>
         public virtual ObservableCollection<AMLNodeViewModel> VisibleChildren

@@ -71,12 +71,6 @@ namespace ICSharpCode.AvalonEdit.Document
     /// <summary>A line of a document, by its offsets.</summary>
     public class DocumentLine
     {
-        public DocumentLine(int offset, int endOffset)
-        {
-            Offset = offset;
-            EndOffset = endOffset;
-        }
-
         public int Offset { get; }
 
         public int EndOffset { get; }

@@ -8,11 +8,6 @@ namespace ICSharpCode.AvalonEdit.Document
     /// <summary>A stretch of text: where it starts and how long it is.</summary>
     public interface ISegment
     {
-        int Offset { get; }
-
-        int Length { get; }
-
-        int EndOffset { get; }
     }
 
     public class TextSegment : ISegment
@@ -22,8 +17,6 @@ namespace ICSharpCode.AvalonEdit.Document
         public int Length { get; set; }
 
         public int EndOffset => StartOffset + Length;
-
-        int ISegment.Offset => StartOffset;
     }
 
     /// <summary>

@@ -88,16 +88,14 @@ namespace ICSharpCode.AvalonEdit.Rendering
         Selection
     }
 
+    /// <summary>Draws behind the text of a view; this stand-in draws nothing, so it calls no renderer.</summary>
     public interface IBackgroundRenderer
     {
-        KnownLayer Layer { get; }
-
-        void Draw(TextView textView, DrawingContext drawingContext);
     }
 
+    /// <summary>Changes the elements of visual lines as they are built; this stand-in builds no lines.</summary>
     public interface IVisualLineTransformer
     {
-        void Transform(ITextRunConstructionContext context, IList<VisualLineElement> elements);
     }
 
     /// <summary>Builds the geometry that covers text segments on the visual lines of a view.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for the licence library (Portable.Licensing), which no registry here serves.
+// Stand-in for the licence library (Portable.Licensing), which no registry here serves: a plain stand-in whose validation always fails.
 namespace Portable.Licensing.Validation
 {
     /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Services;
 
@@ -11,7 +11,6 @@ namespace Aml.Engine.CAEX.Commands
     [Flags]
     public enum CAEXElementChangeMode
     {
-        None = 0,
         Change = 1,
         Add = 2,
         Delete = 4,

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Aml.Engine.Resources.Files;
@@ -248,15 +248,13 @@ namespace Aml.Engine.Resources.Catalogue
 
         /// <summary>
         /// A download link with the signed state (version or revision) it belongs to. The link is
-        /// also named DownloadLink and Item1, the state Item2; it reads as a pair.
+        /// also named DownloadLink and Item1; it reads as a pair.
         /// </summary>
         public readonly record struct DownloadLinkOfVersion(string link, ISignedLibraryVersion version)
         {
             public string DownloadLink => link;
 
             public string Item1 => link;
-
-            public ISignedLibraryVersion Item2 => version;
 
             public static implicit operator (string, ISignedLibraryVersion)(DownloadLinkOfVersion downloadLink)
                 => (downloadLink.link, downloadLink.version);

@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 // The semantic version of a CAEX object, which the editor reaches through Aml.Engine.CAEX.Extensions.
 using Aml.Engine.Resources.Files;
 

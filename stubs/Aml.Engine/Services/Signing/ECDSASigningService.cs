@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
@@ -11,9 +11,6 @@ namespace Aml.Engine.CAEX
     /// </summary>
     public interface IDigitalSigned : ICAEXWrapper
     {
-        string Name { get; }
-
-        string Version { get; }
     }
 
     /// <summary>
@@ -31,11 +28,6 @@ namespace Aml.Engine.CAEX
         /// Removes the signature the library carries.
         /// </summary>
         public static void DeleteSignature(CAEXObject library) => Headers(library.Node).ToList().ForEach(e => e.Remove());
-
-        /// <summary>
-        /// The signature the library carries, or null.
-        /// </summary>
-        public static string Signature(CAEXObject library) => Headers(library.Node).Select(e => e.Element(e.Name.Namespace + SignatureTag)?.Value).FirstOrDefault();
 
         internal static void Write(CAEXObject library, string signature, string signer, string publicKey)
         {

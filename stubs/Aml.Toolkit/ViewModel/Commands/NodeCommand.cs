@@ -1,4 +1,4 @@
-// Stand-in for the toolkit library (Aml.Toolkit), which no registry here serves: the command that its view models hand to the views.
+// Stand-in for the toolkit library (Aml.Toolkit), which no registry here serves: working replacement of the command that its view models hand to the views.
 using System;
 using System.Windows.Input;
 

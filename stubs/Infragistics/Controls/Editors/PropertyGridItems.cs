@@ -107,12 +107,6 @@ namespace Infragistics.Controls.Editors
     /// <summary>What the grid hands a template selector for a property item.</summary>
     public class PropertyGridTemplateSelectorContext
     {
-        public PropertyGridTemplateSelectorContext(PropertyGridPropertyItem propertyItem, DataTemplate editTemplate)
-        {
-            PropertyItem = propertyItem;
-            EditTemplate = editTemplate;
-        }
-
         public PropertyGridPropertyItem PropertyItem { get; }
 
         /// <summary>The template the grid edits the property with when a selector chooses none.</summary>

@@ -138,11 +138,6 @@ namespace Infragistics.Controls.Editors
 
     public class PropertyGridCommandExecutingEventArgs : CancelEventArgs
     {
-        public PropertyGridCommandExecutingEventArgs(PropertyGridCommandType command)
-        {
-            Command = command;
-        }
-
         public PropertyGridCommandType Command { get; }
     }
 

@@ -6,7 +6,7 @@ using Infragistics.Documents.Excel;
 
 namespace Infragistics.Controls.Grids
 {
-    /// <summary>Shows a worksheet of a workbook; changing the active worksheet or cell raises the matching event.</summary>
+    /// <summary>Shows a worksheet of a workbook; changing the active worksheet raises ActiveWorksheetChanged. The user activates cells, so this stand-in raises no ActiveCellChanged.</summary>
     public class XamSpreadsheet : Control
     {
         public static readonly DependencyProperty WorkbookProperty =
@@ -16,11 +16,6 @@ namespace Infragistics.Controls.Grids
             DependencyProperty.Register(nameof(ActiveWorksheet), typeof(Worksheet), typeof(XamSpreadsheet),
                 new PropertyMetadata(null, (d, e) => ((XamSpreadsheet)d).ActiveWorksheetChanged?.Invoke(d,
                     new SpreadsheetActiveWorksheetChangedEventArgs((Worksheet)e.NewValue))));
-
-        public static readonly DependencyProperty ActiveCellProperty =
-            DependencyProperty.Register(nameof(ActiveCell), typeof(SpreadsheetCell), typeof(XamSpreadsheet),
-                new PropertyMetadata(null, (d, e) => ((XamSpreadsheet)d).ActiveCellChanged?.Invoke(d,
-                    new SpreadsheetActiveCellChangedEventArgs((SpreadsheetCell)e.NewValue))));
 
         public Workbook Workbook
         {
@@ -34,29 +29,15 @@ namespace Infragistics.Controls.Grids
             set => SetValue(ActiveWorksheetProperty, value);
         }
 
-        public SpreadsheetCell ActiveCell
-        {
-            get => (SpreadsheetCell)GetValue(ActiveCellProperty);
-            set => SetValue(ActiveCellProperty, value);
-        }
-
         public event EventHandler<SpreadsheetActiveWorksheetChangedEventArgs> ActiveWorksheetChanged;
 
         public event EventHandler<SpreadsheetActiveCellChangedEventArgs> ActiveCellChanged;
     }
 
-    /// <summary>The address of a cell: its row and column index, from 0.</summary>
+    /// <summary>The address of a cell: its row index, from 0.</summary>
     public class SpreadsheetCell
     {
-        public SpreadsheetCell(int row, int column)
-        {
-            Row = row;
-            Column = column;
-        }
-
         public int Row { get; }
-
-        public int Column { get; }
     }
 
     public class SpreadsheetActiveWorksheetChangedEventArgs : EventArgs
@@ -71,11 +52,6 @@ namespace Infragistics.Controls.Grids
 
     public class SpreadsheetActiveCellChangedEventArgs : EventArgs
     {
-        public SpreadsheetActiveCellChangedEventArgs(SpreadsheetCell newValue)
-        {
-            NewValue = newValue;
-        }
-
         public SpreadsheetCell NewValue { get; }
     }
 }

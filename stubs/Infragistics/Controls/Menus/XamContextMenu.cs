@@ -11,7 +11,7 @@ namespace Infragistics.Controls.Menus
         MousePoint
     }
 
-    /// <summary>A menu that opens at its placement target and raises Opening as it opens.</summary>
+    /// <summary>A menu that opens at its placement target and raises Opening as it opens; the user opens it, so this stand-in raises no Opening.</summary>
     public class XamContextMenu : ItemsControl
     {
         public static readonly DependencyProperty PlacementTargetProperty =
@@ -19,17 +19,6 @@ namespace Infragistics.Controls.Menus
 
         public static readonly DependencyProperty PlacementProperty =
             DependencyProperty.Register(nameof(Placement), typeof(PlacementMode), typeof(XamContextMenu));
-
-        public static readonly DependencyProperty IsOpenProperty =
-            DependencyProperty.Register(nameof(IsOpen), typeof(bool), typeof(XamContextMenu),
-                new PropertyMetadata(false, (d, e) =>
-                {
-                    if ((bool)e.NewValue)
-                    {
-                        var menu = (XamContextMenu)d;
-                        menu.Opening?.Invoke(menu, new OpeningEventArgs());
-                    }
-                }));
 
         public FrameworkElement PlacementTarget
         {
@@ -44,12 +33,6 @@ namespace Infragistics.Controls.Menus
         {
             get => (PlacementMode)GetValue(PlacementProperty);
             set => SetValue(PlacementProperty, value);
-        }
-
-        public bool IsOpen
-        {
-            get => (bool)GetValue(IsOpenProperty);
-            set => SetValue(IsOpenProperty, value);
         }
 
         public event EventHandler<OpeningEventArgs> Opening;

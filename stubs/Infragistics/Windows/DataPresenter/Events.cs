@@ -61,10 +61,6 @@ namespace Infragistics.Windows.DataPresenter.Events
     /// <summary>Raised before records are deleted; DisplayPromptMessage asks the user to confirm.</summary>
     public class RecordsDeletingEventArgs : RoutedEventArgs
     {
-        public RecordsDeletingEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source)
-        {
-        }
-
         public bool DisplayPromptMessage { get; set; } = true;
     }
 

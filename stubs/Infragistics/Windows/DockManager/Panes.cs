@@ -26,8 +26,6 @@ namespace Infragistics.Windows.DockManager
             set => SetValue(SplitterOrientationProperty, value);
         }
 
-        public static Size GetRelativeSize(DependencyObject element) => (Size)element.GetValue(RelativeSizeProperty);
-
         public static void SetRelativeSize(DependencyObject element, Size value) => element.SetValue(RelativeSizeProperty, value);
 
         public static PaneResizeMode GetPaneResizeMode(DependencyObject element) => (PaneResizeMode)element.GetValue(PaneResizeModeProperty);
