@@ -90,7 +90,7 @@ namespace Microsoft.Xaml.Behaviors
     public static class Interaction
     {
         private static readonly DependencyProperty BehaviorsProperty =
-            DependencyProperty.RegisterAttached("ShadowBehaviors", typeof(BehaviorCollection), typeof(Interaction));
+            DependencyProperty.RegisterAttached("Behaviors", typeof(BehaviorCollection), typeof(Interaction));
 
         /// <summary>The behaviors of <paramref name="element"/>, made and attached to it on first use.</summary>
         public static BehaviorCollection GetBehaviors(DependencyObject element)

@@ -47,6 +47,18 @@ namespace Aml.Engine.CAEX
             => caex?.Node == null ? Enumerable.Empty<CAEXWrapper>() : caex.Node.Descendants().Select(e => e.CreateCAEXWrapper()).Where(type.IsInstanceOfType);
 
         /// <summary>
+        /// The CAEX objects of type T below the object.
+        /// </summary>
+        public static IEnumerable<T> Descendants<T>(this ICAEXWrapper caex) where T : CAEXWrapper => caex.Descendants(typeof(T)).Cast<T>();
+
+        /// <summary>
+        /// The AutomationML edition of the object's document as it stands in file names: "AMLEd1"
+        /// for CAEX 2.15 documents, "AMLEd2" for CAEX 3.0 documents.
+        /// </summary>
+        public static string AutomationMLEdition(this ICAEXWrapper caex)
+            => caex.CAEXSchema() == CAEX.CAEXDocument.CAEXSchema.CAEX2_15 ? "AMLEd1" : "AMLEd2";
+
+        /// <summary>
         /// The nearest object above the object that is a T.
         /// </summary>
         public static T FirstAncestor<T>(this ICAEXWrapper caex) where T : class
