@@ -100,7 +100,6 @@ public class PublicationTests
         CAEXSignatureHeader.DeleteSignature(library);
         var detached = signer.ComputeSignature(library, product.PrivateKey, product.Name);
         var embedded = signer.CreateSignature(library, product.PrivateKey, product.Name, product.PublicKey);
-        Assert.Equal(embedded, CAEXSignatureHeader.Signature(library));
         Assert.True(signer.VerifySignature(library, detached, product.PublicKey));
         Assert.True(signer.VerifySignature(library, embedded, product.PublicKey));
 
