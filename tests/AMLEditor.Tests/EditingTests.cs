@@ -1,3 +1,4 @@
+using Aml.Editor.ViewModels;
 using Aml.Editor.ViewModels.CAEXEditors;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Engine.CAEX;
@@ -85,5 +86,36 @@ public class EditingTests
         // Links join interfaces of elements and system unit classes, not those of role classes.
         Assert.Null(Editor(document.CAEXFile.RoleClassLib.First.RoleClass.First.ExternalInterface.First));
         Assert.Null(Editor(pump.InternalElement["Motor"]));
+    }
+
+    private sealed class Place : LocationViewModel
+    {
+        public int Shown;
+
+        internal override void Show() => Shown++;
+    }
+
+    [Fact]
+    public void NavigationGoesBackToAPlaceOfTheBackListAndForwardAgain()
+    {
+        var navigator = new Navigator();
+        var (a, b, c) = (new Place(), new Place(), new Place());
+        var listChanges = 0;
+        navigator.PropertyChanged += (_, e) => listChanges += e.PropertyName == nameof(Navigator.BackLocations) ? 1 : 0;
+        navigator.PushLocation(a);
+        navigator.PushLocation(b);
+        navigator.PushLocation(c);
+        Assert.Equal(new LocationViewModel[] { b, a }, navigator.BackLocations);
+
+        navigator.GoTo(a);
+        Assert.Same(a, navigator.Current);
+        Assert.Equal(1, a.Shown);
+        Assert.Empty(navigator.BackLocations);
+
+        navigator.GoForward();
+        Assert.Same(b, navigator.Current);
+        Assert.Equal(new LocationViewModel[] { a }, navigator.BackLocations);
+        Assert.True(navigator.CanGoForward);
+        Assert.Equal(5, listChanges);
     }
 }

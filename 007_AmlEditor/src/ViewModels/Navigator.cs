@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Aml.Editor.MVVMBase;
 
 namespace Aml.Editor.ViewModels
 {
@@ -6,7 +7,7 @@ namespace Aml.Editor.ViewModels
     /// The navigation history of the editor: the current location, the locations to go back to and
     /// the ones to go forward to again. Visiting a new location clears the forward history.
     /// </summary>
-    public class Navigator
+    public class Navigator : ViewModelBase
     {
         private readonly Stack<LocationViewModel> _backStack = new();
         private readonly Stack<LocationViewModel> _forwardStack = new();
@@ -17,12 +18,18 @@ namespace Aml.Editor.ViewModels
 
         public bool CanGoForward => _forwardStack.Count > 0;
 
+        /// <summary>
+        /// The locations to go back to, the latest first: the back button's drop-down lists them.
+        /// </summary>
+        public LocationViewModel[] BackLocations => _backStack.ToArray();
+
         public void PushLocation(LocationViewModel location)
         {
             if (Current != null)
                 _backStack.Push(Current);
             Current = location;
             _forwardStack.Clear();
+            RaisePropertyChanged(nameof(BackLocations));
         }
 
         public void GoBack()
@@ -31,6 +38,7 @@ namespace Aml.Editor.ViewModels
                 return;
             _forwardStack.Push(Current);
             Current = _backStack.Pop();
+            RaisePropertyChanged(nameof(BackLocations));
             Current.Show();
         }
 
@@ -40,6 +48,7 @@ namespace Aml.Editor.ViewModels
                 return;
             _backStack.Push(Current);
             Current = _forwardStack.Pop();
+            RaisePropertyChanged(nameof(BackLocations));
             Current.Show();
         }
 
@@ -69,6 +78,7 @@ namespace Aml.Editor.ViewModels
             {
                 return;
             }
+            RaisePropertyChanged(nameof(BackLocations));
             Current.Show();
         }
 
@@ -80,6 +90,7 @@ namespace Aml.Editor.ViewModels
             _backStack.Clear();
             _forwardStack.Clear();
             Current = null;
+            RaisePropertyChanged(nameof(BackLocations));
         }
     }
 }
