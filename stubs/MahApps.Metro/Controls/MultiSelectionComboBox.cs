@@ -1,9 +1,35 @@
 // Stand-in for the MahApps.Metro WPF control library (plain stand-in): a combo box for several choices.
+using System.Collections;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace MahApps.Metro.Controls
 {
+    /// <summary>
+    /// A combo box whose picks gather in SelectedItems: picking an item adds it there, picking it again removes it.
+    /// </summary>
     public class MultiSelectionComboBox : ComboBox
     {
+        public static readonly DependencyProperty SelectedItemsProperty =
+            DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(MultiSelectionComboBox));
+
+        public IList SelectedItems
+        {
+            get => (IList)GetValue(SelectedItemsProperty);
+            set => SetValue(SelectedItemsProperty, value);
+        }
+
+        protected override void OnSelectionChanged(SelectionChangedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            if (SelectedItem is not { } item || SelectedItems is null)
+                return;
+            if (SelectedItems.Contains(item))
+                SelectedItems.Remove(item);
+            else
+                SelectedItems.Add(item);
+            // The single selection is cleared again, so the same item can be picked once more.
+            SelectedItem = null;
+        }
     }
 }
