@@ -153,11 +153,12 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
                 break;
         }
 
-        // If a library pane with the same header is already docked somewhere, the external view
-        // joins that pane's tab group instead of the default group chosen above.
+        // If the library's own pane (its name, which the pane's header shows, is the tag name) is
+        // docked somewhere, the external view joins that pane's tab group instead of the default
+        // group chosen above.
         foreach (var pane in View.DockingManager.GetPanes(Infragistics.Windows.DockManager.PaneNavigationOrder.VisibleOrder).OfType<Editor.Views.AMLLibraryView>())
         {
-            if (pane.Header != null && pane.Header.Equals(tagName))
+            if ((pane.DataContext as AMLLibraryViewModel)?.DisplayName == tagName)
             {
                 if (pane.Parent is Infragistics.Windows.DockManager.TabGroupPane tgp)
                 {
