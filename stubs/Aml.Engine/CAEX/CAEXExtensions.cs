@@ -1,4 +1,4 @@
-// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves.
+// Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Xml.Linq;
 using Aml.Engine.Xml.Extensions;
 
@@ -17,11 +17,6 @@ namespace Aml.Engine.CAEX
         /// The CAEX path of the object in its document.
         /// </summary>
         public static string CAEXPath(this ICAEXWrapper caex) => caex?.Node == null ? null : CAEXPathBuilder.BuildPath(caex.Node, caex.CAEXSchema());
-
-        /// <summary>
-        /// The CAEX path of the object written for a document of the schema.
-        /// </summary>
-        public static string CAEXPath(this ICAEXWrapper caex, CAEXDocument.CAEXSchema schema) => caex?.Node == null ? null : CAEXPathBuilder.BuildPath(caex.Node, schema);
 
         /// <summary>
         /// The Name of the object, or null for objects without one.
@@ -50,6 +45,18 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public static IEnumerable<CAEXWrapper> Descendants(this ICAEXWrapper caex, Type type)
             => caex?.Node == null ? Enumerable.Empty<CAEXWrapper>() : caex.Node.Descendants().Select(e => e.CreateCAEXWrapper()).Where(type.IsInstanceOfType);
+
+        /// <summary>
+        /// The CAEX objects of type T below the object.
+        /// </summary>
+        public static IEnumerable<T> Descendants<T>(this ICAEXWrapper caex) where T : CAEXWrapper => caex.Descendants(typeof(T)).Cast<T>();
+
+        /// <summary>
+        /// The AutomationML edition of the object's document as it stands in file names: "AMLEd1"
+        /// for CAEX 2.15 documents, "AMLEd2" for CAEX 3.0 documents.
+        /// </summary>
+        public static string AutomationMLEdition(this ICAEXWrapper caex)
+            => caex.CAEXSchema() == CAEX.CAEXDocument.CAEXSchema.CAEX2_15 ? "AMLEd1" : "AMLEd2";
 
         /// <summary>
         /// The nearest object above the object that is a T.
