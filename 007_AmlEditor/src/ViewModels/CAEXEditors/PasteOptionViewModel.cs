@@ -35,8 +35,8 @@ namespace Aml.Editor.ViewModels.CAEXEditors
     }
 
     /// <summary>
-    /// EditedVersion, the extension flags and Dialog are not carried over, so a copy starts
-    /// unattached to any dialog.
+    /// EditedVersion, IsExtension and Dialog are not carried over, so a copy starts unattached to
+    /// any dialog.
     /// </summary>
     public PasteOptionViewModel Copy()
     {
@@ -51,6 +51,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
         IsSelected = IsSelected,
         OptionalDialog = OptionalDialog,
         IsOptionalUnique = IsOptionalUnique,
+        IsOptionalExtension = IsOptionalExtension,
         MakeUnique = MakeUnique,
         Name = Name
       };
