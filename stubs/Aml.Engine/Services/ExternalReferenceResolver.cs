@@ -113,7 +113,12 @@ namespace Aml.Engine.Services
                 var document = _resolvers.Select(r => r(address)).FirstOrDefault(d => d != null);
                 if (document == null && Uri.TryCreate(location, UriKind.Absolute, out var uri) && uri.Scheme is "http" or "https")
                 {
-                    await using var stream = await Http.GetStreamAsync(uri);
+                    // Credentials in the address (user:password@host, as the library clients build it) go as Basic authentication.
+                    using var request = new HttpRequestMessage(HttpMethod.Get, uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped));
+                    if (!string.IsNullOrEmpty(uri.UserInfo))
+                        request.Headers.Authorization = new("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Uri.UnescapeDataString(uri.UserInfo))));
+                    using var response = (await Http.SendAsync(request)).EnsureSuccessStatusCode();
+                    await using var stream = await response.Content.ReadAsStreamAsync();
                     using var buffer = new MemoryStream();
                     await stream.CopyToAsync(buffer);
                     buffer.Position = 0;
