@@ -579,6 +579,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
                 if (Set(ref protocol, value))
                 {
                     LibraryServer.NetworkProtocol = value;
+                    UpdateName();
                 }
             }
         }

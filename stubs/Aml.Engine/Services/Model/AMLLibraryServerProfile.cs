@@ -34,7 +34,19 @@ namespace Aml.Engine.Services.Model
 
         public string ServiceName { get; set; }
 
-        public string ServerURL { get; set; }
+        /// <summary>
+        /// The address of the server: the stored one, else the protocol's scheme and the host name,
+        /// so that an edited host or protocol changes it. Only a stored address is saved.
+        /// </summary>
+        [JsonIgnore]
+        public string ServerURL
+        {
+            get => _serverURL ?? (string.IsNullOrEmpty(ServerName) ? null : ProtocolName + ServerName);
+            set => _serverURL = value;
+        }
+
+        [JsonInclude, JsonPropertyName(nameof(ServerURL)), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+        private string _serverURL;
 
         public int PortNumber { get; set; }
 
