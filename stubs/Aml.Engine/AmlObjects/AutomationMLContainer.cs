@@ -48,7 +48,14 @@ namespace Aml.Engine.AmlObjects
         {
             _stream = stream;
             if (stream.CanSeek && stream.Position == stream.Length) stream.Position = 0;
-            Package = Package.Open(stream, FileMode.Open, stream.CanWrite ? FileAccess.ReadWrite : FileAccess.Read);
+            // A stream given only for reading may be closed by its owner: the container reads its own copy.
+            if (!stream.CanWrite)
+            {
+                _stream = new MemoryStream();
+                stream.CopyTo(_stream);
+                _stream.Position = 0;
+            }
+            Package = Package.Open(_stream, FileMode.Open, stream.CanWrite ? FileAccess.ReadWrite : FileAccess.Read);
         }
 
         public AutomationMLContainer(Stream stream, FileMode mode, FileAccess access)
