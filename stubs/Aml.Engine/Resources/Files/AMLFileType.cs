@@ -18,6 +18,7 @@ namespace Aml.Engine.Resources.Files
         amlx = Exchange,
         Amlx = Exchange,
         AMLXFile = Exchange,
-        ZIPFile = Collection
+        // A container is a zip package; the library transfer opens ZIPFile files as containers.
+        ZIPFile = Exchange
     }
 }
