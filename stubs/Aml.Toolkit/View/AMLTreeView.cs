@@ -1,12 +1,16 @@
 // Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the tree view that shows a tree of AML nodes.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using Aml.Toolkit.Operations;
 using Aml.Toolkit.ViewModel;
 
 namespace Aml.Toolkit.View
 {
     /// <summary>
-    /// A tree view of AML nodes, with the adorner that draws the internal links between them.
+    /// A tree view of AML nodes, with the adorner that draws the internal links between them. It is
+    /// the view of the tree it shows; a node selected in it is selected in the tree, a double-clicked
+    /// node goes to the application's handler, and Ctrl+L shows the hidden links of the selected node.
     /// </summary>
     public partial class AMLTreeView : TreeView
     {
@@ -19,6 +23,10 @@ namespace Aml.Toolkit.View
                 if (_treeViewModel == null)
                 {
                     ItemsSource = (e.NewValue as AMLTreeViewModel)?.VisibleChildren;
+                    if (e.NewValue is AMLTreeViewModel model)
+                    {
+                        model.View = this;
+                    }
                 }
             };
         }
@@ -36,7 +44,40 @@ namespace Aml.Toolkit.View
             {
                 _treeViewModel = value;
                 ItemsSource = value?.VisibleChildren;
+                if (value != null)
+                {
+                    value.View = this;
+                }
             }
+        }
+
+        protected override void OnSelectedItemChanged(RoutedPropertyChangedEventArgs<object> e)
+        {
+            base.OnSelectedItemChanged(e);
+            if (e.NewValue is AMLNodeViewModel node)
+            {
+                node.IsSelected = true;
+            }
+        }
+
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            if (SelectedItem is AMLNodeViewModel node && AmlNodeHandler.OnNodeDoubleClick?.Invoke(node) == true)
+            {
+                e.Handled = true;
+            }
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.Key == Key.L && Keyboard.Modifiers == ModifierKeys.Control && SelectedItem is AMLNodeViewModel node && TreeViewModel?.ShowHiddenLinksCommand is { } command)
+            {
+                command.Execute(node);
+                e.Handled = true;
+            }
+
+            base.OnKeyDown(e);
         }
 
         /// <summary>Clears the selection of every item of the tree.</summary>
@@ -55,8 +96,31 @@ namespace Aml.Toolkit.View
         }
     }
 
-    /// <summary>The search box above a tree of AML nodes.</summary>
+    /// <summary>
+    /// The search box above a tree of AML nodes. F3 runs its find-next command with "true" (the
+    /// next result), Shift+F3 with "false" (the previous one).
+    /// </summary>
     public partial class AMLTreeViewSearch : Control
     {
+        public static readonly DependencyProperty FindNextCommandProperty =
+            DependencyProperty.Register(nameof(FindNextCommand), typeof(ICommand), typeof(AMLTreeViewSearch));
+
+        public ICommand FindNextCommand
+        {
+            get => (ICommand)GetValue(FindNextCommandProperty);
+            set => SetValue(FindNextCommandProperty, value);
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            var forward = (Keyboard.Modifiers & ModifierKeys.Shift) == 0 ? "true" : "false";
+            if (e.Key == Key.F3 && FindNextCommand?.CanExecute(forward) == true)
+            {
+                FindNextCommand.Execute(forward);
+                e.Handled = true;
+            }
+
+            base.OnKeyDown(e);
+        }
     }
 }

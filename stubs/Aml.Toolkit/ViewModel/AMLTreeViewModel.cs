@@ -29,6 +29,7 @@ namespace Aml.Toolkit.ViewModel
         private InternalLinkType _selectedLink;
         private bool _isActive;
         private ICommand _selectLinkCommand;
+        private ICommand _showHiddenLinksCommand;
 
         /// <summary>
         /// A tree over the root element showing the elements with the given tags.
@@ -173,6 +174,11 @@ namespace Aml.Toolkit.ViewModel
         /// Selects the internal link given as parameter.
         /// </summary>
         public ICommand SelectLinkCommand => _selectLinkCommand ??= new NodeCommand(parameter => SelectLink(parameter as InternalLinkType));
+
+        /// <summary>
+        /// Shows the hidden links of the node given as parameter.
+        /// </summary>
+        public ICommand ShowHiddenLinksCommand => _showHiddenLinksCommand ??= new NodeCommand(ShowHiddenLinksCommandExecute);
 
         public AMLLayout TreeViewLayout
         {

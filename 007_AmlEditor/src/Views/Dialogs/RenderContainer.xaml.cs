@@ -63,6 +63,8 @@ namespace Aml.Editor.Views.Dialogs
             try
             {
                 CaptureImage();
+                // The callback reads the image from the start of the stream that CaptureImage wrote.
+                _imageStream.Position = 0;
                 _captureClipboard?.Invoke(_imageStream);
 
             }
