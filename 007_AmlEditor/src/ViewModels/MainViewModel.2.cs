@@ -765,10 +765,7 @@ namespace Aml.Editor.ViewModels
             // if another transaction is already is progress this
             // transaction is considered a nested transaction and
             // won't start an own transaction/undo entry
-            if (UndoRedoService.BeginTransaction(Instance.CAEXDocument, displayName, relatedDocument))
-            {
-                _transactionStarted.Push(true);
-            }
+            _transactionStarted.Push(UndoRedoService.BeginTransaction(Instance.CAEXDocument, displayName, relatedDocument));
         }
 
         internal static OpenFileDialog CreateOpenFileDialogWithAMLandAMLXFilter(string defaultExtension)
@@ -788,14 +785,12 @@ namespace Aml.Editor.ViewModels
 
         internal static void EndTransaction()
         {
-            // Peek throws when no transaction was pushed, so every EndTransaction call must follow
-            // a BeginTransaction.
-            if (!_transactionStarted.Peek()) return;
+            // Pop throws when no transaction was pushed, so every EndTransaction call must follow
+            // a BeginTransaction; only the call that started the undo entry closes it.
+            if (!_transactionStarted.Pop()) return;
 
-            // The undo entry is closed before the stack is popped and the bindings are refreshed
-            // with the finished state.
+            // The undo entry is closed and the bindings are refreshed with the finished state.
             UndoRedoService.EndTransaction(Instance.CAEXDocument);
-            _transactionStarted.Pop();
             Instance.UpdateBindings();
         }
 
