@@ -1684,10 +1684,16 @@ namespace Aml.Editor.ViewModels.TreeViewModels
                 caexSource = sourceNode.CAEXObject;
             }
             // Clipboard content is parsed into a detached element with no document, so the missing
-            // document is tolerated only for clipboard pastes.
+            // document is tolerated only for clipboard pastes and for the cut node, whose element
+            // the cut detached: it is inserted as clipboard content is.
             if (caexSource.CAEXDocument is null && !fromClipboard)
             {
-                throw new Exception("Source Document is null in paste");
+                if (sourceNode == null || sourceNode != MainViewModel.Instance.CopiedNode)
+                {
+                    throw new Exception("Source Document is null in paste");
+                }
+                PasteCaexObjectOnTarget(caexSource, null, targetNode, PasteActions.COPY_ACTION, closeAction, true);
+                return;
             }
             // Inherited nodes and elements marked with ChangeMode.Delete exist only through
             // inheritance or as deletion markers, so they are never pasted.
@@ -1782,10 +1788,19 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         private void PasteFromClipboardCommandExecute(object parameter)
         {
            CAEXWrapper element = CAEXFromClipboard();
+            // With no selection the element is imported at file level, as Paste does.
+            AMLNodeViewModel target = MainViewModel.Instance.ActiveHierarchy.SelectedElements.FirstOrDefault();
+            if (target == null)
+            {
+                MainViewModel.BeginTransaction("Copy Library");
+                MainViewModel.Instance.CAEXDocument.CAEXFile.Import(element);
+                MainViewModel.EndTransaction();
+                return;
+            }
             PasteCaexObjectOnTarget(
                 element,
                 null,
-                MainViewModel.Instance.ActiveHierarchy.SelectedElements.FirstOrDefault(),
+                target,
                 "Add a copy",
                 null,
                 true);
