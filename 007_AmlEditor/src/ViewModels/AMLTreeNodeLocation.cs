@@ -18,6 +18,11 @@ namespace Aml.Editor.ViewModels
 
         public XElement AmlNode { get; }
 
+        /// <summary>
+        /// The name of the node's element (its tag when it has no name), as the back list shows it.
+        /// </summary>
+        public string Name => AmlNode.Attribute("Name")?.Value ?? AmlNode.Name.LocalName;
+
         internal AMLLibraryViewModel Library { get; }
 
         /// <summary>
