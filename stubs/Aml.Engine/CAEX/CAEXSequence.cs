@@ -193,7 +193,7 @@ namespace Aml.Engine.CAEX
 
     /// <summary>
     /// Whether named sequences give appended and inserted elements names that are unique among
-    /// their siblings.
+    /// their siblings even while no unique name service makes them unique.
     /// </summary>
     public static class NamedElementSequence
     {
@@ -212,13 +212,14 @@ namespace Aml.Engine.CAEX
         public T this[string name] => this.FirstOrDefault(e => e.Name == name);
 
         /// <summary>
-        /// Adds a new element with the name (made unique among its siblings when
-        /// NamedElementSequence.UniqueName is set) and, where the schema gives it one, a new ID.
+        /// Adds a new element with the name (made unique among its siblings while the unique name
+        /// service is active or NamedElementSequence.UniqueName is set) and, where the schema
+        /// gives it one, a new ID.
         /// </summary>
         public T Append(string name)
         {
             var element = base.Append();
-            element.Name = NamedElementSequence.UniqueName ? UniqueNameService.UniqueName(this, name, element) : name;
+            element.Name = UniqueNameService.UniqueName(this, name, element);
             if (CAEXWrapperFactory.HasID(element)) element.ID = CAEXObject.NewGUID;
             return element;
         }
@@ -228,7 +229,7 @@ namespace Aml.Engine.CAEX
         public override T Insert(T element, bool asFirst = false)
         {
             var inserted = base.Insert(element, asFirst);
-            if (inserted != null && NamedElementSequence.UniqueName) inserted.Name = UniqueNameService.UniqueName(this, inserted.Name, inserted);
+            if (inserted != null) inserted.Name = UniqueNameService.UniqueName(this, inserted.Name, inserted);
             return inserted;
         }
     }

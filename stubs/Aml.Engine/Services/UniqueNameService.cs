@@ -42,11 +42,12 @@ namespace Aml.Engine.Services
 
         /// <summary>
         /// The name, or the name with the first free number appended ("Name_1", "Name_2" ...) when
-        /// another element of the sequence has it; unchanged while no service is active.
+        /// another element of the sequence has it; unchanged while no service is active, unless
+        /// NamedElementSequence.UniqueName asks for it.
         /// </summary>
         internal static string UniqueName<T>(CAEXSequence<T> sequence, string name, T element) where T : CAEXObject
         {
-            if (ServiceLocator.GetService<IUniqueName>() is not { IsSuspended: false } || string.IsNullOrEmpty(name)) return name;
+            if (!NamedElementSequence.UniqueName && ServiceLocator.GetService<IUniqueName>() is not { IsSuspended: false } || string.IsNullOrEmpty(name)) return name;
             var taken = new HashSet<string>(sequence.Where(e => !e.Equals(element)).Select(e => e.Name));
             if (!taken.Contains(name)) return name;
             int number = 1;
