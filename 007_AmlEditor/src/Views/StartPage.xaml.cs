@@ -242,7 +242,7 @@ namespace Aml.Editor.Views
             else
             {
                 var part = _currentModel.SelectedDocuments.FirstOrDefault() ?? _currentModel.Document;
-                _currentModel.Load(part.Location);
+                _currentModel.Load(part?.Location);
             }
         }
 
