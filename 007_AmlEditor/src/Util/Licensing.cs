@@ -273,9 +273,9 @@ namespace Aml.Editor.Util
         /// <returns>Public key</returns>
         private static string ProductKey(License license)
         {
-            // Falls back to the key with the lowest version. This throws when no product keys are
-            // configured.
-            var publicKey = StartPageViewModel.AMLEditorProductKeys.Products.OrderBy(p => p.Version).First().PublicKey;
+            // Falls back to the key with the lowest version. With no product keys configured the
+            // key is null, and the licence fails its validation.
+            var publicKey = StartPageViewModel.AMLEditorProductKeys.Products.OrderBy(p => p.Version).FirstOrDefault()?.PublicKey;
             if (!string.IsNullOrEmpty(license.ProductVersion))
             {
                 var product = StartPageViewModel.AMLEditorProductKeys.Products.FirstOrDefault(p => p.Version == license.ProductVersion);

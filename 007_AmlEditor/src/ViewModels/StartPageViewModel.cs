@@ -289,8 +289,9 @@ namespace Aml.Editor.ViewModels
       {
         Catalog = JsonConvert.DeserializeObject<ModelCatalog>(reader.ReadToEnd());
       }
-      catch
-      {   
+      catch (Exception ex)
+      {
+        messages.Add(ex.Message);
       }
 
       if (messages.Count > 0)
@@ -308,6 +309,7 @@ namespace Aml.Editor.ViewModels
           }
           MessageBox.Show(builder.ToString(), "AMLEditor", MessageBoxButton.OK, MessageBoxImage.Warning);
         });
+        return;
       }
 
       SelectedModelType = AvailableModelTypes.FirstOrDefault();

@@ -78,7 +78,7 @@ namespace Aml.Editor.ViewModels.Configuration
         [DataMember(IsRequired = true)]
         public string Name { get; set; }
 
-        [DataMember]
+        [DataMember(IsRequired = true)]
         public List<ModelPart> Parts { get; set; }
 
         /// <summary>
