@@ -198,12 +198,14 @@ namespace Aml.Editor.Updater.ViewModel
                 catch (System.ComponentModel.Win32Exception)
                 {
                     Updated?.Invoke(this, DialogResult.Abort);
+                    return;
                 }
             }
             catch (Exception ex)
             {
                 System.Windows.MessageBox.Show(ex.Message, ex.GetType().ToString(), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 Updated?.Invoke(this, DialogResult.Abort);
+                return;
             }
 
             Updated?.Invoke(this, DialogResult.OK);

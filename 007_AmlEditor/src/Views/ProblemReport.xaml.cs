@@ -67,7 +67,7 @@ public partial class ProblemReport : MetroWindow
             var startInfo = new ProcessStartInfo
             {
                 UseShellExecute = true,
-                FileName = $@"mailto:{emailReceiver}?subject={emailSubject}&body={System.Net.WebUtility.HtmlEncode(emailMsg1)}"
+                FileName = $@"mailto:{emailReceiver}?subject={emailSubject}&body={Uri.EscapeDataString(emailMsg1.Replace("%0D%0A", Environment.NewLine))}"
             };
             Process.Start(startInfo);
         }

@@ -55,7 +55,7 @@ namespace Aml.Editor.Views
 
                 // The mailto URI is handed to the shell, which opens the default mail client with
                 // subject and body filled in.
-                Process.Start(new ProcessStartInfo { UseShellExecute = true, FileName = $@"mailto:{"editor-support@vendor.example"}?subject={"AutomationML Editor Suggestion"}&body={WebUtility.HtmlEncode(mailstring)}" });
+                Process.Start(new ProcessStartInfo { UseShellExecute = true, FileName = $@"mailto:{"editor-support@vendor.example"}?subject={"AutomationML Editor Suggestion"}&body={Uri.EscapeDataString(mailstring.Replace("%0D%0A", Environment.NewLine))}" });
             }
             catch (Exception exception)
             {
