@@ -170,7 +170,7 @@ namespace Aml.Engine.CAEX
     /// <summary>
     /// The children with one tag of an element that a filter accepts, made by a constructor.
     /// </summary>
-    public class CAEXSequenceOfCAEXObjects<T> : CAEXSequence<T> where T : CAEXWrapper
+    public class CAEXSequenceOfCAEXObjects<T> : NamedElementSequence<T> where T : CAEXObject
     {
         public CAEXSequenceOfCAEXObjects(XElement owner, string tagName, Func<XElement, T> constructor, Predicate<XElement> filter) : base(owner, tagName, constructor, filter)
         {
@@ -206,6 +206,10 @@ namespace Aml.Engine.CAEX
     public partial class NamedElementSequence<T> : CAEXSequence<T> where T : CAEXObject
     {
         public NamedElementSequence(CAEXWrapper owner, string tagName) : base(owner, tagName)
+        {
+        }
+
+        protected NamedElementSequence(XElement owner, string tagName, Func<XElement, T> wrap, Predicate<XElement> filter) : base(owner, tagName, wrap, filter)
         {
         }
 
