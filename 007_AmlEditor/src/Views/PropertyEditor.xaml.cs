@@ -858,6 +858,7 @@ namespace Aml.Editor.Views
                     case CAEXSequenceOfStringAttributesEditor<RefSemanticType>:
                         propertyItem.Description = "Semantic definition of the attribute.";
                         AddContextMenu();
+                        view.ContextMenu.Items.Add(new MenuItem { Header = "Show semantic definition", CommandParameter = propertyItem, Command = CAEXAttributeEditor.ShowSementicDefinitionCommand });
                         break;
                     case CAEXRevisionSequenceEditor:
                         propertyItem.Description = "Organizational information about the state of the revision.";
