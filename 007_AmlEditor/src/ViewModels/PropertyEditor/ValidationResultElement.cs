@@ -30,9 +30,9 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         internal bool IsInvalid => !IsRepaired && !IsWarning;
 
         /// <summary>
-        /// An invalid finding that the validator offers a repair for.
+        /// A finding (an error or a warning) that the validator offers a repair for.
         /// </summary>
-        internal bool CanRepair => IsInvalid && _validationElement.AvailableRepairOptions != 0;
+        internal bool CanRepair => _validationElement.AvailableRepairOptions != 0;
 
         /// <summary>
         /// Repairs the finding with the repair options the validator offers; the finding then
