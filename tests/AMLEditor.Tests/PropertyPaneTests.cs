@@ -1,12 +1,28 @@
+using System.Reflection;
 using System.Xml.Linq;
 using Aml.Editor.ViewModels.PropertyEditor;
 using Aml.Engine.CAEX;
+using Aml.Engine.CAEX.Commands;
 using Aml.Engine.Services;
 
 namespace AMLEditor.Tests;
 
-public class PropertyPaneTests
+/// <summary>
+/// Property editors stay on the engine's static change event (their Dispose leaves it), and their
+/// handler asks the main view model, which needs WPF. These tests run alone, after the others, and
+/// take their editors off the event, so no other test's document change reaches such a handler.
+/// </summary>
+[CollectionDefinition(nameof(PropertyPaneTests), DisableParallelization = true)]
+[Collection(nameof(PropertyPaneTests))]
+public class PropertyPaneTests : IDisposable
 {
+    public void Dispose()
+    {
+        var changed = typeof(CaexCommand).GetField(nameof(CaexCommand.CAEXElementChangedEvent), BindingFlags.NonPublic | BindingFlags.Static);
+        foreach (var handler in ((Delegate)changed.GetValue(null))?.GetInvocationList().Where(h => h.Target is CAEXPropertyEditor) ?? [])
+            changed.SetValue(null, Delegate.Remove((Delegate)changed.GetValue(null), handler));
+    }
+
     private static CAEXDocument Plant() => CAEXDocument.LoadFromString(
         """
         <CAEXFile FileName="plant.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
