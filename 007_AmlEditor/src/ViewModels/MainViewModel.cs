@@ -411,9 +411,9 @@ namespace Aml.Editor.ViewModels
 						// rather than the package path on disk. The backup path is taken only
 						// after FilePath is set.
 						FilePath = IsContainer ? _document.CAEXFile.FileName : filepath;
-
-						_backupFile = BackupPath;
 					}
+
+					_backupFile = BackupPath;
 
 					// Re-checks the field, since the calls above run with the document already
 					// assigned and the field can change again before this point.
