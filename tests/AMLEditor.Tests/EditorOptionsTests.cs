@@ -6,6 +6,7 @@ namespace AMLEditor.Tests;
 /// <summary>
 /// The Options dialog and the zoom slider bind the editor configuration through its indexer.
 /// </summary>
+[Collection(nameof(AMLConfig))]
 public class EditorOptionsTests
 {
     [Fact]

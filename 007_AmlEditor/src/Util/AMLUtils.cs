@@ -85,7 +85,7 @@ namespace Aml.Editor.Util
 
         /// <summary>
         /// Creates the editor's folders, and the configuration file from the defaults when it is
-        /// missing; an existing configuration file is loaded into <see cref="AMLConfig"/>.
+        /// missing; the configuration file is then loaded into <see cref="AMLConfig"/>.
         /// </summary>
         public static void CreateResourceFiles()
         {
@@ -95,14 +95,11 @@ namespace Aml.Editor.Util
             }
 
             var configFile = Path.Combine(AutomationMLEditorLocalApplicationFolder, ConfigFileName);
-            if (File.Exists(configFile))
-            {
-                AMLConfig.Instance.LoadSettings(configFile);
-            }
-            else
+            if (!File.Exists(configFile))
             {
                 AMLConfig.Instance.SaveSettings(configFile);
             }
+            AMLConfig.Instance.LoadSettings(configFile);
         }
 
         /// <summary>

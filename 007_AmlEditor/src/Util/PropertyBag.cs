@@ -46,8 +46,8 @@ namespace Aml.Editor.Util
         }
 
         /// <summary>
-        /// Sets the value of the named property and raises PropertyChanged with its name; a name
-        /// that no property has is ignored.
+        /// Sets the value of the named property and raises PropertyChanged with its name and "Item[]";
+        /// a name that no property has is ignored.
         /// </summary>
         public void SetPropertyValue(string name, object value)
         {
@@ -59,6 +59,8 @@ namespace Aml.Editor.Util
 
             property.PropertyValue = value;
             OnPropertyChanged(name);
+            // "Item[]" refreshes the bindings through the derived settings' indexer.
+            OnPropertyChanged("Item[]");
         }
 
         protected virtual void OnPropertyChanged(string propertyName)
