@@ -270,9 +270,8 @@ namespace Aml.Editor.ViewModels
         /// <param name="parameter"></param>
         private void OpenFileFolderCommandExecute(object parameter)
         {
-            // The command is enabled for containers without a file, yet execution returns here
-            // when no file exists, so nothing is opened in that case.
-            if (string.IsNullOrEmpty(FilePath) || !File.Exists(FilePath)) { return; }
+            // A container's FilePath is a part address, so its unpacked directory is opened instead.
+            if (!OpenFileFolderCommandCanExecute(parameter)) { return; }
             var psi = new ProcessStartInfo()
             {
                 UseShellExecute = true,

@@ -42,6 +42,8 @@ namespace Aml.Editor.Views.Dialogs
         public ChooseThemesDialogWindow()
         {
             this.InitializeComponent();
+            // Closing without a choice keeps the stored theme.
+            SelectedThemeIndex = (int)AMLConfig.Instance.GetPropertyValue(AMLConfig.SET_THEME);
         }
 
         public Infragistics.Windows.DockManager.XamDockManager DockManager { get; set; }
