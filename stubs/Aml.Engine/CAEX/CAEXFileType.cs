@@ -93,13 +93,13 @@ namespace Aml.Engine.CAEX
             set => SetXAttributeValue("Alias", value);
         }
 
-        private const string VersionMark = "Version", NewVersionMark = "NewVersion", ExtensionMark = "Extension";
+        private const string VersionMark = "Version", OldVersionMark = "OldVersion", NewVersionMark = "NewVersion", ExtensionMark = "Extension";
 
         /// <summary>
         /// Whether the reference names another version of the document (its Version says so),
         /// not a library it uses.
         /// </summary>
-        public bool IsVersionReference => Version is VersionMark or NewVersionMark;
+        public bool IsVersionReference => Version is VersionMark or OldVersionMark or NewVersionMark;
 
         /// <summary>
         /// Whether the reference names a newer version of the document.
