@@ -1196,6 +1196,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
                     newExtref.Alias = splitDialogViewModel.Alias;
                     newExtref.Path = splitDialogViewModel.Path;
                     MainViewModel.EndTransaction();
+                    MainViewModel.Instance.UpdateExternalReferenceList();
                 }
                 // The external reference is found by download link because the split dialog may
                 // have changed the alias.
@@ -1366,6 +1367,13 @@ namespace Aml.Editor.ViewModels.TreeViewModels
                 interfaceMapping.Info = "Add ExternalInterface with AutomationMLBaseInterface reference";
                 interfaceMapping.Parameter = "+AML+ExternalInterface";
                 viewCommand.Commands.Add(interfaceMapping);
+            }
+
+            // Instances of a class that an external library holds (a referenced one or one of the
+            // class catalogue).
+            foreach (var name in new[] { "Attribute", "ExternalInterface", "InternalElement" }.Where(n => creatorCommand.Any(c => c.Name == n)))
+            {
+                viewCommand.Commands.Add(new AMLNodeCommand(AddFromExternalTypeCommand) { Identifier = AMLEDITOR, Name = $"{name} from external type", Parameter = name, IsEnabled = true });
             }
 
             if (viewCommand.Commands.Count <= 0)
@@ -2532,7 +2540,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         /// <param name="arg"></param>
         private async void FindOnlineCommandExecute(object arg)
         {
-            var vm = SelectedCAEXObject is not null ? new FindOnlineViewModel(SelectedCAEXObject) : new FindOnlineViewModel(this.DisplayName);
+            var vm = SelectedCAEXObject is not null and not CAEXFileType ? new FindOnlineViewModel(SelectedCAEXObject) : new FindOnlineViewModel(this.DisplayName);
             await vm.FindOnlineAsync(DisplayName);
             var window = new FindOnlineDialog(vm);
             window.ShowDialog();
