@@ -15,8 +15,8 @@ namespace Aml.Editor.ViewModels
     /// The signature checks of the libraries of the open document and its external references: a
     /// library whose name, version and CAEX version are published in the library catalogue of a
     /// server the editor reads from is verified when its content matches the signature of that
-    /// version or of one of its revisions. Verified libraries are locked against editing; a
-    /// published version whose content differs is an invalid version.
+    /// version, of one of its revisions or that the library carries. Verified libraries are
+    /// locked against editing; a published version whose content differs is an invalid version.
     /// </summary>
     public class SignedLibraries : ViewModelBase
     {
@@ -62,6 +62,8 @@ namespace Aml.Editor.ViewModels
                 var signatures = new List<string>();
                 for (ISignedLibraryVersion state = version; state != null; state = state.Revision)
                     signatures.Add(state.Signature);
+                // A library signed with "embed" carries its signature, and the catalogue holds none.
+                signatures.Add(CAEXSignatureHeader.Signature(caexLibrary));
                 // The version's own key comes first; the key of the catalogue is the fallback.
                 var publicKey = string.IsNullOrEmpty(version.PublicKey) ? server.LibraryCatalog?.PublicKey : version.PublicKey;
                 var verified = new AMLLibraryServerConfiguration.VerifiedLibrary

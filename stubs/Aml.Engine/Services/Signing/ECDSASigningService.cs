@@ -29,6 +29,11 @@ namespace Aml.Engine.CAEX
         /// </summary>
         public static void DeleteSignature(CAEXObject library) => Headers(library.Node).ToList().ForEach(e => e.Remove());
 
+        /// <summary>
+        /// The signature the library carries, or null when it carries none.
+        /// </summary>
+        public static string Signature(CAEXObject library) => Headers(library.Node).Select(e => e.Element(e.Name.Namespace + SignatureTag).Value).FirstOrDefault();
+
         internal static void Write(CAEXObject library, string signature, string signer, string publicKey)
         {
             DeleteSignature(library);
