@@ -819,6 +819,14 @@ namespace Aml.Editor.Views
                     }
                 }
 
+                // A part list, and each of its parts, offers the list's entries for adding a part.
+                if ((propertyItem.Value as AMLContainerPartURLCollection ?? value as AMLContainerPartURLCollection) is { } partList)
+                {
+                    view.ContextMenu = new ();
+                    foreach (var entry in partList.AddibleItemsList)
+                        view.ContextMenu.Items.Add(new MenuItem { Header = entry.Name, Command = entry.Command, CommandParameter = entry.Parameter });
+                }
+
                 var showHeaderCommand = new RelayCommand<object>(o => true, ob =>
                 {
                     if (ob is not CAEXPropertyEditor && ob is not CAEXElementAttributeEditor)

@@ -11,17 +11,23 @@ namespace Aml.Engine.AmlObjects
     public class AutomationMLContainer : IAMLFile
     {
         /// <summary>
-        /// A kind of part of a container: the relationship type URI and the content type.
+        /// A kind of part of a container: the relationship type URI and the content type. Kinds
+        /// sort in the order they are declared.
         /// </summary>
-        public sealed class RelationshipType
+        public sealed class RelationshipType : IComparable<RelationshipType>
         {
             private const string Prefix = "http://schemas.automationml.org/container/relationship/";
+            private static int _declared;
+            private readonly int _order;
 
             private RelationshipType(string name, string mimeType)
             {
                 Name = Prefix + name;
                 MimeType = mimeType;
+                _order = _declared++;
             }
+
+            public int CompareTo(RelationshipType other) => other == null ? 1 : _order.CompareTo(other._order);
 
             public string Name { get; }
 
@@ -131,7 +137,7 @@ namespace Aml.Engine.AmlObjects
             }
             if (related == null) Package.CreateRelationship(part.Uri, TargetMode.Internal, type.Name);
             else if (!related.GetRelationshipsByType(type.Name).Any(r => PackUriHelper.ResolvePartUri(r.SourceUri, r.TargetUri) == part.Uri))
-                related.CreateRelationship(PackUriHelper.GetRelativeUri(related.Uri, part.Uri), TargetMode.Internal, type.Name);
+                related.CreateRelationship(part.Uri, TargetMode.Internal, type.Name);
             return part;
         }
 
@@ -179,7 +185,7 @@ namespace Aml.Engine.AmlObjects
             using (var to = moved.GetStream(FileMode.Create, FileAccess.Write))
                 from.CopyTo(to);
             foreach (var (target, type) in ownRelations)
-                moved.CreateRelationship(PackUriHelper.GetRelativeUri(newUri, target), TargetMode.Internal, type);
+                moved.CreateRelationship(target, TargetMode.Internal, type);
             Package.DeletePart(part.Uri);
             foreach (var (id, type) in links)
             {
@@ -191,7 +197,7 @@ namespace Aml.Engine.AmlObjects
                 else
                 {
                     related.DeleteRelationship(id);
-                    related.CreateRelationship(PackUriHelper.GetRelativeUri(related.Uri, newUri), TargetMode.Internal, type);
+                    related.CreateRelationship(newUri, TargetMode.Internal, type);
                 }
             }
             return true;

@@ -175,6 +175,17 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                     return;
                 }
 
+                // A part of the container is renamed in it, the open document through its file
+                // path; the rename sets the part's new URI here.
+                if (!string.IsNullOrEmpty(value) && AMLContainerEditor?.AMLContainerParts.TryGetValue(PartURI, out _) == true)
+                {
+                    if (MainViewModel.Instance.FilePath == PartURI)
+                        MainViewModel.Instance.ChangeFilePath(value[0] != '/' ? '/' + value : value);
+                    else
+                        AMLContainerEditor.ChangeFileUri(PartURI, value);
+                    return;
+                }
+
                 _partURI = value;
                 RaisePropertyChanged("PartURI");
                 AMLContainerEditor.IsModified = true;

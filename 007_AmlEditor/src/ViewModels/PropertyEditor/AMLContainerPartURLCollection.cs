@@ -49,9 +49,10 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         internal void ChangePartUri(ContainerPartDescriptor containerPartDescriptor, string newUri)
         {
             // The package URI changes first, using the old URI still held by the part editor; then
-            // the list entry is replaced at the descriptor's index.
-            containerPartDescriptor.PartEditor.AMLContainerEditor?.ChangeFileUri(containerPartDescriptor.PartEditor.PartURI, newUri);
-            this[containerPartDescriptor.Index] = newUri;
+            // the list entry is replaced at the descriptor's index by the URI the part now has.
+            var partEditor = containerPartDescriptor.PartEditor;
+            partEditor.AMLContainerEditor?.ChangeFileUri(partEditor.PartURI, newUri);
+            this[containerPartDescriptor.Index] = partEditor.PartURI;
         }
 
         public static bool IsMultipleChoice => true;
@@ -261,8 +262,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
 
         /// <summary>
         /// Root-level content offers library and schema relations; content under a root document
-        /// offers library, PLCopen XML, COLLADA and any-content relations. Each command name is the
-        /// relation name without its extension.
+        /// offers library, PLCopen XML, COLLADA and any-content relations. Each command name, and
+        /// its parameter, is the relation name without its extension.
         /// </summary>
         private void CreateAddibleItems()
         {
@@ -306,6 +307,9 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                         Name = RelationName(AutomationMLContainer.RelationshipType.AnyContent.Name)
                     }
                 };
+            // The command takes the relation's name as its parameter.
+            foreach (var item in AddibleItemsList)
+                item.Parameter = item.Name;
         }
 
         #endregion
