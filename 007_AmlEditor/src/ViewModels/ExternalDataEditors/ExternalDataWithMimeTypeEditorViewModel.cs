@@ -389,11 +389,11 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
 
             if (!string.IsNullOrEmpty(folder))
             {
-                // Example: folder C:\proj and file C:\proj\data\a.xml give "data\a.xml". The
-                // fragment is not carried into the relative form.
+                // Example: folder C:\proj and file C:\proj\data\a.xml give "data\a.xml", followed
+                // by the fragment as in the absolute form.
                 var path = Path.GetRelativePath(folder, absoluteReference.LocalPath);
 #pragma warning disable CS0618
-                RelativeReference = path;
+                RelativeReference = path + absoluteReference.Fragment;
 #pragma warning restore CS0618
                 return;
             }

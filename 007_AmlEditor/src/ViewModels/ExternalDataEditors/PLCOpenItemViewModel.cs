@@ -52,9 +52,9 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
         #region Methods
 
         /// <summary>
-        /// Returns the element's globalId or, if it has none, a new ID. Generating one marks the
-        /// item modified, but the element itself is not changed here. Elements without an
-        /// identifier give an empty string.
+        /// Returns the element's globalId or, if it has none, a new ID that is stored on the
+        /// element and marks the item modified. Elements without an identifier give an empty
+        /// string.
         /// </summary>
         public string GlobalID()
         {
@@ -68,7 +68,7 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
             }
 
             IsModified = true;
-            return PLCopenExtensions.CreateGlobalID();
+            return wrapper.globalId = PLCopenExtensions.CreateGlobalID();
 
         }
 

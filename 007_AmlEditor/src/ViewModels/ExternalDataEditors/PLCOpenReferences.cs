@@ -323,8 +323,17 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
                 Owner = Application.Current.MainWindow
             };
 
-            // Only variable interfaces preload the dialog from the current value.
+            // A variable interface shows and preloads the variable of the current value, any
+            // other interface its program unit.
             if (interfaceClassType.IsVariableInterface())
+            {
+                PrepareForAnyView(true);
+                if (!string.IsNullOrEmpty(value))
+                {
+                    SelectVariable(value);
+                }
+            }
+            else
             {
                 PrepareForAnyView(false);
                 if (!string.IsNullOrEmpty(value))
@@ -346,9 +355,12 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
             {
                 plcOpenItem = SelectedVariable;
             }
+            else
+            {
+                plcOpenItem = SFCIsSelected ? SelectedSFC : SelectedFBD;
+            }
 
-            // A non-variable interface, or having no variable selected, also keeps the original
-            // value.
+            // Having no variable or program unit selected also keeps the original value.
             if (plcOpenItem == null)
             {
                 return value;
