@@ -21,9 +21,14 @@ namespace Aml.Engine.PLCopen
         /// </summary>
         public projectType project => projectType.Constructor(Root);
 
+        /// <summary>
+        /// The file the document was loaded from, or null.
+        /// </summary>
+        public string FileName { get; private set; }
+
         public static PLCopenDocument LoadFromFile(string fileName)
         {
-            return new PLCopenDocument(Load(fileName));
+            return new PLCopenDocument(Load(fileName)) { FileName = fileName };
         }
 
         public static PLCopenDocument LoadFromStream(Stream stream)

@@ -221,12 +221,12 @@ namespace Aml.Engine.PLCopen.Extensions
 
 
         /// <summary>
-        /// Joins the document base URI and the identifier with "#"; a detached node or one without
-        /// a base URI gives "#id".
+        /// Joins the file the node's document was loaded from (else the document base URI) and the
+        /// identifier with "#"; a detached node or one without either gives "#id".
         /// </summary>
         public static string CreateRefUri(this XElement node, string globalId)
         {
-            return node.Document?.BaseUri + "#" + globalId;
+            return ((node.Document as PLCopenDocument)?.FileName ?? node.Document?.BaseUri) + "#" + globalId;
         }
 
         public static string CreateRefUri(string globalId, string fileName)
