@@ -55,7 +55,7 @@ public sealed class PluginSourceTests : IDisposable
             var builder = new PackageBuilder { Id = id, Version = NuGetVersion.Parse("1.0.0"), Description = "AMLEditor package" };
             builder.Authors.Add("tests");
             builder.Tags.Add(tag);
-            builder.Files.Add(new PhysicalPackageFile { SourcePath = typeof(TestPlugin).Assembly.Location, TargetPath = $"lib/net8.0-windows7.0/{id}.dll" });
+            builder.Files.Add(new PhysicalPackageFile { SourcePath = Path.Combine(PluginManagerTests.TestPluginFolder, "TestPlugin.dll"), TargetPath = $"lib/net8.0-windows7.0/{id}.dll" });
             using var package = File.Create(Path.Combine(feed, $"{id}.1.0.0.nupkg"));
             builder.Save(package);
         }
@@ -77,7 +77,7 @@ public sealed class PluginSourceTests : IDisposable
     {
         var source = Folder("source");
         var pluginFolder = Folder("source/TestPlugin");
-        File.Copy(typeof(TestPlugin).Assembly.Location, Path.Combine(pluginFolder, "TestPlugin.dll"));
+        File.Copy(Path.Combine(PluginManagerTests.TestPluginFolder, "TestPlugin.dll"), Path.Combine(pluginFolder, "TestPlugin.dll"));
         XmlReaderWriter.WriteObject(Path.Combine(pluginFolder, PluginViewModel.MetadataFile), new PluginViewModel { ProjectUrl = "https://example.org/test" });
         Assert.False(new PluginSourceViewModel().IsNugetFeed(new Uri(source)));
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.PlugInManager.ViewModels;
@@ -31,7 +32,8 @@ namespace Aml.Editor.PlugInManager.Loader
                     {
                         contexts[directory] = context = new PluginLoadContext(file);
                     }
-                    var assembly = context.LoadFromAssemblyPath(Path.GetFullPath(file));
+                    // By name, so that an assembly the editor holds is shared rather than loaded from the folder.
+                    var assembly = context.LoadFromAssemblyName(AssemblyName.GetAssemblyName(file));
                     pluginTypes.AddRange(assembly.GetExportedTypes().Where(t => t.IsClass && !t.IsAbstract
                         && typeof(IAMLEditorPlugin).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null));
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Runtime.Loader;
 
@@ -6,7 +7,7 @@ namespace Aml.Editor.PlugInManager.Loader
 {
     /// <summary>
     /// Loads a plugin's assemblies in their own context so its dependencies resolve from the
-    /// plugin's folder rather than the editor's.
+    /// plugin's folder, except those the editor holds itself, which are shared.
     /// </summary>
     internal class PluginLoadContext : AssemblyLoadContext
     {
@@ -19,6 +20,15 @@ namespace Aml.Editor.PlugInManager.Loader
 
 		protected override Assembly Load(AssemblyName assemblyName)
 		{
+			// An assembly the editor holds itself (the contracts, the engine) is shared with the plug-in,
+			// so that the plug-in's classes implement the editor's interfaces.
+			try
+			{
+				return Default.LoadFromAssemblyName(assemblyName);
+			}
+			catch (IOException)
+			{
+			}
 			string assemblyPath = _resolver.ResolveAssemblyToPath(assemblyName);
 			if (assemblyPath != null)
 			{

@@ -4,7 +4,7 @@ using Aml.Engine.CAEX;
 namespace Aml.Editor.PlugInManager.Tests;
 
 /// <summary>
-/// A plug-in for the sources of the tests: the test assembly, copied into a source, is a plug-in assembly.
+/// A plug-in for the tests of the plug-in manager: its build output, shared assemblies included, is a plug-in folder.
 /// </summary>
 public class TestPlugin : IAMLEditorPlugin
 {
