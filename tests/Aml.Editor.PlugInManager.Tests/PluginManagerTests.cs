@@ -1,11 +1,13 @@
 using System.Runtime.Loader;
 using Aml.Editor.Plugin.Contracts;
 using Aml.Editor.PlugInManager.Loader;
+using Aml.Editor.PlugInManager.ViewModels;
 
 namespace Aml.Editor.PlugInManager.Tests;
 
 /// <summary>
-/// Installed plug-ins: loading a plug-in folder that holds the editor's shared assemblies.
+/// Installed plug-ins and their sources: loading a plug-in folder that holds the editor's shared assemblies, the
+/// plug-in store among the built-in sources.
 /// </summary>
 public sealed class PluginManagerTests : IDisposable
 {
@@ -28,5 +30,21 @@ public sealed class PluginManagerTests : IDisposable
         // The plug-in has a context of its own; the editor's contracts are shared with it.
         Assert.NotSame(AssemblyLoadContext.Default, AssemblyLoadContext.GetLoadContext(pluginType.Assembly));
         Assert.IsAssignableFrom<IAMLEditorPlugin>(Activator.CreateInstance(pluginType));
+    }
+
+    [Fact]
+    public void PluginStoreIsBuiltInSourceAtAddressOfSettings()
+    {
+        PluginManager.Properties.Settings.Default.PlugInStore = "http://localhost:8080/";
+        var fresh = new PluginDataModel();
+        fresh.PluginDataInitializer();
+        // A list saved before has its sources kept and gains the store.
+        var saved = new PluginDataModel { PlugInSources = [new PluginSourceViewModel { Name = "Folder", SourceLocation = _root }] };
+        saved.PluginDataInitializer();
+
+        foreach (var data in new[] { fresh, saved })
+            Assert.Equal(["All sources", "System", "NuGet"], data.PlugInSources.Take(3).Select(s => s.Name));
+        Assert.Equal("http://localhost:8080/", saved.PlugInSources[1].SourceLocation);
+        Assert.True(saved.PlugInSources[1].IsSystem && saved.PlugInSources[1].IsActive);
     }
 }

@@ -24,5 +24,17 @@ namespace Aml.Editor.PluginManager.Properties {
                 this["NuGetFeed"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.github.com/")]
+        public string PlugInStore {
+            get {
+                return ((string)(this["PlugInStore"]));
+            }
+            set {
+                this["PlugInStore"] = value;
+            }
+        }
     }
 }

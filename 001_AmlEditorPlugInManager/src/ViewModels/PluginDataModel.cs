@@ -33,13 +33,14 @@ public class PluginDataModel : INotifyPropertyChanged
     /// </summary>
     public void PluginDataInitializer()
     {
-        // A null list means nothing was deserialized, so the two built-in sources are created
+        // A null list means nothing was deserialized, so the built-in sources are created
         // fresh with "all sources" selected.
         if (PlugInSources == null)
         {
             PlugInSources = new ObservableCollection<PluginSourceViewModel>
             {
                 PluginSourceViewModel.AllSources,
+                PluginSourceViewModel.SystemSource,
                 PluginSourceViewModel.PublicSource
             };
             SelectedSource = PluginSourceViewModel.AllSources;
@@ -49,6 +50,7 @@ public class PluginDataModel : INotifyPropertyChanged
             // Each call inserts at index 0, so adding PublicSource before AllSources leaves
             // AllSources first, the same order as a fresh list.
             AddPlugInSource(PluginSourceViewModel.PublicSource);
+            AddPlugInSource(PluginSourceViewModel.SystemSource);
             AddPlugInSource(PluginSourceViewModel.AllSources);
 
             // If no source carries the saved name, SelectedSource becomes null and

@@ -27,6 +27,15 @@ public class PluginSourceViewModel : INotifyPropertyChanged
         SourceLocation = PluginManager.Properties.Settings.Default.NuGetFeed
     };
 
+    /// <summary>
+    ///     The system plug-in store at the address of the settings.
+    /// </summary>
+    public static PluginSourceViewModel SystemSource => new()
+    {
+        Name = "System", IsSystem = true, IsActive = true,
+        SourceLocation = PluginManager.Properties.Settings.Default.PlugInStore
+    };
+
     private string _name;
     private string _sourceLocation;
 
