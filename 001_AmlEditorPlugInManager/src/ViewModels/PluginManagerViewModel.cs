@@ -796,6 +796,8 @@ namespace Aml.Editor.PlugInManager.ViewModels
             // Recorded so that a later removal deletes this folder through DirPath.
             plugin.DirPath = plugin.DownloadFolder;
             PluginLoader.Instance.Reload();
+            // The plug-in loaded from that folder, which a removal in this session terminates.
+            plugin.Plugin = Plugins.FirstOrDefault(p => p.Plugin.GetType().Assembly.Location.StartsWith(plugin.DirPath));
         }
 
         private void PostUpdateAction(PluginViewModel plugin)
@@ -835,7 +837,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
             }
 
             //call delete plug-in event for plug-ins which are no longer needed
-            PluginDeletedEvent?.Invoke(this, SelectedPlugin.Plugin.Plugin);
+            PluginDeletedEvent?.Invoke(this, SelectedPlugin.Plugin?.Plugin);
 
             // The files stay on disk until the static constructor runs at the next start.
             SelectedPlugin.MarkedToDelete = true; //Processing will take place during editor startup
