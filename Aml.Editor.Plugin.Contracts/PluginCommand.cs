@@ -6,9 +6,10 @@ namespace Aml.Editor.Plugin.Contracts
 {
     /// <summary>
     /// A command that a plug-in offers to the editor, with what the editor's buttons show for it.
-    /// A checkable command is shown as a toggle button bound to IsChecked.
+    /// A checkable command is shown as a toggle button bound to IsChecked. As a command itself it
+    /// runs its Command, so a button can be bound to it.
     /// </summary>
-    public class PluginCommand : ViewModelBase
+    public class PluginCommand : ViewModelBase, ICommand
     {
         private bool _isChecked;
 
@@ -32,5 +33,15 @@ namespace Aml.Editor.Plugin.Contracts
             get => _isChecked;
             set => Set(ref _isChecked, value);
         }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { if (Command != null) Command.CanExecuteChanged += value; }
+            remove { if (Command != null) Command.CanExecuteChanged -= value; }
+        }
+
+        public bool CanExecute(object parameter) => Command != null && Command.CanExecute(parameter);
+
+        public void Execute(object parameter) => Command?.Execute(parameter);
     }
 }
