@@ -871,13 +871,12 @@ namespace Aml.Editor
                         case AMLEditorCommandEnum.GetCAEXFile:
                             if (_viewModel.CAEXDocument != null)
                             {
-                                // This case never sets success, so the caller receives false even
-                                // when the file is handed over. The outcome is the CaexFile field
-                                // being set on the arguments.
+                                // The outcome is the CaexFile field being set on the arguments.
                                 GetCAEXFileCommandArguments a = args as GetCAEXFileCommandArguments;
                                 if (a != null)
                                 {
                                     a.CaexFile = _viewModel.CAEXDocument.CAEXFile;
+                                    success = true;
                                 }
                             }
                             break;

@@ -144,6 +144,7 @@ namespace Aml.Editor.ViewModels
         /// </summary>
         private async void NotifyPluginsWhenDocumentSaved(string filePath)
         {
+            NotifyPluginsDocumentSaved(filePath);
             try
             {
                 foreach (var plugin in PluginManagerViewModel.Instance.Plugins.Select(p => p.Plugin))
