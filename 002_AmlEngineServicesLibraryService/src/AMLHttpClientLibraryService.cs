@@ -125,7 +125,10 @@ namespace Aml.Engine.Services.LibraryService
                 // is not sent to this server.
                 WebClient.DefaultRequestHeaders.Clear();
 
-                var request = WebClient.GetAsync(server.ServerURL, HttpCompletionOption.ResponseHeadersRead, tokenSource.Token);
+                var url = server.ServerURL.TrimEnd('/');
+                if (server.PortNumber > 0)
+                    url += ":" + server.PortNumber.ToString();
+                var request = WebClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, tokenSource.Token);
                 // Stops waiting after 5 seconds. The timeout throws, which the catch turns into
                 // false.
                 var response = await request.WaitAsync(TimeSpan.FromSeconds(5), tokenSource.Token);

@@ -58,6 +58,20 @@ namespace Aml.Engine.Services.LibraryService.Tests
         }
 
         [Fact]
+        public async Task AProfileWithThePortInItsPortFieldRegistersAndListsItsDocuments()
+        {
+            using var share = LibraryShare.WebDav();
+            share.Write(share.Libraries, "plant.aml", LibraryShare.Plant().SaveToString(true));
+            share.Profile.ServerURL = null;
+            share.Profile.ServerName = "127.0.0.1";
+            share.Profile.PortNumber = new Uri(Environment.GetEnvironmentVariable("AML_WEBDAV_URL")).Port;
+            var client = new WebDAVClient();
+
+            Assert.True(await client.RegisterServerProfileAsync(share.Profile));
+            Assert.Single(await client.GetDocumentsAsync(share.Libraries));
+        }
+
+        [Fact]
         public async Task AContainerOfTheFolderShareOpens()
         {
             using var share = LibraryShare.LocalFolder();

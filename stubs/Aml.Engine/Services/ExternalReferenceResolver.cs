@@ -98,7 +98,9 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
-        /// The document at the address (a file or a web address), loaded once and then kept.
+        /// The document at the address (a file or a web address), loaded once and then kept. Its
+        /// awaits do not resume on the caller's context, so the synchronous call may block the
+        /// window's thread.
         /// </summary>
         public (CAEXDocument document, string message) ResolveExternalDocument(string address, bool refreshCache = false)
             => ResolveExternalDocumentAsync(address, refreshCache).GetAwaiter().GetResult();
@@ -117,10 +119,10 @@ namespace Aml.Engine.Services
                     using var request = new HttpRequestMessage(HttpMethod.Get, uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped));
                     if (!string.IsNullOrEmpty(uri.UserInfo))
                         request.Headers.Authorization = new("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Uri.UnescapeDataString(uri.UserInfo))));
-                    using var response = (await Http.SendAsync(request)).EnsureSuccessStatusCode();
-                    await using var stream = await response.Content.ReadAsStreamAsync();
+                    using var response = (await Http.SendAsync(request).ConfigureAwait(false)).EnsureSuccessStatusCode();
+                    using var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false);
                     using var buffer = new MemoryStream();
-                    await stream.CopyToAsync(buffer);
+                    await stream.CopyToAsync(buffer).ConfigureAwait(false);
                     buffer.Position = 0;
                     document = CAEXDocument.LoadFromStream(buffer);
                 }
@@ -155,7 +157,7 @@ namespace Aml.Engine.Services
                 _documents[location] = fromLoader;
                 return (fromLoader, string.Empty);
             }
-            return await ResolveExternalDocumentAsync(location);
+            return await ResolveExternalDocumentAsync(location).ConfigureAwait(false);
         }
 
         /// <summary>

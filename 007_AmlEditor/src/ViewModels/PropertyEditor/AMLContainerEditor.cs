@@ -811,7 +811,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
 
             if (AMLContainerParts.Remove(oldFilePath))
             {
-                AMLContainerParts.Add(newUri.ToString(), editor);
+                AMLContainerParts.Add(Uri.UnescapeDataString(newUri.ToString()), editor);
             }
 
             editor.PartURI = newUri.ToString();
