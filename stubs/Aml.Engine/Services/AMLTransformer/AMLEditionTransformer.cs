@@ -65,7 +65,8 @@ namespace Aml.Engine.Services.AMLTransformer
                 model.Edition = editionString;
                 var name = model.FileNameFromParts + Path.GetExtension(reference.Path);
                 var path = reference.Path.Substring(0, reference.Path.Length - Path.GetFileName(reference.Path).Length) + name;
-                using var stream = libraryService?.GetStreamAsync(path).GetAwaiter().GetResult();
+                // Waited for on the pool, so that the service's awaits need not resume on the caller's (the window's) thread.
+                using var stream = libraryService == null ? null : Task.Run(() => libraryService.GetStreamAsync(path)).GetAwaiter().GetResult();
                 if (stream == null)
                 {
                     protocol?.Invoke(this, $"{ErrorMark}the library server holds no '{name}' for the external reference '{reference.Alias}'.");
