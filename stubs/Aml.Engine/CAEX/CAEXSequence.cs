@@ -1,6 +1,7 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Collections;
 using System.Xml.Linq;
+using Aml.Engine.CAEX.Commands;
 using Aml.Engine.Schema;
 using Aml.Engine.Services;
 using Aml.Engine.Xml.Extensions;
@@ -76,16 +77,18 @@ namespace Aml.Engine.CAEX
         CAEXWrapper ICAEXSequence.Last => Last;
 
         /// <summary>
-        /// Moves the element at from to the place of the element at to.
+        /// Moves the element at from to the place of the element at to, as one change.
         /// </summary>
         public void Move(int from, int to)
         {
             var elements = Elements.ToList();
             if (from < 0 || to < 0 || from >= elements.Count || to >= elements.Count || from == to) return;
-            var moved = elements[from];
-            moved.Remove();
-            if (to > from) elements[to].AddAfterSelf(moved);
-            else elements[to].AddBeforeSelf(moved);
+            var target = elements[to];
+            CaexCommand.Move(elements[from], moved =>
+            {
+                if (to > from) target.AddAfterSelf(moved);
+                else target.AddBeforeSelf(moved);
+            });
         }
 
         /// <summary>

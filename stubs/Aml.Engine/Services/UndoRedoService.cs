@@ -260,6 +260,18 @@ namespace Aml.Engine.Services
         }
 
         /// <summary>
+        /// Records a change made as a whole (a move), with what undoes and redoes it.
+        /// </summary>
+        internal void OnMoved(CAEXDocument document, Action undo, Action redo)
+        {
+            var history = Recording(document);
+            if (history == null) return;
+            if (history.Open == null && history.Depth++ == 0) history.Implicit = new Step();
+            Record(history, undo, redo);
+            EndChange(document);
+        }
+
+        /// <summary>
         /// Ends the change that OnChanging began; the outermost one makes its step an undo step.
         /// </summary>
         internal void EndChange(CAEXDocument document)

@@ -43,7 +43,7 @@ namespace Aml.Engine.CAEX.Commands
     }
 
     /// <summary>
-    /// Reports the changes of every CAEX document: elements added and deleted, attributes and
+    /// Reports the changes of every CAEX document: elements added, moved and deleted, attributes and
     /// values changed, and the merges and backups that the services make.
     /// </summary>
     public static class CaexCommand
@@ -56,6 +56,14 @@ namespace Aml.Engine.CAEX.Commands
         }
 
         /// <summary>
+        /// Marks an element while it is moved: its removal and addition are one change, which
+        /// Move reports.
+        /// </summary>
+        private sealed class Moving
+        {
+        }
+
+        /// <summary>
         /// Starts reporting the changes of the document; the action returned stops it.
         /// </summary>
         internal static Action Observe(CAEXDocument document)
@@ -63,6 +71,7 @@ namespace Aml.Engine.CAEX.Commands
             var xml = document.XDocument;
             EventHandler<XObjectChangeEventArgs> changing = (sender, e) =>
             {
+                if (sender is XElement element && element.Annotation<Moving>() != null) return;
                 if (e.ObjectChange == XObjectChange.Remove && sender is XElement removed)
                     removed.AddAnnotation(new PendingRemoval { Parent = removed.Parent });
                 ServiceLocator.GetService<LookupService>()?.OnChanging(sender as XObject, e.ObjectChange);
@@ -70,6 +79,7 @@ namespace Aml.Engine.CAEX.Commands
             };
             EventHandler<XObjectChangeEventArgs> changed = (sender, e) =>
             {
+                if (sender is XElement element && element.Annotation<Moving>() != null) return;
                 ServiceLocator.GetService<UndoRedoService>()?.OnChanged(document, sender as XObject, e.ObjectChange);
                 ServiceLocator.GetService<LookupService>()?.OnChanged(sender as XObject);
                 Raise(document, sender as XObject, e.ObjectChange);
@@ -82,6 +92,32 @@ namespace Aml.Engine.CAEX.Commands
                 xml.Changing -= changing;
                 xml.Changed -= changed;
             };
+        }
+
+        /// <summary>
+        /// Moves the element within its parent as one change: put places the element again once
+        /// it is taken out. The move is reported as a change of the element and is one undo step,
+        /// whose undo moves the element back.
+        /// </summary>
+        internal static void Move(XElement element, Action<XElement> put)
+        {
+            var document = CAEXDocument.Document(element);
+            var (parent, previous) = (element.Parent, element.PreviousNode);
+            element.AddAnnotation(new Moving());
+            try
+            {
+                element.Remove();
+                put(element);
+            }
+            finally
+            {
+                element.RemoveAnnotations<Moving>();
+            }
+
+            ServiceLocator.GetService<UndoRedoService>()?.OnMoved(document,
+                () => Move(element, moved => { if (previous?.Parent == parent) previous.AddAfterSelf(moved); else parent.AddFirst(moved); }),
+                () => Move(element, put));
+            Raise(document, new CAEXElementChangeEventArgs(element, element.Parent, null, CAEXElementChangeMode.Change));
         }
 
         private static void Raise(CAEXDocument document, XObject changed, XObjectChange change)
