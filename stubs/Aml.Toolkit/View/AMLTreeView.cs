@@ -1,6 +1,7 @@
 // Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the tree view that shows a tree of AML nodes.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using Aml.Toolkit.Operations;
 using Aml.Toolkit.ViewModel;
@@ -9,8 +10,10 @@ namespace Aml.Toolkit.View
 {
     /// <summary>
     /// A tree view of AML nodes, with the adorner that draws the internal links between them. It is
-    /// the view of the tree it shows; a node selected in it is selected in the tree, a double-clicked
-    /// node goes to the application's handler, and Ctrl+L shows the hidden links of the selected node.
+    /// the view of the tree it shows: each node by its name, with its visible children below it,
+    /// expanded and selected as the node is. A node selected in it is selected in the tree, a
+    /// double-clicked node goes to the application's handler, and Ctrl+L shows the hidden links of
+    /// the selected node.
     /// </summary>
     public partial class AMLTreeView : TreeView
     {
@@ -18,6 +21,21 @@ namespace Aml.Toolkit.View
 
         public AMLTreeView()
         {
+            var header = new FrameworkElementFactory(typeof(TextBlock));
+            header.SetBinding(TextBlock.TextProperty, new Binding(nameof(AMLNodeViewModel.Name)));
+            ItemTemplate = new HierarchicalDataTemplate { ItemsSource = new Binding(nameof(AMLNodeViewModel.VisibleChildren)), VisualTree = header };
+            ItemContainerStyle = new Style(typeof(TreeViewItem))
+            {
+                Setters =
+                {
+                    new Setter(TreeViewItem.IsExpandedProperty, new Binding(nameof(AMLNodeViewModel.IsExpanded)) { Mode = BindingMode.TwoWay }),
+                    new Setter(TreeViewItem.IsSelectedProperty, new Binding(nameof(AMLNodeViewModel.IsSelected)) { Mode = BindingMode.OneWay }),
+                },
+            };
+
+            // A node selected (as by a search) is scrolled into sight.
+            AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler((_, e) => (e.OriginalSource as TreeViewItem)?.BringIntoView()));
+
             DataContextChanged += (sender, e) =>
             {
                 if (_treeViewModel == null)
