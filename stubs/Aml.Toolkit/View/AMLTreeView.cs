@@ -123,6 +123,17 @@ namespace Aml.Toolkit.View
         public static readonly DependencyProperty FindNextCommandProperty =
             DependencyProperty.Register(nameof(FindNextCommand), typeof(ICommand), typeof(AMLTreeViewSearch));
 
+        /// <summary>
+        /// The search box shows a text box for the search text of its search (its data context),
+        /// which searches as the text is typed.
+        /// </summary>
+        public AMLTreeViewSearch()
+        {
+            var box = new FrameworkElementFactory(typeof(TextBox));
+            box.SetBinding(TextBox.TextProperty, new Binding(nameof(AmlSearchViewModel.SearchText)) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            Template = new ControlTemplate(typeof(AMLTreeViewSearch)) { VisualTree = box };
+        }
+
         public ICommand FindNextCommand
         {
             get => (ICommand)GetValue(FindNextCommandProperty);
