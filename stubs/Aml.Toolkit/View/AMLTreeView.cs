@@ -1,7 +1,9 @@
 // Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the tree view that shows a tree of AML nodes.
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Documents;
 using System.Windows.Input;
 using Aml.Toolkit.Operations;
 using Aml.Toolkit.ViewModel;
@@ -33,7 +35,18 @@ namespace Aml.Toolkit.View
                 },
             };
 
-            // A node selected (as by a search) is scrolled into sight.
+            // The links are drawn over the tree in the adorner layer around it (unless the tree was
+            // given an adorner before), and again when the tree scrolls or its nodes open or close;
+            // a node selected (as by a search) is scrolled into sight.
+            Loaded += (_, _) =>
+            {
+                if (InternalLinksAdorner == null && AdornerLayer.GetAdornerLayer(this) is { } layer)
+                {
+                    InternalLinksAdorner = new TreeViewLinksAdorner(this);
+                    layer.Add(InternalLinksAdorner);
+                }
+            };
+            AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler((_, _) => InternalLinksAdorner?.InvalidateVisual()));
             AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler((_, e) => (e.OriginalSource as TreeViewItem)?.BringIntoView()));
 
             DataContextChanged += (sender, e) =>
@@ -92,6 +105,7 @@ namespace Aml.Toolkit.View
             if (e.Key == Key.L && Keyboard.Modifiers == ModifierKeys.Control && SelectedItem is AMLNodeViewModel node && TreeViewModel?.ShowHiddenLinksCommand is { } command)
             {
                 command.Execute(node);
+                InternalLinksAdorner?.InvalidateVisual();
                 e.Handled = true;
             }
 
@@ -99,16 +113,26 @@ namespace Aml.Toolkit.View
         }
 
         /// <summary>Clears the selection of every item of the tree.</summary>
-        public void DeselectAll() => Deselect(this);
+        public void DeselectAll()
+        {
+            foreach (var container in Containers(this))
+            {
+                container.IsSelected = false;
+            }
+        }
 
-        private static void Deselect(ItemsControl parent)
+        /// <summary>The items of the tree (below the parent) that have been made so far.</summary>
+        internal static IEnumerable<TreeViewItem> Containers(ItemsControl parent)
         {
             foreach (object item in parent.Items)
             {
                 if (parent.ItemContainerGenerator.ContainerFromItem(item) is TreeViewItem container)
                 {
-                    container.IsSelected = false;
-                    Deselect(container);
+                    yield return container;
+                    foreach (var child in Containers(container))
+                    {
+                        yield return child;
+                    }
                 }
             }
         }
