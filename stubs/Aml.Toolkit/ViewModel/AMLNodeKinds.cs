@@ -25,9 +25,10 @@ namespace Aml.Toolkit.ViewModel
         public bool HasLinks => Links.Count > 0;
 
         /// <summary>
-        /// The internal links of the node that pass the tree's class filter.
+        /// The internal links of the node that pass the tree's class filter as it is now.
         /// </summary>
-        public IReadOnlyList<InternalLinkType> Links => _links ??= FindLinks().ToList();
+        public IReadOnlyList<InternalLinkType> Links =>
+            (_links ??= FindLinks().ToList()).Where(link => !IsFilteredOut(link.AInterface) && !IsFilteredOut(link.BInterface)).ToList();
 
         public bool ShowLinks
         {
@@ -69,13 +70,12 @@ namespace Aml.Toolkit.ViewModel
                 return Enumerable.Empty<InternalLinkType>();
             }
 
-            var links = CAEXObject switch
+            return CAEXObject switch
             {
                 ExternalInterfaceType externalInterface => externalInterface.InternalLinksToInterface(),
                 SystemUnitClassType => CAEXNode.Elements(CAEXNode.Name.Namespace + "InternalLink").Select(e => e.CreateCAEXWrapper()).OfType<InternalLinkType>(),
                 _ => Enumerable.Empty<InternalLinkType>(),
             };
-            return links.Where(link => !IsFilteredOut(link.AInterface) && !IsFilteredOut(link.BInterface));
         }
 
         /// <summary>
