@@ -99,8 +99,8 @@ namespace Aml.Engine.Services
 
         /// <summary>
         /// The document at the address (a file or a web address), loaded once and then kept. Its
-        /// awaits do not resume on the caller's context, so the synchronous call may block the
-        /// window's thread.
+        /// awaits do not resume on the caller's context, so the synchronous call, made on the
+        /// window's thread, does not wait on itself.
         /// </summary>
         public (CAEXDocument document, string message) ResolveExternalDocument(string address, bool refreshCache = false)
             => ResolveExternalDocumentAsync(address, refreshCache).GetAwaiter().GetResult();
