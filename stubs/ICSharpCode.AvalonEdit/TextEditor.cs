@@ -8,10 +8,10 @@ using ICSharpCode.AvalonEdit.Editing;
 namespace ICSharpCode.AvalonEdit
 {
     /// <summary>
-    /// Edits the text of a <see cref="TextDocument"/>; services registered with its text view are found through
-    /// <see cref="IServiceProvider.GetService"/>.
+    /// Edits the text of a <see cref="TextDocument"/> in its text area, which it shows; services registered with its
+    /// text view are found through <see cref="IServiceProvider.GetService"/>.
     /// </summary>
-    public class TextEditor : Control, IServiceProvider
+    public class TextEditor : ContentControl, IServiceProvider
     {
         public static readonly DependencyProperty ShowLineNumbersProperty =
             DependencyProperty.Register(nameof(ShowLineNumbers), typeof(bool), typeof(TextEditor));
@@ -23,6 +23,7 @@ namespace ICSharpCode.AvalonEdit
         public TextEditor()
         {
             TextArea = new TextArea(new TextDocument());
+            Content = TextArea;
         }
 
         public TextArea TextArea { get; }

@@ -1,14 +1,17 @@
 // Stand-in for the AvalonEdit WPF text editor library (plain stand-in): the document that holds the editor's text.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 
 namespace ICSharpCode.AvalonEdit.Document
 {
-    /// <summary>The text of the editor, divided into lines at "\r\n", "\n" and "\r".</summary>
-    public class TextDocument
+    /// <summary>The text of the editor, divided into lines at "\r\n", "\n" and "\r"; a new text is announced by PropertyChanged.</summary>
+    public class TextDocument : INotifyPropertyChanged
     {
         private string _text = string.Empty;
         private List<int> _lineStarts = new() { 0 };
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public string Text
         {
@@ -29,6 +32,8 @@ namespace ICSharpCode.AvalonEdit.Document
                         _lineStarts.Add(i + 1);
                     }
                 }
+
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Text)));
             }
         }
 
