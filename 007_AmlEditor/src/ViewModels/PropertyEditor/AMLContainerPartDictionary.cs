@@ -79,7 +79,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             {
                 // Parts already listed are skipped, so calling this again for the same relation
                 // does not rebuild editors or repeat the missing-parts message.
-                if (Keys.Contains(part.Uri.OriginalString)) 
+                if (TryGetValue(part.Uri.OriginalString, out _))
                     continue;
 
                 // The related parts are collected for each of the four relation kinds in turn; any
