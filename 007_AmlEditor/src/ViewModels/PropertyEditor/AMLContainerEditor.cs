@@ -833,10 +833,10 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                     continue;
                 }
 
-                // Only references whose URI equals the old path are rewritten, by replacing the
-                // old path inside the reference value.
-                var temp = item.RefURIAttributeType.Value.Replace(oldFilePath, newFilePath);
-                item.RefURIAttributeType.Value = temp;
+                // Only references whose URI equals the old path are rewritten, each interface of
+                // the file's group by replacing the old path inside its reference value.
+                foreach (var att in item.Group.Select(e => e.RefURIAttribute))
+                    att.Value = att.Value.Replace(oldFilePath, newFilePath);
             }
         }
 
