@@ -8,8 +8,8 @@ namespace Aml.Engine.Services.LibraryService.Tests
 {
     /// <summary>
     /// The editor's library-server jobs where they run through the clients without WPF: documents
-    /// of a password-protected folder opened by their address, the address of an edited profile,
-    /// containers from a folder share and example containers in a transfer.
+    /// of a password-protected folder opened by their address and by their folder's, the address
+    /// of an edited profile, containers from a folder share and example containers in a transfer.
     /// </summary>
     public class LibraryServerTests
     {
@@ -40,6 +40,12 @@ namespace Aml.Engine.Services.LibraryService.Tests
 
             Assert.True(document != null, message);
             Assert.Equal("PlantLib", document.SystemUnitClassLib.First().Name);
+
+            // The administration reads a deleted document's backup copy by the backup folder's address.
+            var backup = AMLLibraryServerDataProfile.BackupFileName("plant.aml", AMLFileContentType.ApplicationInterface);
+            share.Write(share.Profile.BackupData, backup, LibraryShare.Plant().SaveToString(true));
+            (document, message) = await new ExternalReferenceResolver().ResolveExternalDocumentAsync(share.Profile.GetUri(share.Profile.BackupData, backup).ToString(), true);
+            Assert.True(document != null, message);
         }
 
         [Fact]

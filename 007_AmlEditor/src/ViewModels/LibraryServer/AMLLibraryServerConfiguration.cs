@@ -463,15 +463,15 @@ namespace Aml.Editor.ViewModels.LibraryServer
 
         /// <summary>
         /// Tells whether the address lies in a folder of the content type on one of the servers the
-        /// editor can read from. The credentials that the service writes into its addresses are
-        /// not compared.
+        /// editor can read from. The credentials that the service writes into its addresses, and
+        /// the profile into its folders' addresses, are not compared.
         /// </summary>
         public static bool IsFromLibraryServer(string url, AMLFileContentType contentType = AMLFileContentType.Library)
         {
             if (string.IsNullOrEmpty(url))
                 return false;
             if (Uri.TryCreate(url, UriKind.Absolute, out var address))
-                url = address.GetComponents(UriComponents.AbsoluteUri & ~UriComponents.UserInfo, UriFormat.UriEscaped);
+                url = WithoutUserInfo(address);
             foreach (var server in Instance.ReadServerCollection)
             {
                 var profile = server.LibraryServer;
@@ -487,12 +487,15 @@ namespace Aml.Editor.ViewModels.LibraryServer
                 foreach (var folder in folders)
                 {
                     var uri = profile.GetUri(folder);
-                    if (uri != null && url.StartsWith(uri.AbsoluteUri, StringComparison.OrdinalIgnoreCase))
+                    if (uri != null && url.StartsWith(WithoutUserInfo(uri), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
             }
             return false;
         }
+
+        private static string WithoutUserInfo(Uri address)
+            => address.GetComponents(UriComponents.AbsoluteUri & ~UriComponents.UserInfo, UriFormat.UriEscaped);
 
         #endregion
 

@@ -113,7 +113,9 @@ namespace Aml.Engine.Services.Model
 
         /// <summary>
         /// The address of a folder, or of a file in it: server URL, port, base address, folder and
-        /// file name, joined by single '/'.
+        /// file name, joined by single '/'. A web address of a folder with a login carries the
+        /// folder's credentials (user:password@host), as the clients write them into document
+        /// addresses, so that the reference resolver can read it.
         /// </summary>
         public Uri GetUri(AMLLibraryServerDataProfile data, string fileName = "")
         {
@@ -126,7 +128,12 @@ namespace Aml.Engine.Services.Model
                 url += "/" + data.Folder.Trim('/');
             if (!string.IsNullOrEmpty(fileName))
                 url += "/" + fileName.Trim('/');
-            return Uri.TryCreate(url, UriKind.Absolute, out var uri) ? uri : null;
+            if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
+                return null;
+            var credentials = Credentials(data);
+            if (uri.IsFile || string.IsNullOrEmpty(credentials.UserName))
+                return uri;
+            return new UriBuilder(uri) { UserName = Uri.EscapeDataString(credentials.UserName), Password = Uri.EscapeDataString(credentials.Password ?? "") }.Uri;
         }
 
         /// <summary>
