@@ -581,6 +581,7 @@ namespace Aml.Editor.ViewModels
           return;
         };
         Settings.Default.RemindUpdateDate = DateTime.Now;
+        using var setup = Process.Start(file);
         MainViewModel.Instance.View.Dispatcher.Invoke(() =>
         {
           MainViewModel.Instance.ExitCommand.Execute(null);
