@@ -1,8 +1,10 @@
 // Stand-in for the Infragistics WPF property grid library (plain stand-in): the category and property items of the property grid.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
@@ -89,13 +91,14 @@ namespace Infragistics.Controls.Editors
         protected void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 
-    /// <summary>A category of the selected object's properties.</summary>
+    /// <summary>A category of the selected object's properties; it starts expanded.</summary>
     public class PropertyGridCategoryItem : PropertyGridItem
     {
         internal PropertyGridCategoryItem(XamPropertyGrid grid, string category, IEnumerable<PropertyGridPropertyItem> properties)
             : base(grid)
         {
             DisplayName = category;
+            IsExpanded = true;
             Children = new ObservableCollection<PropertyGridPropertyItem>(properties);
         }
 
@@ -113,21 +116,39 @@ namespace Infragistics.Controls.Editors
         public DataTemplate EditTemplate { get; }
     }
 
-    /// <summary>One property of an object: its name, value, description and, for an expandable value, the value's own properties.</summary>
+    /// <summary>
+    /// One property of an object: its name, value, description and, for a value that is not written as text, the value's
+    /// own properties (a list's: one per entry). The item reads its value again when its object reports the property
+    /// changed, and its children each time it is expanded.
+    /// </summary>
     public class PropertyGridPropertyItem : PropertyGridItem
     {
         private readonly object _owner;
         private readonly PropertyDescriptor _descriptor;
+        private readonly PropertyGridPropertyItem _parent;
         private ObservableCollection<PropertyGridPropertyItem> _children;
         private string _description;
 
-        private PropertyGridPropertyItem(XamPropertyGrid grid, object owner, PropertyDescriptor descriptor)
+        private PropertyGridPropertyItem(XamPropertyGrid grid, object owner, PropertyDescriptor descriptor, PropertyGridPropertyItem parent)
             : base(grid)
         {
             _owner = owner;
             _descriptor = descriptor;
+            _parent = parent;
             DisplayName = descriptor.DisplayName;
             _description = descriptor.Description;
+            if (owner is INotifyPropertyChanged source)
+            {
+                PropertyChangedEventManager.AddHandler(source, (_, _) => ValueChanged(), descriptor.Name);
+            }
+
+            PropertyChanged += (_, e) =>
+            {
+                if (e.PropertyName == nameof(IsExpanded) && IsExpanded)
+                {
+                    _children = null;
+                }
+            };
         }
 
         public string PropertyName => _descriptor.Name;
@@ -147,8 +168,7 @@ namespace Infragistics.Controls.Editors
             set
             {
                 _descriptor.SetValue(_owner, value);
-                _children = null;
-                OnPropertyChanged(nameof(Value));
+                ValueChanged();
             }
         }
 
@@ -159,7 +179,10 @@ namespace Infragistics.Controls.Editors
         /// <summary>Whether the item may be expanded although a custom editor shows its value.</summary>
         public bool AllowExpansionWhenUsingCustomEditor { get; set; }
 
-        /// <summary>The properties of the value, when its type converter offers them.</summary>
+        /// <summary>
+        /// The properties of the value when its type converter does not read it from text, unless the value is the object
+        /// of this item or of one above it (so a value that holds itself ends there).
+        /// </summary>
         public override ObservableCollection<PropertyGridPropertyItem> Children
         {
             get
@@ -167,8 +190,8 @@ namespace Infragistics.Controls.Editors
                 if (_children == null)
                 {
                     object value = Value;
-                    bool expandable = value != null && _descriptor.Converter.GetPropertiesSupported();
-                    _children = new ObservableCollection<PropertyGridPropertyItem>(expandable ? ItemsOf(Grid, value) : Enumerable.Empty<PropertyGridPropertyItem>());
+                    bool expandable = value != null && !TypeDescriptor.GetConverter(value).CanConvertFrom(typeof(string)) && !IsOwnerHere(value);
+                    _children = new ObservableCollection<PropertyGridPropertyItem>(expandable ? ItemsOf(Grid, value, this) : Enumerable.Empty<PropertyGridPropertyItem>());
                 }
 
                 return _children;
@@ -179,14 +202,83 @@ namespace Infragistics.Controls.Editors
 
         internal string Category => _descriptor.Category;
 
-        /// <summary>The shown properties of <paramref name="owner"/>, in their sort order.</summary>
-        internal static IEnumerable<PropertyGridPropertyItem> ItemsOf(XamPropertyGrid grid, object owner) =>
-            TypeDescriptor.GetProperties(owner, new Attribute[] { BrowsableAttribute.Yes })
-                .Cast<PropertyDescriptor>()
-                .Where(p => grid.IsShown(p.Name))
-                .OrderBy(p => (p.Attributes[typeof(PropertySortOrderAttribute)] as PropertySortOrderAttribute)?.Order ?? int.MaxValue)
-                .ThenBy(p => p.DisplayName, StringComparer.CurrentCulture)
-                .Select(p => new PropertyGridPropertyItem(grid, owner, p))
+        /// <summary>The converter that shows the value as text and reads it back.</summary>
+        internal TypeConverter Converter => _descriptor.Converter;
+
+        /// <summary>The shown properties of <paramref name="owner"/>, in their sort order; of a list without its own descriptor, its entries in order.</summary>
+        internal static IEnumerable<PropertyGridPropertyItem> ItemsOf(XamPropertyGrid grid, object owner, PropertyGridPropertyItem parent) =>
+            (owner is IList list and not ICustomTypeDescriptor
+                ? Enumerable.Range(0, list.Count).Select(i => (PropertyDescriptor)new EntryDescriptor(list, i))
+                : TypeDescriptor.GetProperties(owner, new Attribute[] { BrowsableAttribute.Yes })
+                    .Cast<PropertyDescriptor>()
+                    .Where(p => grid.IsShown(p.Name))
+                    .OrderBy(p => (p.Attributes[typeof(PropertySortOrderAttribute)] as PropertySortOrderAttribute)?.Order ?? int.MaxValue)
+                    .ThenBy(p => p.DisplayName, StringComparer.CurrentCulture))
+                .Select(p => new PropertyGridPropertyItem(grid, owner, p, parent))
                 .ToList();
+
+        /// <summary>Resets the property through its descriptor, unless a CommandExecuting handler cancels the reset.</summary>
+        internal void ResetValue()
+        {
+            if (Grid.Allows(PropertyGridCommandType.ResetProperty))
+            {
+                _descriptor.ResetValue(_owner);
+                ValueChanged();
+            }
+        }
+
+        private void ValueChanged()
+        {
+            _children = null;
+            OnPropertyChanged(nameof(Value));
+        }
+
+        private bool IsOwnerHere(object value)
+        {
+            for (var item = this; item != null; item = item._parent)
+            {
+                if (ReferenceEquals(item._owner, value))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>The entry at an index of a list, as a property of the list named by the index.</summary>
+        private sealed class EntryDescriptor : PropertyDescriptor
+        {
+            private readonly IList _list;
+            private readonly int _index;
+
+            public EntryDescriptor(IList list, int index)
+                : base(index.ToString(CultureInfo.InvariantCulture), null)
+            {
+                _list = list;
+                _index = index;
+            }
+
+            public override string DisplayName => "[" + Name + "]";
+
+            public override Type ComponentType => _list.GetType();
+
+            public override bool IsReadOnly => _list.IsReadOnly;
+
+            public override Type PropertyType => GetValue(_list)?.GetType() ?? typeof(object);
+
+            public override bool CanResetValue(object component) => false;
+
+            public override object GetValue(object component) => _index < _list.Count ? _list[_index] : null;
+
+            /// <summary>An entry has no default to go back to (CanResetValue is false), so nothing is reset.</summary>
+            public override void ResetValue(object component)
+            {
+            }
+
+            public override void SetValue(object component, object value) => _list[_index] = value;
+
+            public override bool ShouldSerializeValue(object component) => false;
+        }
     }
 }

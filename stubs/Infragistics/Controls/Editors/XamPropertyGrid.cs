@@ -7,6 +7,8 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
+using Infragistics.Controls.Editors.Primitives;
 using Infragistics.Windows.Controls;
 
 namespace Infragistics.Controls.Editors
@@ -16,8 +18,10 @@ namespace Infragistics.Controls.Editors
     /// grouped into <see cref="PropertyGridCategoryItem"/>s by their category. Categories follow the object's
     /// <see cref="CategorySortOrderAttribute"/>s, properties their <see cref="PropertySortOrderAttribute"/>, and
     /// <see cref="ItemFilters"/> is asked for each property name whether it is shown.
+    /// The grid shows each category as an expander of its property rows (<see cref="PropertyGridPropertyItemView"/>s),
+    /// scrolled above the description of the selected item.
     /// </summary>
-    public class XamPropertyGrid : Control
+    public class XamPropertyGrid : ContentControl
     {
         public static readonly DependencyProperty SelectedObjectProperty =
             DependencyProperty.Register(nameof(SelectedObject), typeof(object), typeof(XamPropertyGrid),
@@ -26,6 +30,22 @@ namespace Infragistics.Controls.Editors
         public static readonly DependencyProperty ItemFiltersProperty =
             DependencyProperty.Register(nameof(ItemFilters), typeof(ICondition), typeof(XamPropertyGrid),
                 new PropertyMetadata(null, (d, e) => ((XamPropertyGrid)d).RegenerateProperties()));
+
+        private readonly StackPanel _categories = new();
+        private readonly PropertyGridDescriptionAreaControl _description = new() { Height = 60 };
+
+        public XamPropertyGrid()
+        {
+            DockPanel.SetDock(_description, Dock.Bottom);
+            Content = new DockPanel
+            {
+                Children =
+                {
+                    _description,
+                    new ScrollViewer { Content = _categories, HorizontalScrollBarVisibility = ScrollBarVisibility.Disabled, VerticalScrollBarVisibility = ScrollBarVisibility.Auto },
+                },
+            };
+        }
 
         public object SelectedObject
         {
@@ -54,7 +74,7 @@ namespace Infragistics.Controls.Editors
         /// <summary>Raised before the grid runs one of its commands (from its buttons and menus); a handler may cancel it.</summary>
         public event EventHandler<PropertyGridCommandExecutingEventArgs> CommandExecuting;
 
-        /// <summary>Builds the items anew from the selected object.</summary>
+        /// <summary>Builds the items, and the expanders and rows that show them, anew from the selected object.</summary>
         public void RegenerateProperties()
         {
             SelectItem(null);
@@ -64,7 +84,7 @@ namespace Infragistics.Controls.Editors
             {
                 var categoryOrder = source.GetType().GetCustomAttributes<CategorySortOrderAttribute>(true)
                     .GroupBy(a => a.Category).ToDictionary(g => g.Key, g => g.First().Order);
-                var categories = PropertyGridPropertyItem.ItemsOf(this, source)
+                var categories = PropertyGridPropertyItem.ItemsOf(this, source, null)
                     .GroupBy(item => item.Category)
                     .OrderBy(g => categoryOrder.TryGetValue(g.Key, out int order) ? order : int.MaxValue)
                     .ThenBy(g => g.Key, StringComparer.CurrentCulture);
@@ -74,10 +94,24 @@ namespace Infragistics.Controls.Editors
                 }
             }
 
+            _categories.Children.Clear();
+            foreach (PropertyGridItem category in Items)
+            {
+                var rows = new StackPanel();
+                PropertyGridPropertyItemView.AddRows(rows, this, category.Children);
+                var expander = new Expander { Header = category.DisplayName, Content = rows };
+                expander.SetBinding(Expander.IsExpandedProperty, new Binding(nameof(PropertyGridItem.IsExpanded)) { Source = category, Mode = BindingMode.TwoWay });
+                PropertyGridPropertyItemView.Follow(category, _ => expander.Visibility = category.HideFromDisplay ? Visibility.Collapsed : Visibility.Visible);
+                _categories.Children.Add(expander);
+            }
+
             PropertiesGenerated?.Invoke(this, new PropertiesGeneratedEventArgs());
         }
 
-        /// <summary>The item of <paramref name="propertyName"/> of <paramref name="owner"/>, looked up through all items and their children.</summary>
+        /// <summary>
+        /// The item of <paramref name="propertyName"/> of <paramref name="owner"/>, looked up through the categories and the
+        /// children of the expanded items, whose rows a user can see.
+        /// </summary>
         public PropertyGridPropertyItem FindPropertyItem(object owner, string propertyName)
         {
             var pending = new Stack<PropertyGridItem>(Items);
@@ -89,16 +123,19 @@ namespace Infragistics.Controls.Editors
                     return property;
                 }
 
-                foreach (var child in item.Children)
+                if (item is PropertyGridCategoryItem || item.IsExpanded)
                 {
-                    pending.Push(child);
+                    foreach (var child in item.Children)
+                    {
+                        pending.Push(child);
+                    }
                 }
             }
 
             return null;
         }
 
-        /// <summary>Makes <paramref name="item"/> the selected item and raises SelectedItemChanged.</summary>
+        /// <summary>Makes <paramref name="item"/> the selected item, shows its description and raises SelectedItemChanged.</summary>
         internal void SelectItem(PropertyGridItem item)
         {
             PropertyGridItem old = SelectedItem;
@@ -108,12 +145,21 @@ namespace Infragistics.Controls.Editors
             }
 
             SelectedItem = item;
+            _description.SelectedPropertyDescription = (item as PropertyGridPropertyItem)?.Description ?? string.Empty;
             if (old != null)
             {
                 old.IsSelected = false;
             }
 
             SelectedItemChanged?.Invoke(this, new SelectedItemChangedEventArgs(item));
+        }
+
+        /// <summary>Raises CommandExecuting for <paramref name="command"/>; whether no handler cancelled it.</summary>
+        internal bool Allows(PropertyGridCommandType command)
+        {
+            var args = new PropertyGridCommandExecutingEventArgs(command);
+            CommandExecuting?.Invoke(this, args);
+            return !args.Cancel;
         }
 
         /// <summary>Whether ItemFilters lets the property of that name be shown.</summary>
@@ -138,6 +184,11 @@ namespace Infragistics.Controls.Editors
 
     public class PropertyGridCommandExecutingEventArgs : CancelEventArgs
     {
+        internal PropertyGridCommandExecutingEventArgs(PropertyGridCommandType command)
+        {
+            Command = command;
+        }
+
         public PropertyGridCommandType Command { get; }
     }
 
