@@ -4,18 +4,22 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Infragistics.Windows.DockManager.Events;
 
 namespace Infragistics.Windows.DockManager
 {
     /// <summary>
     /// A pane with a header that sits in a <see cref="TabGroupPane"/> or <see cref="SplitPane"/> of a
-    /// <see cref="XamDockManager"/>; it can be activated and closed.
+    /// <see cref="XamDockManager"/>; it can be activated and closed. It shows its content in all its room; its header
+    /// (<see cref="TabHeader"/>) is shown by its tab. It becomes the active pane when the keyboard focus moves into it.
     /// </summary>
     public class ContentPane : HeaderedContentControl
     {
+        /// <summary>The header of the pane's tab; while not set, the pane's Header.</summary>
         public static readonly DependencyProperty TabHeaderProperty =
-            DependencyProperty.Register(nameof(TabHeader), typeof(object), typeof(ContentPane));
+            DependencyProperty.Register(nameof(TabHeader), typeof(object), typeof(ContentPane),
+                new PropertyMetadata(null, null, (pane, value) => value ?? ((ContentPane)pane).Header));
 
         public static readonly DependencyProperty NavigatorTitleProperty =
             DependencyProperty.Register(nameof(NavigatorTitle), typeof(object), typeof(ContentPane));
@@ -54,6 +58,30 @@ namespace Infragistics.Windows.DockManager
 
         public static readonly RoutedEvent ClosedEvent =
             EventManager.RegisterRoutedEvent(nameof(Closed), RoutingStrategy.Direct, typeof(EventHandler<PaneClosedEventArgs>), typeof(ContentPane));
+
+        private static readonly ControlTemplate ContentOnly = new(typeof(ContentPane));
+
+        static ContentPane()
+        {
+            var content = new FrameworkElementFactory(typeof(ContentPresenter));
+            content.SetValue(ContentPresenter.ContentProperty, new TemplateBindingExtension(ContentProperty));
+            ContentOnly.VisualTree = content;
+            HeaderProperty.OverrideMetadata(typeof(ContentPane), new FrameworkPropertyMetadata((pane, _) => pane.CoerceValue(TabHeaderProperty)));
+
+            // Asked to be brought into view (not for an element inside it), the pane is activated.
+            EventManager.RegisterClassHandler(typeof(ContentPane), RequestBringIntoViewEvent, new RequestBringIntoViewEventHandler((sender, e) =>
+            {
+                if (e.TargetObject == sender)
+                {
+                    ((ContentPane)sender).Activate();
+                }
+            }));
+        }
+
+        public ContentPane()
+        {
+            Template = ContentOnly;
+        }
 
         public object TabHeader
         {
@@ -140,10 +168,23 @@ namespace Infragistics.Windows.DockManager
             remove => RemoveHandler(ClosedEvent, value);
         }
 
-        /// <summary>Makes this pane the active pane of its dock manager.</summary>
+        /// <summary>
+        /// Shows this pane, selects its tab, makes it the active pane of its dock manager and gives it the keyboard focus
+        /// (once its tab shows it) unless the focus is in it already.
+        /// </summary>
         public void Activate()
         {
+            Visibility = Visibility.Visible;
+            if (LogicalTreeHelper.GetParent(this) is TabGroupPane group)
+            {
+                group.SelectedItem = this;
+            }
+
             FindAncestor<XamDockManager>()?.SetActivePane(this);
+            if (!IsKeyboardFocusWithin)
+            {
+                Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => Focus()));
+            }
         }
 
         /// <summary>Runs a pane command; returns false when the pane does not take it.</summary>
@@ -181,9 +222,33 @@ namespace Infragistics.Windows.DockManager
             return true;
         }
 
-        /// <summary>Lets a pane add or change the entries of its options menu while it opens.</summary>
-        protected virtual void OnOptionsMenuOpening(PaneOptionsMenuOpeningEventArgs args)
+        /// <summary>
+        /// Gives the entries of the options menu that the pane's tab opens: Close, enabled while the pane may be closed. A
+        /// pane may add or change entries.
+        /// </summary>
+        protected internal virtual void OnOptionsMenuOpening(PaneOptionsMenuOpeningEventArgs args)
         {
+            var close = new MenuItem { Header = "Close", IsEnabled = AllowClose };
+            close.Click += (_, _) => ExecuteCommand(ContentPaneCommands.Close);
+            args.Items.Add(close);
+        }
+
+        protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnIsKeyboardFocusWithinChanged(e);
+            if ((bool)e.NewValue)
+            {
+                FindAncestor<XamDockManager>()?.SetActivePane(this);
+            }
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == VisibilityProperty)
+            {
+                SplitPane.ShowIfAnyShown(LogicalTreeHelper.GetParent(this));
+            }
         }
 
         internal void SetIsActive(bool value) => SetValue(IsActivePanePropertyKey, value);

@@ -1,24 +1,37 @@
 // Stand-in for the Infragistics WPF docking library (plain stand-in): the panes that arrange content panes.
+using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DockManager.Events;
 
 namespace Infragistics.Windows.DockManager
 {
     /// <summary>
-    /// Arranges its panes side by side; the panes are its items and logical children.
+    /// Shares its room evenly between its shown panes along its <see cref="SplitterOrientation"/> (Vertical: side by
+    /// side; Horizontal: one above another); the panes are its items and logical children. It is shown while one of its
+    /// panes is.
     /// </summary>
     public class SplitPane : ItemsControl
     {
         public static readonly DependencyProperty SplitterOrientationProperty =
-            DependencyProperty.Register(nameof(SplitterOrientation), typeof(Orientation), typeof(SplitPane));
+            DependencyProperty.Register(nameof(SplitterOrientation), typeof(Orientation), typeof(SplitPane),
+                new PropertyMetadata(Orientation.Horizontal, (pane, e) => ((SplitPane)pane).ItemsPanel = PanelFor((Orientation)e.NewValue)));
 
         public static readonly DependencyProperty RelativeSizeProperty =
             DependencyProperty.RegisterAttached("RelativeSize", typeof(Size), typeof(SplitPane), new PropertyMetadata(new Size(100, 100)));
 
         public static readonly DependencyProperty PaneResizeModeProperty =
             DependencyProperty.RegisterAttached("PaneResizeMode", typeof(PaneResizeMode), typeof(SplitPane));
+
+        public SplitPane()
+        {
+            ItemsPanel = PanelFor(SplitterOrientation);
+            ShowIfAnyShown(this);
+        }
 
         public Orientation SplitterOrientation
         {
@@ -31,10 +44,54 @@ namespace Infragistics.Windows.DockManager
         public static PaneResizeMode GetPaneResizeMode(DependencyObject element) => (PaneResizeMode)element.GetValue(PaneResizeModeProperty);
 
         public static void SetPaneResizeMode(DependencyObject element, PaneResizeMode value) => element.SetValue(PaneResizeModeProperty, value);
+
+        /// <summary>
+        /// Shows a split pane or tab group while one of its panes is shown and collapses it otherwise (an empty group, or
+        /// one whose panes are closed or hidden by a maximised view, takes no room); a tab group keeps a shown tab selected.
+        /// </summary>
+        internal static void ShowIfAnyShown(object element)
+        {
+            if (element is not (SplitPane or TabGroupPane))
+            {
+                return;
+            }
+
+            var group = (ItemsControl)element;
+            UIElement shown = group.Items.OfType<UIElement>().FirstOrDefault(pane => pane.Visibility == Visibility.Visible);
+            group.SetCurrentValue(VisibilityProperty, shown == null ? Visibility.Collapsed : Visibility.Visible);
+            if (group is TabGroupPane tabs && (tabs.SelectedItem as UIElement)?.Visibility != Visibility.Visible)
+            {
+                tabs.SelectedItem = shown;
+            }
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            ShowIfAnyShown(this);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == VisibilityProperty)
+            {
+                ShowIfAnyShown(LogicalTreeHelper.GetParent(this));
+            }
+        }
+
+        /// <summary>A uniform grid of one row (Vertical) or one column (Horizontal), which leaves out collapsed panes.</summary>
+        private static ItemsPanelTemplate PanelFor(Orientation orientation)
+        {
+            var grid = new FrameworkElementFactory(typeof(UniformGrid));
+            grid.SetValue(orientation == Orientation.Vertical ? UniformGrid.RowsProperty : UniformGrid.ColumnsProperty, 1);
+            return new ItemsPanelTemplate(grid);
+        }
     }
 
     /// <summary>
-    /// Shows its content panes as tabs; each pane gets a <see cref="PaneTabItem"/>.
+    /// Shows its content panes as tabs; each pane gets a <see cref="PaneTabItem"/> with the pane's
+    /// <see cref="ContentPane.TabHeader"/>, shown and hidden with the pane. It is shown while one of its panes is.
     /// </summary>
     public class TabGroupPane : TabControl
     {
@@ -49,6 +106,11 @@ namespace Infragistics.Windows.DockManager
             remove => RemoveHandler(FilesMenuOpeningEvent, value);
         }
 
+        public TabGroupPane()
+        {
+            SplitPane.ShowIfAnyShown(this);
+        }
+
         protected override DependencyObject GetContainerForItemOverride() => new PaneTabItem();
 
         protected override bool IsItemItsOwnContainerOverride(object item) => item is PaneTabItem;
@@ -59,18 +121,67 @@ namespace Infragistics.Windows.DockManager
             if (element is PaneTabItem tab && item is ContentPane pane)
             {
                 tab.Pane = pane;
+                tab.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(nameof(ContentPane.TabHeader)) { Source = pane });
+                tab.SetBinding(VisibilityProperty, new Binding(nameof(Visibility)) { Source = pane });
                 if (pane.TabItemStyle != null)
                 {
                     tab.Style = pane.TabItemStyle;
                 }
             }
         }
+
+        /// <summary>Lets go of the pane's header, so that a header element can show in the pane's next tab.</summary>
+        protected override void ClearContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.ClearContainerForItemOverride(element, item);
+            BindingOperations.ClearBinding(element, HeaderedContentControl.HeaderProperty);
+        }
+
+        protected override void OnItemsChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnItemsChanged(e);
+            SplitPane.ShowIfAnyShown(this);
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == VisibilityProperty)
+            {
+                SplitPane.ShowIfAnyShown(LogicalTreeHelper.GetParent(this));
+            }
+        }
     }
 
-    /// <summary>The tab of a content pane in a <see cref="TabGroupPane"/>.</summary>
+    /// <summary>
+    /// The tab of a content pane in a <see cref="TabGroupPane"/>. Focused (as by a click), it activates its pane; its
+    /// context menu holds the pane's options (<see cref="ContentPane.OnOptionsMenuOpening"/>).
+    /// </summary>
     public class PaneTabItem : TabItemEx
     {
+        public PaneTabItem()
+        {
+            ContextMenu = new ContextMenu();
+        }
+
         public ContentPane Pane { get; internal set; }
+
+        protected override void OnContextMenuOpening(ContextMenuEventArgs e)
+        {
+            var args = new PaneOptionsMenuOpeningEventArgs();
+            Pane?.OnOptionsMenuOpening(args);
+            ContextMenu.ItemsSource = args.Items;
+            base.OnContextMenuOpening(e);
+        }
+
+        protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnIsKeyboardFocusWithinChanged(e);
+            if ((bool)e.NewValue)
+            {
+                Pane?.Activate();
+            }
+        }
     }
 
     /// <summary>The document area of a <see cref="XamDockManager"/>.</summary>

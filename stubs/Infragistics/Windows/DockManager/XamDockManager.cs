@@ -12,7 +12,8 @@ namespace Infragistics.Windows.DockManager
 {
     /// <summary>
     /// Holds the docked split panes (<see cref="Panes"/>) and the document area (Content) as logical children, and
-    /// tracks which content pane is active.
+    /// tracks which content pane is active. It shows each split pane at the side its InitialLocation names (a floating
+    /// one at the left), in the order of <see cref="Panes"/>, and the Content in the rest.
     /// </summary>
     public class XamDockManager : ContentControl
     {
@@ -31,12 +32,20 @@ namespace Infragistics.Windows.DockManager
         /// <summary>The key of the style that the dock manager gives its menu items.</summary>
         public static readonly ResourceKey MenuItemStyleKey = new ComponentResourceKey(typeof(XamDockManager), nameof(MenuItemStyleKey));
 
+        private const string LayoutPart = "PART_Layout";
+
+        /// <summary>The side of each <see cref="InitialPaneLocation"/>.</summary>
+        private static readonly Dock[] Sides = { Dock.Right, Dock.Top, Dock.Bottom, Dock.Left };
+
         private readonly List<ContentPane> _activationOrder = new();
 
         public XamDockManager()
         {
             Panes = new ObservableCollection<SplitPane>();
             Panes.CollectionChanged += PanesChanged;
+            var layout = new FrameworkElementFactory(typeof(ItemsControl), LayoutPart);
+            layout.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(new FrameworkElementFactory(typeof(DockPanel))));
+            Template = new ControlTemplate(typeof(XamDockManager)) { VisualTree = layout };
         }
 
         public static InitialPaneLocation GetInitialLocation(DependencyObject element) =>
@@ -58,6 +67,18 @@ namespace Infragistics.Windows.DockManager
 
         protected override IEnumerator LogicalChildren =>
             Panes.Cast<object>().Concat(Content == null ? Enumerable.Empty<object>() : new[] { Content }).GetEnumerator();
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+            ShowPanes();
+        }
+
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            ShowPanes();
+        }
 
         /// <summary>
         /// The content panes in the docked panes and the document area.
@@ -199,6 +220,33 @@ namespace Infragistics.Windows.DockManager
             {
                 AddLogicalChild(item);
             }
+
+            ShowPanes();
+        }
+
+        /// <summary>
+        /// Docks the split panes in the dock panel of the template, each at its side with a width (right, left) or
+        /// height (top, bottom) unless it has one, and the Content last, so that it fills the rest.
+        /// </summary>
+        private void ShowPanes()
+        {
+            if (GetTemplateChild(LayoutPart) is not ItemsControl layout)
+            {
+                return;
+            }
+
+            foreach (SplitPane pane in Panes)
+            {
+                Dock side = Sides[(int)GetInitialLocation(pane)];
+                DockPanel.SetDock(pane, side);
+                (DependencyProperty size, double value) = side is Dock.Left or Dock.Right ? (WidthProperty, 400.0) : (HeightProperty, 200.0);
+                if (double.IsNaN((double)pane.GetValue(size)))
+                {
+                    pane.SetValue(size, value);
+                }
+            }
+
+            layout.ItemsSource = Panes.Cast<object>().Append(Content).ToList();
         }
     }
 }
