@@ -434,11 +434,7 @@ namespace Aml.Toolkit.ViewModel
         internal void ReplaceChildren(IEnumerable<AMLNodeViewModel> nodes)
         {
             _childrenLoaded = true;
-            _children.Clear();
-            foreach (var node in nodes)
-            {
-                _children.Add(node);
-            }
+            Arrange(_children, nodes.ToList());
         }
 
         internal void SetSelected(bool value)
@@ -448,11 +444,7 @@ namespace Aml.Toolkit.ViewModel
 
         internal void UpdateVisibleChildren()
         {
-            _visibleChildren.Clear();
-            foreach (var child in _children.Where(child => child.IsVisible))
-            {
-                _visibleChildren.Add(child);
-            }
+            Arrange(_visibleChildren, _children.Where(child => child.IsVisible).ToList());
         }
 
         protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
@@ -465,6 +457,44 @@ namespace Aml.Toolkit.ViewModel
             field = value;
             RaisePropertyChanged(propertyName);
             return true;
+        }
+
+        /// <summary>
+        /// Brings the collection in line with the nodes by removals, moves and insertions, so that
+        /// a view keeps the items (and their selection) of the nodes that stay.
+        /// </summary>
+        private static void Arrange(ObservableCollection<AMLNodeViewModel> collection, IList<AMLNodeViewModel> nodes)
+        {
+            for (var i = collection.Count - 1; i >= 0; i--)
+            {
+                if (!nodes.Contains(collection[i]))
+                {
+                    collection.RemoveAt(i);
+                }
+            }
+
+            for (var i = 0; i < nodes.Count; i++)
+            {
+                var index = i;
+                while (index < collection.Count && collection[index] != nodes[i])
+                {
+                    index++;
+                }
+
+                if (index == collection.Count)
+                {
+                    collection.Insert(i, nodes[i]);
+                }
+                else if (index != i)
+                {
+                    collection.Move(index, i);
+                }
+            }
+
+            while (collection.Count > nodes.Count)
+            {
+                collection.RemoveAt(collection.Count - 1);
+            }
         }
 
         /// <summary>
