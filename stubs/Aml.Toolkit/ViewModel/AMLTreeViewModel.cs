@@ -145,6 +145,7 @@ namespace Aml.Toolkit.ViewModel
                 ResetChildren();
                 FilterItemViewModel?.Search();
                 RaisePropertyChanged(nameof(Root));
+                RaisePropertyChanged(nameof(VisibleChildren));
             }
         }
 
@@ -189,7 +190,8 @@ namespace Aml.Toolkit.ViewModel
         public AMLTreeView View { get; set; }
 
         /// <summary>
-        /// The nodes below the root that pass the search filter, as the view shows them.
+        /// The nodes below the root that pass the search filter, as the view shows them; announced
+        /// anew when the root changes.
         /// </summary>
         public override ObservableCollection<AMLNodeViewModel> VisibleChildren => SharesRootChildren ? Root.VisibleChildren : base.VisibleChildren;
 
