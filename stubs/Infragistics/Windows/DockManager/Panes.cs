@@ -125,7 +125,14 @@ namespace Infragistics.Windows.DockManager
                 tab.SetBinding(VisibilityProperty, new Binding(nameof(Visibility)) { Source = pane });
                 if (pane.TabItemStyle != null)
                 {
-                    tab.Style = pane.TabItemStyle;
+                    // The pane's tab style adds its setters to the page's style of the tabs, whose handlers stay.
+                    var style = new Style(typeof(PaneTabItem), tab.TryFindResource(typeof(PaneTabItem)) as Style);
+                    foreach (var setter in pane.TabItemStyle.Setters)
+                    {
+                        style.Setters.Add(setter);
+                    }
+
+                    tab.Style = style;
                 }
             }
         }
