@@ -1,5 +1,6 @@
 // Stand-in for the Infragistics WPF data grid library (plain stand-in): records, cells and fields of a grid.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -20,6 +21,12 @@ namespace Infragistics.Windows.DataPresenter
         internal DataPresenterBase DataPresenter { get; }
 
         public abstract object DataItem { get; }
+
+        /// <summary>How deep the record stands in a tree grid: 0 for a top-level record, 1 for its children.</summary>
+        internal int Level { get; set; }
+
+        /// <summary>The collection that holds a child record's item; null for a top-level record.</summary>
+        internal IEnumerable Owner { get; set; }
 
         /// <summary>Setting it raises RecordExpanded or RecordCollapsed on the grid.</summary>
         public bool IsExpanded
@@ -51,12 +58,14 @@ namespace Infragistics.Windows.DataPresenter
 
         public override object DataItem => _dataItem;
 
-        public IReadOnlyList<Cell> Cells => _cells ??= _dataItem == null
-            ? new List<Cell>()
-            : TypeDescriptor.GetProperties(_dataItem).Cast<PropertyDescriptor>()
-                .Where(p => p.IsBrowsable)
-                .Select(p => new Cell(this, new Field(p.Name, p.DisplayName)))
-                .ToList();
+        public IReadOnlyList<Cell> Cells => _cells ??= Properties(_dataItem)
+            .Select(p => new Cell(this, new Field(p.Name, p.DisplayName)))
+            .ToList();
+
+        /// <summary>The shown (browsable) properties of an item, none for no item.</summary>
+        internal static IEnumerable<PropertyDescriptor> Properties(object item) => item == null
+            ? Enumerable.Empty<PropertyDescriptor>()
+            : TypeDescriptor.GetProperties(item).Cast<PropertyDescriptor>().Where(p => p.IsBrowsable);
     }
 
     /// <summary>A column of a grid: the property it shows and its caption.</summary>
