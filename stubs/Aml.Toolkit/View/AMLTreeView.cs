@@ -1,6 +1,7 @@
 // Stand-in for the editor maker's WPF toolkit Aml.Toolkit (plain stand-in): the tree view that shows a tree of AML nodes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -22,7 +23,9 @@ namespace Aml.Toolkit.View
     /// double-clicked node goes to the application's handler, Ctrl+L shows the hidden links of the
     /// selected node, a dragged item carries its node, and a node dropped on an item (or beside the
     /// items, on the tree) goes to the tree's drag and drop handlers. A tree that its page gives no
-    /// context menu offers the commands of the selected node as one.
+    /// context menu offers the commands of the selected node as one. A right-button press selects
+    /// the node of its item too, the shortcut keys of the selected node's commands run them, and
+    /// either menu shows them.
     /// </summary>
     public partial class AMLTreeView : TreeView
     {
@@ -167,6 +170,39 @@ namespace Aml.Toolkit.View
             base.OnKeyDown(e);
         }
 
+        /// <summary>
+        /// A key that matches the gesture of an enabled command of the selected node (or of an entry
+        /// of its sub menus) runs the command as its menu entry does, before the items see the key;
+        /// keys typed in the box of a name being edited are the box's.
+        /// </summary>
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            base.OnPreviewKeyDown(e);
+            if (e.OriginalSource is TextBox || SelectedItem is not AMLNodeViewModel node)
+            {
+                return;
+            }
+
+            var pending = new Queue<AMLNodeCommand>(node.EnabledCommands.Cast<AMLNodeCommand>());
+            while (pending.Count > 0)
+            {
+                var command = pending.Dequeue();
+                foreach (var entry in command.Commands.Where(entry => entry.IsEnabled))
+                {
+                    pending.Enqueue(entry);
+                }
+
+                var parameter = command.Parameter ?? node;
+                if (!string.IsNullOrEmpty(command.InputGesture) && ((KeyGesture)new KeyGestureConverter().ConvertFromInvariantString(command.InputGesture)).Matches(this, e)
+                    && command.Command?.CanExecute(parameter) == true)
+                {
+                    command.Command.Execute(parameter);
+                    e.Handled = true;
+                    return;
+                }
+            }
+        }
+
         /// <summary>Clears the selection of every item of the tree; the nodes keep theirs.</summary>
         public void DeselectAll()
         {
@@ -181,6 +217,20 @@ namespace Aml.Toolkit.View
             base.OnPreviewMouseLeftButtonDown(e);
             _pressedNode = NodeAt(e.OriginalSource) is { IsInEditMode: false } node ? node : null;
             _pressPoint = e.GetPosition(this);
+        }
+
+        /// <summary>
+        /// A right-button press on an item (not on the box of a name being edited) selects its node
+        /// as a left click does, so the menu that opens is that node's.
+        /// </summary>
+        protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseRightButtonDown(e);
+            if (e.OriginalSource is DependencyObject d && (d as TreeViewItem ?? d.FindParentWithType<TreeViewItem>()) is { DataContext: AMLNodeViewModel { IsInEditMode: false } } item)
+            {
+                item.Focus();
+                item.SetCurrentValue(TreeViewItem.IsSelectedProperty, true);
+            }
         }
 
         /// <summary>
@@ -242,6 +292,7 @@ namespace Aml.Toolkit.View
         /// <summary>
         /// Without a context menu of its page, the tree offers the enabled commands of the selected
         /// node (each with its parameter, or the node when it names none); with none, no menu opens.
+        /// The entries of either menu (and of a page's sub menus) show their commands' gestures.
         /// </summary>
         protected override void OnContextMenuOpening(ContextMenuEventArgs e)
         {
@@ -252,11 +303,16 @@ namespace Aml.Toolkit.View
                 {
                     foreach (AMLNodeCommand command in node.EnabledCommands)
                     {
-                        _nodeMenu.Items.Add(command.IsSeparator ? new Separator() : new MenuItem { Header = command.Name, Command = command.Command, CommandParameter = command.Parameter ?? node });
+                        _nodeMenu.Items.Add(command.IsSeparator ? new Separator() : new MenuItem { Header = command.Name, InputGestureText = command.InputGesture, Command = command.Command, CommandParameter = command.Parameter ?? node });
                     }
                 }
 
                 e.Handled = _nodeMenu.Items.Count == 0;
+            }
+            else if (ContextMenu?.ItemContainerStyle is { TargetType: var type } style && type == typeof(MenuItem)
+                && !style.Setters.OfType<Setter>().Any(setter => setter.Property == MenuItem.InputGestureTextProperty))
+            {
+                ContextMenu.ItemContainerStyle = new Style(type, style) { Setters = { new Setter(MenuItem.InputGestureTextProperty, new Binding(nameof(AMLNodeCommand.InputGesture))) } };
             }
 
             base.OnContextMenuOpening(e);
