@@ -3,7 +3,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.DockManager.Events;
@@ -11,25 +10,26 @@ using Infragistics.Windows.DockManager.Events;
 namespace Infragistics.Windows.DockManager
 {
     /// <summary>
-    /// Shares its room evenly between its shown panes along its <see cref="SplitterOrientation"/> (Vertical: side by
-    /// side; Horizontal: one above another); the panes are its items and logical children. It is shown while one of its
-    /// panes is.
+    /// Shares its room between its shown panes in proportion to their RelativeSize along its
+    /// <see cref="SplitterOrientation"/> (Vertical: side by side, by the widths; Horizontal: one above another, by the
+    /// heights); the panes are its items and logical children. It is shown while one of its panes is.
     /// </summary>
     public class SplitPane : ItemsControl
     {
         public static readonly DependencyProperty SplitterOrientationProperty =
             DependencyProperty.Register(nameof(SplitterOrientation), typeof(Orientation), typeof(SplitPane),
-                new PropertyMetadata(Orientation.Horizontal, (pane, e) => ((SplitPane)pane).ItemsPanel = PanelFor((Orientation)e.NewValue)));
+                new PropertyMetadata(Orientation.Horizontal, (pane, _) => ((SplitPane)pane).ItemsPanel = PanelFor()));
 
         public static readonly DependencyProperty RelativeSizeProperty =
-            DependencyProperty.RegisterAttached("RelativeSize", typeof(Size), typeof(SplitPane), new PropertyMetadata(new Size(100, 100)));
+            DependencyProperty.RegisterAttached("RelativeSize", typeof(Size), typeof(SplitPane),
+                new FrameworkPropertyMetadata(new Size(100, 100), FrameworkPropertyMetadataOptions.AffectsParentMeasure));
 
         public static readonly DependencyProperty PaneResizeModeProperty =
             DependencyProperty.RegisterAttached("PaneResizeMode", typeof(PaneResizeMode), typeof(SplitPane));
 
         public SplitPane()
         {
-            ItemsPanel = PanelFor(SplitterOrientation);
+            ItemsPanel = PanelFor();
             ShowIfAnyShown(this);
         }
 
@@ -48,9 +48,16 @@ namespace Infragistics.Windows.DockManager
         /// <summary>
         /// Shows a split pane or tab group while one of its panes is shown and collapses it otherwise (an empty group, or
         /// one whose panes are closed or hidden by a maximised view, takes no room); a tab group keeps a shown tab selected.
+        /// A dock manager, or its document area, lays its panes out anew (<see cref="XamDockManager.ShowPanes"/>).
         /// </summary>
         internal static void ShowIfAnyShown(object element)
         {
+            object owner = element is DocumentContentHost host ? LogicalTreeHelper.GetParent(host) : element;
+            if (owner is XamDockManager manager)
+            {
+                manager.ShowPanes();
+            }
+
             if (element is not (SplitPane or TabGroupPane))
             {
                 return;
@@ -80,12 +87,42 @@ namespace Infragistics.Windows.DockManager
             }
         }
 
-        /// <summary>A uniform grid of one row (Vertical) or one column (Horizontal), which leaves out collapsed panes.</summary>
-        private static ItemsPanelTemplate PanelFor(Orientation orientation)
+        /// <summary>A new <see cref="SharingGrid"/>, so that a changed orientation lays the panes out anew.</summary>
+        private static ItemsPanelTemplate PanelFor() => new(new FrameworkElementFactory(typeof(SharingGrid)));
+
+        /// <summary>
+        /// A grid of one row (Vertical) or one column (Horizontal) with a star column or row for each pane, whose factor
+        /// is the pane's RelativeSize width or height; a collapsed pane's column or row takes no room.
+        /// </summary>
+        private class SharingGrid : Grid
         {
-            var grid = new FrameworkElementFactory(typeof(UniformGrid));
-            grid.SetValue(orientation == Orientation.Vertical ? UniformGrid.RowsProperty : UniformGrid.ColumnsProperty, 1);
-            return new ItemsPanelTemplate(grid);
+            protected override Size MeasureOverride(Size constraint)
+            {
+                bool sideBySide = (ItemsControl.GetItemsOwner(this) as SplitPane)?.SplitterOrientation == Orientation.Vertical;
+                ColumnDefinitions.Clear();
+                RowDefinitions.Clear();
+                for (int index = 0; index < Children.Count; index++)
+                {
+                    UIElement pane = Children[index];
+                    var relative = (Size)pane.GetValue(RelativeSizeProperty);
+                    var share = pane.Visibility == Visibility.Collapsed
+                        ? new GridLength(0)
+                        : new GridLength(sideBySide ? relative.Width : relative.Height, GridUnitType.Star);
+                    if (sideBySide)
+                    {
+                        ColumnDefinitions.Add(new ColumnDefinition { Width = share });
+                    }
+                    else
+                    {
+                        RowDefinitions.Add(new RowDefinition { Height = share });
+                    }
+
+                    SetColumn(pane, sideBySide ? index : 0);
+                    SetRow(pane, sideBySide ? 0 : index);
+                }
+
+                return base.MeasureOverride(constraint);
+            }
         }
     }
 

@@ -226,27 +226,42 @@ namespace Infragistics.Windows.DockManager
 
         /// <summary>
         /// Docks the split panes in the dock panel of the template, each at its side with a width (right, left) or
-        /// height (top, bottom) unless it has one, and the Content last, so that it fills the rest.
+        /// height (top, bottom) unless it has one, and the Content last, so that it fills the rest. While the Content
+        /// shows no pane, the last shown split pane takes its place and its room, without a width or height.
         /// </summary>
-        private void ShowPanes()
+        internal void ShowPanes()
         {
             if (GetTemplateChild(LayoutPart) is not ItemsControl layout)
             {
                 return;
             }
 
+            var documents = new List<ContentPane>();
+            Collect(Content, documents);
+            SplitPane filler = documents.Any(pane => pane.Visibility == Visibility.Visible)
+                ? null
+                : Panes.LastOrDefault(pane => pane.Visibility == Visibility.Visible);
             foreach (SplitPane pane in Panes)
             {
                 Dock side = Sides[(int)GetInitialLocation(pane)];
                 DockPanel.SetDock(pane, side);
                 (DependencyProperty size, double value) = side is Dock.Left or Dock.Right ? (WidthProperty, 400.0) : (HeightProperty, 200.0);
-                if (double.IsNaN((double)pane.GetValue(size)))
+                if (pane == filler)
+                {
+                    pane.ClearValue(size);
+                }
+                else if (double.IsNaN((double)pane.GetValue(size)))
                 {
                     pane.SetValue(size, value);
                 }
             }
 
-            layout.ItemsSource = Panes.Cast<object>().Append(Content).ToList();
+            // The items are only replaced when they change, as that takes every pane out of the layout and back.
+            List<object> items = Panes.Where(pane => pane != filler).Cast<object>().Append(filler ?? Content).ToList();
+            if (layout.ItemsSource is not List<object> shown || !shown.SequenceEqual(items))
+            {
+                layout.ItemsSource = items;
+            }
         }
     }
 }
