@@ -1282,7 +1282,7 @@ namespace Aml.Editor
                 {
                     AMLLibraryView libView =
                         DockingManager.GetPanes(Infragistics.Windows.DockManager.PaneNavigationOrder.VisibleOrder)
-                        .OfType<AMLLibraryView>().FirstOrDefault(p => p.Header.Equals(e.SynchronActivation));
+                        .OfType<AMLLibraryView>().FirstOrDefault(p => (p.DataContext as AMLLibraryViewModel)?.DisplayName == e.SynchronActivation);
                     if (libView != null && (!libView.IsActiveDocument && !libView.IsActivePane))
                     {
                         Dispatcher.BeginInvoke(new System.Action(() =>
