@@ -159,8 +159,18 @@ namespace Infragistics.Controls.Editors.Primitives
                 _converter = converter;
             }
 
-            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-                value == null ? string.Empty : _converter.ConvertToString(null, culture, value);
+            /// <summary>A value that the converter does not write as text (a link's text for a link's converter) shows as its own text.</summary>
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+            {
+                try
+                {
+                    return value == null ? string.Empty : _converter.ConvertToString(null, culture, value);
+                }
+                catch (NotSupportedException)
+                {
+                    return value.ToString();
+                }
+            }
 
             /// <summary>Text that the converter does not read leaves the value as it is.</summary>
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
