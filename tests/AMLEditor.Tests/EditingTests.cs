@@ -88,6 +88,27 @@ public class EditingTests
         Assert.Null(Editor(pump.InternalElement["Motor"]));
     }
 
+    [Fact]
+    public void ATickedBooleanValueIsStoredAsItsSchemaTextAndReadsBackWithoutError()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="values.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <InstanceHierarchy Name="Plant">
+                <InternalElement Name="Pump" ID="pump"><Attribute Name="Running" AttributeDataType="xs:boolean" /></InternalElement>
+              </InstanceHierarchy>
+            </CAEXFile>
+            """);
+        var running = ((InternalElementType)document.FindByID("pump")).Attribute.First();
+        var value = new CAEXElementValueProperty(running, running.ValueAttributes[0], false);
+
+        value.SetValue(null, true);
+
+        Assert.Equal("true", running.Value);
+        Assert.Equal(true, value.GetValue(null));
+        Assert.Null(value.Error);
+    }
+
     private sealed class Place : LocationViewModel
     {
         public int Shown;

@@ -1,5 +1,7 @@
 // Stand-in for the CAEX engine library (Aml.Engine), which no registry here serves: a working replacement.
 using System.Collections;
+using System.ComponentModel;
+using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Schema;
@@ -121,12 +123,20 @@ namespace Aml.Engine.CAEX
                 ValueElement = new XElement(Parent.Name.Namespace + ValueAttributeName);
                 Schema.AMLSchemaManager.AddChild(Parent, ValueElement);
             }
-            var text = XmlTypeCodeExtensions.Encode(value);
+            var text = Encoded(value);
             if (ValueElement.Value != text) ValueElement.Value = text;
         }
 
         /// <summary>
-        /// Null when the text is a valid value of the schema type, else the reason it is not.
+        /// The lexical form of a value; a date or time in that of its schema type (an xs:date as a date).
+        /// </summary>
+        private string Encoded(object value) => value is DateTime && Datatype(DataType) is { } datatype && datatype.ValueType == typeof(DateTime)
+            ? (string)datatype.ChangeType(value, typeof(string))
+            : XmlTypeCodeExtensions.Encode(value);
+
+        /// <summary>
+        /// Null when the text is a valid value of the schema type, in its lexical form or as the .NET text (current
+        /// culture) of a value of the type, as the editor hands values over; else the reason it is not.
         /// </summary>
         public string IsValidStringValue(string value)
         {
@@ -139,7 +149,26 @@ namespace Aml.Engine.CAEX
             }
             catch (Exception e) when (e is XmlSchemaException or FormatException or OverflowException)
             {
-                return $"'{value}' is no valid value of type {DataType}: {e.Message}";
+                return IsValueText(datatype, value) ? null : $"'{value}' is no valid value of type {DataType}: {e.Message}";
+            }
+        }
+
+        /// <summary>
+        /// Whether the text is the .NET text (current culture) of a value of the schema type's CLR type whose lexical
+        /// form is valid.
+        /// </summary>
+        private bool IsValueText(XmlSchemaDatatype datatype, string value)
+        {
+            try
+            {
+                var typed = TypeDescriptor.GetConverter(datatype.ValueType).ConvertFromString(null, CultureInfo.CurrentCulture, value);
+                datatype.ParseValue(Encoded(typed), new NameTable(), null);
+                // Empty text is no value's text, though the date converter reads it as the least date.
+                return value.Trim().Length > 0;
+            }
+            catch (Exception e) when (e is XmlSchemaException or FormatException or OverflowException or ArgumentException or NotSupportedException)
+            {
+                return false;
             }
         }
 
