@@ -72,9 +72,10 @@ namespace Infragistics.Windows.DataPresenter
                 SelectedDataItem = (_grid.SelectedItem as Record)?.DataItem;
                 e.Handled = true;
             };
-            _grid.KeyDown += (_, e) =>
+            // The grid takes Delete for its own delete command (which cannot run here) before its KeyDown handlers.
+            _grid.PreviewKeyDown += (_, e) =>
             {
-                if (e.Key == Key.Delete && e.OriginalSource is DataGridCell)
+                if (e.Key == Key.Delete && e.OriginalSource is DataGridCell { IsEditing: false })
                 {
                     DeleteSelectedRecords();
                 }
