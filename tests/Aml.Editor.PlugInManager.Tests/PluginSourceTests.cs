@@ -73,6 +73,16 @@ public sealed class PluginSourceTests : IDisposable
     }
 
     [Fact]
+    public async Task NugetFolderFeedGivenAsFileUriIsRead()
+    {
+        var feed = Folder("feed");
+
+        var found = await NugetPluginInspector.ReadPlugIns(new Uri(new Uri(feed).AbsoluteUri));
+
+        Assert.True(found.Success, found.Message);
+    }
+
+    [Fact]
     public void FolderSourcePluginIsFoundAndInstalled()
     {
         var source = Folder("source");

@@ -46,7 +46,7 @@ namespace Aml.Editor.PlugInManager.Loader
                 // instead of a search failure.
                 if (source.IsAbsoluteUri && source.Scheme == Uri.UriSchemeFile)
                 {
-                    if (!Directory.Exists(source.OriginalString))
+                    if (!Directory.Exists(source.LocalPath))
                         return new Response<List<ViewModels.PluginViewModel>>() { Success = false, Result = plugins, Message = source.OriginalString + " not found." };
 
                 }
@@ -147,9 +147,10 @@ namespace Aml.Editor.PlugInManager.Loader
                     return new Response<ViewModels.PluginViewModel>() { Result = null, Success = false, Message = "Package " + plugin.MetaData.Identity.Id + " download failed: " + e.Message };
                 }
 
-                // Takes the first package folder whose name starts with the id, so another package
-                // sharing that prefix may match.
-                DirectoryInfo? directoryInfo = new DirectoryInfo(plugInFolder).EnumerateDirectories(plugin.MetaData.Identity.Id + "*").FirstOrDefault();
+                // Takes the package folder named by the id and the version, so another package
+                // sharing that prefix does not match.
+                DirectoryInfo? directoryInfo = new DirectoryInfo(plugInFolder).EnumerateDirectories(plugin.MetaData.Identity.Id + ".*")
+                    .FirstOrDefault(d => NuGetVersion.TryParse(d.Name.Substring(plugin.MetaData.Identity.Id.Length + 1), out var version) && version == plugin.MetaData.Identity.Version);
                 if (directoryInfo != null)
                 {
                     // A Content folder is copied into every lib/Net* folder and then removed, so
@@ -270,6 +271,7 @@ namespace Aml.Editor.PlugInManager.Loader
        
 
                 var installDirectories = new List<string>();
+                string? rootDirectory = null;
                 foreach (SourcePackageDependencyInfo packageToInstall in packagesToInstall)
                 {
                     var installPath = packagePathResolver.GetInstalledPath(packageToInstall);
@@ -285,6 +287,8 @@ namespace Aml.Editor.PlugInManager.Loader
                     }
 
                     installDirectories.Add(nupkgDir);
+                    if (string.Equals(packageToInstall.Id, packageId, StringComparison.OrdinalIgnoreCase))
+                        rootDirectory = nupkgDir;
 
                     // A package whose versioned folder already exists is neither downloaded nor
                     // trimmed again, but its DLLs are still gathered below.
@@ -323,10 +327,8 @@ namespace Aml.Editor.PlugInManager.Loader
 
                     }
                 }
-                // The root package directory is found by substring match on the package id, so a
-                // dependency whose folder name contains that id could be picked instead; the first
-                // match wins.
-                var rootDirectory = installDirectories.FirstOrDefault(n => n.Contains(packageId));
+                // The root package directory is the one recorded for the package whose id equals
+                // the requested package id.
                 installDirectories.Remove(rootDirectory);
                 // Dependency DLLs are flattened into the folder of the root package's first DLL;
                 // this throws if the root package contains no DLL at all.
