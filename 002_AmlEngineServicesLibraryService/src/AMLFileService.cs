@@ -32,7 +32,7 @@ namespace Aml.Engine.Services.LibraryService
         {
             // The constructor blocks until both profiles are fetched. Either profile can still be
             // null afterwards, and every method below checks for that.
-            LoadServerProfilesAsync().Wait(); // Ensure profiles are loaded synchronously
+            Task.Run(() => LoadServerProfilesAsync()).Wait(); // Ensure profiles are loaded synchronously
         }
 /// <summary>
 /// load profiles from url
