@@ -27,8 +27,8 @@ namespace Aml.Engine.Services.LibraryService
         private static HttpClient _webClient = null;
 
         /// <summary>
-        /// One HttpClient is shared by all instances. Its default headers are changed for each
-        /// request, so concurrent requests can overwrite each other's Authorization header.
+        /// One HttpClient is shared by all instances. Downloads set their Authorization header on
+        /// each request message, not on the client's default headers.
         /// </summary>
         internal static HttpClient WebClient { get => _webClient ?? (_webClient = new HttpClient()); }
 
@@ -153,7 +153,7 @@ namespace Aml.Engine.Services.LibraryService
                 {
                     string userInfoString = uri.GetComponents(UriComponents.UserInfo, UriFormat.UriEscaped);
                     string httpRequestUrlString = uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped);
-                    WebClient.DefaultRequestHeaders.Clear();
+                    using var request = new HttpRequestMessage(HttpMethod.Get, httpRequestUrlString);
                     if (!string.IsNullOrEmpty(userInfoString))
                     {
                         // Splits on every ':', so a password containing ':' splits into more than
@@ -163,9 +163,9 @@ namespace Aml.Engine.Services.LibraryService
                         string password = components.Length == 2 ? components[1] : "";
                         // ASCII encoding turns non-ASCII characters in the credentials into '?'.
                         string encodedCredential = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{user}:{password}"));
-                        WebClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encodedCredential);
+                        request.Headers.Authorization = new AuthenticationHeaderValue("Basic", encodedCredential);
                     }
-                    var response = await WebClient.GetAsync(httpRequestUrlString, HttpCompletionOption.ResponseHeadersRead);
+                    var response = await WebClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
                     response.EnsureSuccessStatusCode(); //400..600 throws HttpRequestException
                     // The response is not disposed here, because the caller reads the returned
                     // content stream.
@@ -200,16 +200,16 @@ namespace Aml.Engine.Services.LibraryService
                 {
                     string userInfoString = uri.GetComponents(UriComponents.UserInfo, UriFormat.UriEscaped);
                     string httpRequestUrlString = uri.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped);
-                    WebClient.DefaultRequestHeaders.Clear();
+                    using var request = new HttpRequestMessage(HttpMethod.Get, httpRequestUrlString);
                     if (!string.IsNullOrEmpty(userInfoString))
                     {
                         var components = userInfoString.Split(':');
                         string user = components[0];
                         string password = components.Length == 2 ? components[1] : "";
                         string encodedCredential = Convert.ToBase64String(Encoding.ASCII.GetBytes($"{user}:{password}"));
-                        WebClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encodedCredential);
+                        request.Headers.Authorization = new AuthenticationHeaderValue("Basic", encodedCredential);
                     }
-                    using var response = await WebClient.GetAsync(httpRequestUrlString, HttpCompletionOption.ResponseHeadersRead);
+                    using var response = await WebClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead);
                     if (response.IsSuccessStatusCode)
                     {
                         ServerProfile?.ResetFailedLogins();

@@ -56,23 +56,23 @@ namespace Aml.Editor.PlugInManager.Web
                     // the request URL is rebuilt without it.
                     var userInfo = webUrl.GetComponents(UriComponents.UserInfo, UriFormat.UriEscaped);
                     var url = webUrl.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped);
-                    // Headers on the shared client are cleared first so credentials from an
-                    // earlier address are not sent with this request.
-                    WebClient.DefaultRequestHeaders.Clear();
+                    // The credentials go on this request, not on the shared client, so concurrent
+                    // requests do not send each other's credentials.
+                    using var request = new HttpRequestMessage(HttpMethod.Get, url);
                     if (!string.IsNullOrEmpty(userInfo))
                     {
                         var userName = userInfo.Split(':')[0];
                         // Without a colon the password is empty, so "user" is encoded as "user:".
                         var password = userInfo.Split(':').Length == 2 ? userInfo.Split(':')[1] : "";
                         var value = Convert.ToBase64String(Encoding.ASCII.GetBytes(userName + ":" + password));
-                        WebClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", value);
+                        request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", value);
                     }
                    
                     // With ResponseHeadersRead the body is streamed, so the action must finish
                     // reading before the response is disposed at the end of this block.
                     using (
                         HttpResponseMessage response =
-                            await WebClient.GetAsync(url, HttpCompletionOption.ResponseHeadersRead)
+                            await WebClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead)
                         .ConfigureAwait(false))
                     {
                         if (response != null && response.IsSuccessStatusCode)
@@ -114,18 +114,18 @@ namespace Aml.Editor.PlugInManager.Web
                 {
                     var userInfo = url.GetComponents(UriComponents.UserInfo, UriFormat.UriEscaped);
                     var uriString = url.GetComponents(UriComponents.HttpRequestUrl, UriFormat.UriEscaped);
-                    WebClient.DefaultRequestHeaders.Clear();
+                    using var request = new HttpRequestMessage(HttpMethod.Get, uriString);
                     if (!string.IsNullOrEmpty(userInfo))
                     {
                         var userName = userInfo.Split(':')[0];
                         var password = userInfo.Split(':').Length == 2 ? userInfo.Split(':')[1] : "";
                         var value = Convert.ToBase64String(Encoding.ASCII.GetBytes(userName + ":" + password));
-                        WebClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", value);
+                        request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", value);
                     }
 
                     using (
                         HttpResponseMessage response =
-                            await WebClient.GetAsync(uriString, HttpCompletionOption.ResponseHeadersRead)
+                            await WebClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead)
                                 .ConfigureAwait(false))
                     {
                         if (response != null && response.IsSuccessStatusCode)
