@@ -366,16 +366,15 @@ public class ClassRepository : IClassRepository
 
     private void AddWord(CaexTrie tree)
     {
-        // Collects every name below the prefix node, but stops descending at the first node that
-        // holds a word, so longer names sharing that word as a prefix are not reported.
+        // Collects every name below the prefix node, including longer names that share a stored
+        // word as a prefix.
         foreach (var pair in tree.Next)
         {
             if (pair.Value != null)
             {
                 if (pair.Value.Word != null)
                     _matches[0].Add(pair.Value.Word.Remove(0, 1));
-                else
-                    AddWord(pair.Value);
+                AddWord(pair.Value);
             }
         }
     }
@@ -383,7 +382,7 @@ public class ClassRepository : IClassRepository
     /// <summary>
     /// One row of the Levenshtein table per trie node: each cell is the cheapest of insert, delete
     /// or replace against the row of the parent node. Branches are followed only while some cell is
-    /// no worse than the best cost seen so far.
+    /// within the requested maximum cost.
     /// </summary>
     private void SearchImpl(CaexTrie tree, char ch, List<int> last_row, string word)
     {
@@ -407,9 +406,9 @@ public class ClassRepository : IClassRepository
         if (cost < _minCost)
             _minCost = cost;
 
-        // Pruning uses _minCost, not _maxCost, so once a close word is found, branches that cannot
-        // reach that cost are skipped and later matches tend to be as close or closer.
-        if (currentRow.Min() <= _minCost)
+        // Pruning uses _maxCost, so branches are skipped only when no cell can stay within the
+        // requested cost.
+        if (currentRow.Min() <= _maxCost)
         {
             foreach (var pair in tree.Next)
             {

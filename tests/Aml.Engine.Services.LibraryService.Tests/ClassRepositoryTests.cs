@@ -38,6 +38,23 @@ namespace Aml.Engine.Services.LibraryService.Tests
         }
 
         [Fact]
+        public void APrefixSearchFindsLongerNamesBelowAStoredName()
+        {
+            var library = LibraryShare.Plant().SystemUnitClassLib.First();
+            library.SystemUnitClass.Append("PumpStation");
+            var repository = new ClassRepository(ClassRepositoryEnum.System);
+            Assert.True(repository.AddClasses(library));
+
+            Assert.Equal(new[] { "Pump", "PumpStation" }, Search(repository, StringComparisonAlgorithmEnum.StringMatching, "pu", 2).Order());
+        }
+
+        [Fact]
+        public void AFuzzySearchFindsNamesWithinTheCostBelowAnExactPrefix()
+        {
+            Assert.Equal(new[] { "Pump" }, Search(PlantRepository(), StringComparisonAlgorithmEnum.Levensthein, "pu", 2));
+        }
+
+        [Fact]
         public void ARepositoryIsTheSameAfterSavingAndLoading()
         {
             var repository = PlantRepository();
