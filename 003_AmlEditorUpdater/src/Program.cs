@@ -128,6 +128,7 @@ namespace Aml.Editor.Updater
             Console.WriteLine("Updated version installation started");
             using Process? instApp = new Process();
             instApp.StartInfo.FileName = installerFile;
+            instApp.StartInfo.UseShellExecute = true;
             instApp.StartInfo.ErrorDialog = true;
             instApp.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             instApp.Start();
