@@ -24,6 +24,7 @@ public partial class App
 {
     private static bool _exceptionRaised;
     private MainWindow _mainWindow;
+    private bool _loadPluginsPending;
 
     static App()
     {
@@ -128,6 +129,12 @@ public partial class App
         _mainWindow = new MainWindow();
         _mainWindow.Show();
 
+        if (_loadPluginsPending)
+        {
+            _loadPluginsPending = false;
+            _mainWindow.LoadPluginsAsync().ConfigureAwait(false);
+        }
+
         await MainViewModel.Instance.DownloadResources().ConfigureAwait(false);
     }
 
@@ -153,7 +160,12 @@ public partial class App
         await Current.Dispatcher.BeginInvoke(new Action(
             delegate
             {
-                while (_mainWindow == null) ;
+                if (_mainWindow == null)
+                {
+                    _loadPluginsPending = true;
+                    return;
+                }
+
                 _mainWindow.LoadPluginsAsync().ConfigureAwait(false);
             }));
     }
