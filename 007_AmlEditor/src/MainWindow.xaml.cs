@@ -715,10 +715,11 @@ namespace Aml.Editor
             pw.AllowClose = view.CanClose;
             
             // The active tree view is disabled while the plug-in is activated and enabled again
-            // afterwards, so it takes no input during activation. It is looked up again afterwards
-            // because activation may change the active hierarchy.
-            if (MainViewModel.Instance.ActiveHierarchy?.View != null)
-                MainViewModel.Instance.ActiveHierarchy.View.IsEnabled = false;
+            // afterwards, so it takes no input during activation. The disabled view is kept so that
+            // the same view is enabled again even if activation changes the active hierarchy.
+            var disabledView = MainViewModel.Instance.ActiveHierarchy?.View;
+            if (disabledView != null)
+                disabledView.IsEnabled = false;
 
             try
             {
@@ -762,8 +763,8 @@ namespace Aml.Editor
             }
 
             // ReSharper disable once PossibleNullReferenceException
-            if (MainViewModel.Instance.ActiveHierarchy?.View != null)
-                MainViewModel.Instance.ActiveHierarchy.View.IsEnabled = true;
+            if (disabledView != null)
+                disabledView.IsEnabled = true;
                 
             return pw;
         }
