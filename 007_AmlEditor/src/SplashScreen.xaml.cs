@@ -15,6 +15,8 @@ namespace Aml.Editor
     {
         public bool AcceptRequired { get ; set ; }
 
+        private System.Threading.Timer closeTimer;
+
         public bool ShowAgain { get; set; } = true;
 
         public SplashScreen()
@@ -27,7 +29,7 @@ namespace Aml.Editor
 
              // The window closes itself once this one-shot timer fires after five seconds, unless
              // terms still need accepting; the period of -1 means it never repeats.
-             new System.Threading.Timer(TimerCallback, null, 5000, -1); 
+             closeTimer = new System.Threading.Timer(TimerCallback, null, 5000, -1); 
 
 
         }
