@@ -72,6 +72,7 @@ namespace Aml.Editor.Util
                     // Copied to memory first because LoadFromStream gets a seekable stream this
                     // way. The entry stream from Open is not disposed here.
                     entry.Open().CopyTo(ms);
+                    ms.Position = 0;
                     var doc = CAEXDocument.LoadFromStream(ms, false);
                     documents.Add(doc);
                 }
