@@ -237,6 +237,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
 
         static bool CanAddAMLSpecial(CAEXBasicObject caex, string name)
         {
+            name = name.Replace(AmlCmdIndex, "");
             switch (name)
             {
                 case "ExternalInterface" when caex.CAEXDocument() != null:
