@@ -180,7 +180,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
       var fullPath = Path.GetFullPath(FilePath.TrimStart('/'));
       if (!File.Exists(fullPath))
       {
-        fullPath = string.IsNullOrEmpty(parentPath) ? "" : Path.Combine(parentPath, FilePath);
+        fullPath = string.IsNullOrEmpty(parentPath) ? "" : Path.Combine(parentPath, FilePath.TrimStart('/'));
       }
 
       IsLocated = !string.IsNullOrEmpty(fullPath) && File.Exists(fullPath);
