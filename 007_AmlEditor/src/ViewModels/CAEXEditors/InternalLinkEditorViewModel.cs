@@ -248,10 +248,12 @@ public class InternalLinkEditorViewModel : DialogViewModel
         string errorMessage = null;
         Information = string.Empty;
 
-        // A selection that is not an interface, or that Restrictions rejects against side A, only
-        // shows the message and creates no link.
+        // A selection that is not an interface, or that Restrictions rejects against the marked
+        // interface, only shows the message and creates no link.
         if (nodeEvents.Source?.CAEXObject is not ExternalInterfaceType selectedInterface 
-            || !Restrictions.CanLinkInterfaces(_aInterface, selectedInterface, out errorMessage))
+            || !(SelectBInterface
+                ? Restrictions.CanLinkInterfaces(_markedInterface, selectedInterface, out errorMessage)
+                : Restrictions.CanLinkInterfaces(selectedInterface, _markedInterface, out errorMessage)))
         {
             Information = errorMessage;
             return;
