@@ -321,11 +321,12 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                         if (filename.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                         {
                             // Each entry is copied to memory because an entry stream may not
-                            // support seeking. The copy is left positioned at its end when it is
+                            // support seeking. The copy is rewound to its start before it is
                             // handed on.
                             MemoryStream exStream = new MemoryStream();
                             var contentStream = entry.Open();
                             contentStream.CopyTo(exStream);
+                            exStream.Position = 0;
                             var vm = AddImport(TargetDocument, exStream);
                             if (vm == null)
                             {
