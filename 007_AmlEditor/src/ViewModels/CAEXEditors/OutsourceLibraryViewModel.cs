@@ -62,7 +62,8 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             // group the libraries and set the CanMove properties correctly
             GroupLibraries(Libraries);
             // the first collection can't be moved up anymore
-            Libraries[0].CanMoveCollection = false;
+            if (Libraries.Count > 0)
+                Libraries[0].CanMoveCollection = false;
             // prepare the dialogs
             _collectionsToSplit.AddRange(
                 Libraries.Select(l => new SplitDialogViewModel("outsource")
@@ -199,6 +200,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             bool success = true;
             int referencesCAEXFile = 0;
             int referencesExternal = 0;
+            int numCollections = NumCollections;
             // save all externally stored documents
             for (int i = 0; i < NumCollections; i++)
             {
@@ -240,8 +242,13 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 }
             }
 
-            // remove all _collectionsToSplit that were processed
-            _collectionsToSplit.RemoveAll(l => l.IsValid);
+            // remove the dialogs of the collections that were split off completely (a split dialog
+            // is no longer valid once its alias is in use); the spare dialogs after them stay
+            _collectionsToSplit = _collectionsToSplit.Where((d, i) => i >= numCollections || Libraries.Any(l => l.Collection == i + 1)).ToList();
+            // renumber the remaining collections so that id i + 1 matches dialog i again
+            var remainingIds = Libraries.Select(l => l.Collection).Distinct().OrderBy(c => c).ToList();
+            foreach (var library in Libraries)
+                library.Collection = remainingIds.IndexOf(library.Collection) + 1;
             // refresh library dependency viewmodels
             LibrariesCollection.Refresh();
             // summary
