@@ -735,7 +735,8 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             if (!ElementPasteActions.TryGetValue(key, out var list)) return new PasteActionList(Enumerable.Empty<PasteAction>());
             // The table entry is copied, so the filtering below never changes the shared table.
             // The default is the option marked selected, or else the list's own default.
-            PasteActionList actions = new(list.Select(o => o.Copy())) { DefaultAction = list.FirstOrDefault(o => o.Option.IsSelected) ?? list.DefaultAction };
+            PasteActionList actions = new(list.Select(o => o.Copy()));
+            actions.DefaultAction = actions.ElementAtOrDefault(list.IndexOf(list.FirstOrDefault(o => o.Option.IsSelected) ?? list.DefaultAction));
             // ToList() takes a snapshot, because options are removed from actions inside the loop.
             foreach (var action in actions.ToList())
             {
@@ -1514,6 +1515,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             {
                 // Without a dialog, or when no requirement is wanted, a plain role reference is
                 // added.
+                isRoleRequirement = false;
                 reference = ielement.AddRoleClassReference(role, false, true);
             }
             // Without a role dialog there are no attributes or interfaces to process.
@@ -1521,6 +1523,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             {
                 MainViewModel.UniqueNameService.Resume();
                 NamedElementSequence.UniqueName = false;
+                MainViewModel.EndTransaction();
                 return;
             }
             if(isRoleRequirement)
