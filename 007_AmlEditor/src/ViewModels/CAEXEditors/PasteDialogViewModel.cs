@@ -34,6 +34,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
       if (PasteOptions.Count == 1)
       {
         PasteOptions[0].IsSelected = true;
+        SelectedItem = PasteOptions[0];
       }
     }
 
