@@ -320,11 +320,11 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 }
             }
 
-            // A source that is not a CAEXObject cannot be a base class, so no further type check
-            // applies to it.
+            // A source that is not a CAEXObject cannot be a base class, so the reference is
+            // refused.
             if (caexSource is not CAEXObject source)
             {
-                return true;
+                return false;
             }
 
             if (caexSource.Equals(caexTarget))
