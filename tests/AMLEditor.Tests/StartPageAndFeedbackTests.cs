@@ -32,6 +32,18 @@ public class StartPageAndFeedbackTests
     }
 
     /// <summary>
+    /// A model whose parts are given as null has none; the parts of the other models are still
+    /// joined.
+    /// </summary>
+    [Fact]
+    public void ModelWithNullPartsLeavesTheOtherModelsJoined()
+    {
+        var catalog = JsonConvert.DeserializeObject<ModelCatalog>("""{"Models":[{"Category":"Plant","Description":"None","Name":"None","Parts":null},{"Category":"Plant","Description":"A pump","Name":"Pump","Parts":[{"Name":"Pump","PartType":0,"Location":"Pump.aml"}]}]}""");
+        catalog.InitParts();
+        Assert.True(catalog.Models[1].Parts[0].IsSelected);
+    }
+
+    /// <summary>
     /// Offline the product keys come from the shipped catalogue, which holds none: a licence file
     /// loaded through the licensing dialog is refused with a message, and not installed.
     /// </summary>

@@ -60,12 +60,12 @@ namespace Aml.Editor.ViewModels.Configuration
         public ModelPart AnyDocument => this.Parts?.FirstOrDefault(p => p.IsDocument);
 
         /// <summary>
-        /// Throws if Parts is null; callers run this right after catalog load, and each model's
+        /// Does nothing if Parts is null; callers run this right after catalog load, and each model's
         /// parts share that model's group id.
         /// </summary>
         internal void InitParts(int groupId)
         {
-            foreach (var part in this.Parts)
+            foreach (var part in this.Parts ?? Enumerable.Empty<ModelPart>())
             {
                 part.Model = this;
                 part.GroupID = groupId;
@@ -481,14 +481,14 @@ namespace Aml.Editor.ViewModels.Configuration
                 model.InitParts(groupId++);
 
                 // Select the first (latest) editable file
-                var doc = model.Parts.FirstOrDefault(p => p.IsEditableAML);
+                var doc = model.Parts?.FirstOrDefault(p => p.IsEditableAML);
                 if (doc != null)
                 {
                     doc.IsSelected = true;
                 }
 
                 // Select all libraries by default
-                model.Parts.Where(p => p.PartType == ModelPartTypeEnum.AMLLibrary).ToList()
+                model.Parts?.Where(p => p.PartType == ModelPartTypeEnum.AMLLibrary).ToList()
                     .ForEach(p => p.IsSelected = true);
 
                 model.RefreshProperties();
