@@ -303,7 +303,7 @@ namespace Aml.Editor.ViewModels.Dialogs.ClassCatalog
         /// </summary>
         private void CreateClassTree()
         {
-            foreach (var topClass in _caexItems.Values.Select(c=>c[0]))
+            foreach (var topClass in _caexItems.Values.Where(c => c.Count > 0).Select(c=>c[0]))
             {
                 if (topClass is LibraryViewModel || topClass.BaseClass != null)
                     continue;
