@@ -355,6 +355,7 @@ namespace Aml.Editor.ViewModels.Dialogs.ClassCatalog
             if (string.IsNullOrEmpty(refAlias))
             {
                 Status = "No document URI found to reference " + SelectedItem.LibraryName;
+                MainViewModel.EndTransaction();
                 return;
             }
             // instance
@@ -560,7 +561,7 @@ namespace Aml.Editor.ViewModels.Dialogs.ClassCatalog
             {
                 // Results from another AML edition, or from archived library versions, are
                 // skipped.
-                if (_edition != item.AMLEdition || _libraryCatalog.IsArchived(item.LibraryName, item.LibraryVersion, item.AMLEdition))
+                if (_edition != item.AMLEdition || _libraryCatalog?.IsArchived(item.LibraryName, item.LibraryVersion, item.AMLEdition) == true)
                     continue;
 
                 var vm = new RepositoryItemViewModel(item);
