@@ -134,8 +134,8 @@ namespace Aml.Editor.ViewModels.Dialogs
                 {
                     // ConfigureAwait(false) lets the rest of this method continue off the UI
                     // thread. LogViewer writes and the CanDelete and Information setters may
-                    // therefore run on a pool thread, and ReportProgress marshals to the
-                    // dispatcher for that reason.
+                    // therefore run on a pool thread, and ReportProgress and the delete command's
+                    // change notice marshal to the dispatcher for that reason.
                     var result = await readServer.GetFilesAsync(profile).ConfigureAwait(false);
                     // A profile that returns files has its error text ignored; the error is logged
                     // only when the list is empty.
@@ -249,7 +249,7 @@ namespace Aml.Editor.ViewModels.Dialogs
             string reason = "";
             if (CanDelete)
             {
-                _deleteCommand.RaiseCanExecuteChanged();
+                ProgressBar.Dispatcher.Invoke(() => _deleteCommand.RaiseCanExecuteChanged());
                 if (this.Service.LibraryServer.BackupData != null)
                     reason = "The deleted document can be restored from the backup folder.";
                 else
@@ -422,9 +422,8 @@ namespace Aml.Editor.ViewModels.Dialogs
                         LogViewer.WriteLine("Upload of modified previous version " + metaModel.Version + " failed", StringStyleEnum.errorText);
                         return false;
                     }
-                    // Signatures are repaired only in the local copy after the upload. The
-                    // uploaded document therefore still carries the signatures as they were before
-                    // the repair.
+                    // The repair changes the revisions in the server's library catalogue, not the
+                    // document; the catalogue is uploaded after this step.
                     if (newSignature)
                     {
                         RemoveLibrarySignatures(Document);
@@ -553,10 +552,10 @@ namespace Aml.Editor.ViewModels.Dialogs
                     // find corrupted signature
                     PublicLibraryCatalog.LibraryRevision corruptedRevision = libVersion.Revision;
                     // The walk goes down the revision chain from the newest revision to the first
-                    // one that verifies. If the newest revision verifies, it is the one unlinked.
+                    // one that does not verify. That revision is the one unlinked.
                     while (corruptedRevision != null)
                     {
-                        if (IsVerified(signService, library, corruptedRevision) ?? false)
+                        if (!(IsVerified(signService, library, corruptedRevision) ?? false))
                             break;
                         corruptedRevision = corruptedRevision.Revision;
                     }
