@@ -238,9 +238,9 @@ namespace Aml.Editor.ViewModels.Dialogs
                 return string.Empty;
             }
 
-            var url = version.AllDownloadLinks.FirstOrDefault(l => l.Item1.EndsWith(".aml")).Item1;
+            var url = version.AllDownloadLinks.Where(l => l.Item1.EndsWith(".aml")).Select(l => l.Item1).FirstOrDefault();
 
-            return url;
+            return url ?? string.Empty;
         }
     }
 }
