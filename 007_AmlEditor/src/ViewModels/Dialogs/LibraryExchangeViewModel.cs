@@ -161,6 +161,8 @@ namespace Aml.Editor.ViewModels.Dialogs
             {
                 var exchangeVersions = exchange.Where(d => d.IsAdded || d.IsExchanged).ToList();
                 List<CAEXDocument> libraries;
+                if (exchange.Key == null)
+                    continue;
                 // An external library in a group is handled by repointing its external reference,
                 // and nothing is downloaded for that group.
                 var external = exchangeVersions.FirstOrDefault(v => v.AMLUnverifiedLibrary.IsExternal);
