@@ -63,7 +63,7 @@ namespace Aml.Editor.ViewModels.Dialogs
                     // Only the first product in the loaded catalog is used, and its name becomes
                     // the passphrase.
                     Product = productCatalog.Products.FirstOrDefault();
-                    Passphrase = Product.Name;
+                    Passphrase = Product?.Name;
                 }
             }
         }
