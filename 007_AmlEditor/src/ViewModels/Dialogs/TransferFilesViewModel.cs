@@ -222,6 +222,7 @@ namespace Aml.Editor.ViewModels.Dialogs
                 // independently of the upload.
                 var ms = new MemoryStream();
                 await responseStream.CopyToAsync(ms);
+                ms.Position = 0;
                 var libraryServiceTarget = await _target.Service.GetLibraryService();
                 if (libraryServiceTarget == null)
                 {
@@ -279,7 +280,8 @@ namespace Aml.Editor.ViewModels.Dialogs
                             // If no library service is available or the file does not load as a
                             // CAEXDocument, the file is skipped without an error and is not
                             // counted.
-                            var loadedFile = (await (await sourceServer.GetLibraryService())?.LoadAMLFileAsync(file)) as CAEXDocument;
+                            var sourceLibraryService = await sourceServer.GetLibraryService();
+                            var loadedFile = sourceLibraryService == null ? null : (await sourceLibraryService.LoadAMLFileAsync(file)) as CAEXDocument;
                             if (loadedFile != null)
                             {
                                 if (RedirectURLs)
@@ -473,7 +475,7 @@ namespace Aml.Editor.ViewModels.Dialogs
             var files = new Dictionary<AMLLibraryServerDataProfile, List<Engine.Resources.Files.AMLFileMetaModel>>();
             foreach (var sourceData in sourceServer.LibraryServer.LibraryData)
             {
-                var result = await sourceServer.GetFilesAsync(sourceData).ConfigureAwait(false);
+                var result = await sourceServer.GetFilesAsync(sourceData);
                 files[sourceData] = result.Item1;
                 if (result.Item2 != null)
                 {
@@ -665,7 +667,7 @@ namespace Aml.Editor.ViewModels.Dialogs
                 }
             }
 
-            var result = await targetServer.UploadLibraryCatalogAsync().ConfigureAwait(false);
+            var result = await targetServer.UploadLibraryCatalogAsync();
             if (!string.IsNullOrEmpty(result))
             {
                 LogViewer.Write("ERROR Upload Library Catalog: ", StringStyleEnum.errorHeader);
