@@ -616,6 +616,9 @@ namespace Aml.Editor.ViewModels.Dialogs
             {
                 LibraryName = l.Name;
 
+                OldEdition = AMLEditionEnumExtension.AMLEditionFromEditionString(l.AutomationMLEdition());
+                NewEdition = OldEdition;
+
                 if (l.Version == null)
                 {
                     OldVersion = "1.0.0";
