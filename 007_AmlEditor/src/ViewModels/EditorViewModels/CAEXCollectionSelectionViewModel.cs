@@ -95,6 +95,8 @@ public class CAEXCollectionSelectionViewModel<T> : ViewModelBase, IImportLibrari
         // over the initial items and clears their selection.
         SelectAll = false;
         MergeAll = false;
+        foreach (var caexItem in CAEXObjectCollection)
+            PropertyChangedEventManager.AddHandler(caexItem, CAEXPropertyChanged, String.Empty);
         CAEXObjectCollection.CollectionChanged += CAEXObjectCollection_CollectionChanged;
     }
 
@@ -192,16 +194,16 @@ public class CAEXCollectionSelectionViewModel<T> : ViewModelBase, IImportLibrari
 
     internal void ChangeSelection(bool selectionState)
     {
-        // Raised before the items change, so any listener reading these values sees the old
+        // Raised after the items change, so any listener reading these values sees the new
         // selection.
-        RaisePropertyChanged("NeedsSchemaTransformation");
-        RaisePropertyChanged("HasDependencies");
         _silent = true;
         foreach (var caexItem in CAEXObjectCollection)
         {
             caexItem.IsSelected = selectionState;
         }
         _silent = false;
+        RaisePropertyChanged("NeedsSchemaTransformation");
+        RaisePropertyChanged("HasDependencies");
     }
 
     internal void ChangeTransform(bool transState)
