@@ -74,7 +74,7 @@ namespace Aml.Editor.ViewModels.EditorViewModels
 
         private bool CalculateCommandCanExecute(object? parameter)
         {
-            return true;
+            return FileEditor != null;
         }
 
         /// <summary>
