@@ -207,11 +207,23 @@ namespace Aml.Editor.ViewModels.EditorViewModels
         /// <param name="e">The <see cref="RunWorkerCompletedEventArgs" /> instance containing the event data.</param>
         private void ValidationWorkerRunCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e?.Error != null)
+            {
+                // The failed run counts as one error, so HasErrors does not report the document
+                // as checked and valid.
+                ErrorCount = 1;
+                Description = $"Document validation could not be completed: {e.Error.Message}";
+                if (ShowMessage)
+                    MessageBox.Show(Description, "AMLEditor", MessageBoxButton.OK, MessageBoxImage.Error);
+                ValidationDone?.Invoke(this, EventArgs.Empty);
+                return;
+            }
+
             //The CAEX validator returns a list of ValidationElements that holds all information about found errors
             var results = e?.Result as List<ValidationElement>;
             
 
-            // A null result means the work failed or produced no list; no message is shown and
+            // A null result means the work produced no list; no message is shown and
             // ValidationDone is not raised.
             if (results == null) return;
 
