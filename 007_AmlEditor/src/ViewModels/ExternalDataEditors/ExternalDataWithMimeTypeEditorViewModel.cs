@@ -428,7 +428,7 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
                 // CreatePartURI makes the next lookup fail.
                 uri = AMLContainerPartEditor.CreatePartURI(uri)?.OriginalString;
             }
-            if (!MainViewModel.Instance.AMLContainerEditor.AMLContainerParts.TryGetValue(uri, out var parent))
+            if (uri == null || !MainViewModel.Instance.AMLContainerEditor.AMLContainerParts.TryGetValue(uri, out var parent))
             {
                 return false;
             }
@@ -499,8 +499,12 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
                 globalID = parts[1];
                 SelectedExternalFile = ExternalFiles.FirstOrDefault(f => FilesAreEqual(f.Item1, filePath));
             }
-            else if (!string.IsNullOrEmpty(filePath))
+            else if (!string.IsNullOrEmpty(filePath) || parts.Length == 1)
             {
+                if (string.IsNullOrEmpty(filePath))
+                {
+                    filePath = parts[0];
+                }
                 SelectedExternalFile = ExternalFiles.FirstOrDefault(f => FilesAreEqual(f.Item1, filePath));
             }
 
