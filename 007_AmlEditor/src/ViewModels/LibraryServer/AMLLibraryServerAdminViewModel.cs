@@ -41,8 +41,8 @@ namespace Aml.Editor.ViewModels.LibraryServer
             // The handler is subscribed before SelectedData is set, so setting the first data
             // entry already fills FileResources.
             DataSelectionEvent += DataSelectionChanged;
-            // The SelectedData setter reads ContentType without a null check. An empty
-            // DataViewModelCollection would therefore throw here.
+            // The SelectedData setter accepts null, so an empty DataViewModelCollection leaves
+            // SelectedData null.
             SelectedData = DataViewModelCollection.FirstOrDefault();
             Title = ServerName + "-" + ServiceName + ": Service Administration for AML Library Spaces";
             InitFolderInformation();
@@ -242,7 +242,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
                 // SelectedData. IsSignDataView drives LoadKeyfileCommand's CanExecute.
                 _selectedData = value;
                 DataSelectionEvent?.Invoke(this, EventArgs.Empty);
-                IsSignDataView = _selectedData.ContentType == AMLFileContentType.SignData;
+                IsSignDataView = _selectedData?.ContentType == AMLFileContentType.SignData;
             }
         }
 
@@ -442,7 +442,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
             var availableFiles = new List<AMLFileMetaModel>();
             FileResources?.Clear();
 
-            switch (SelectedData.ContentType)
+            switch (SelectedData?.ContentType)
             {
                 case AMLFileContentType.ApplicationInterface:
                 case AMLFileContentType.PreferredInterface:
