@@ -46,6 +46,7 @@ public class AMLLibraryServerDataViewModel : CredentialsViewModel, IDataErrorInf
                 return checkConnection.Item2;
             }
             ConnectionIsTested = true;
+            return null;
         }
         return "No connection to service";
     }
@@ -68,9 +69,13 @@ public class AMLLibraryServerDataViewModel : CredentialsViewModel, IDataErrorInf
         // ConnectionIsValid result decides whether rebuilding may start.
         if (!ConnectionIsTested)
         {
-            var check = await (await this._serverViewModel.GetLibraryService())?.CheckDataConnection(Data);
-            ConnectionIsValid = check.Item1;
-            ConnectionIsTested = true;
+            var libraryService = await this._serverViewModel.GetLibraryService();
+            if (libraryService != null)
+            {
+                var check = await libraryService.CheckDataConnection(Data);
+                ConnectionIsValid = check.Item1;
+                ConnectionIsTested = true;
+            }
         }
         // Both false and null (never determined) refuse the rebuild.
         if (ConnectionIsValid != true)
