@@ -2253,6 +2253,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
                         using (MemoryStream memStm = new MemoryStream())
                         {
                             await stm.CopyToAsync(memStm);
+                            memStm.Seek(0, SeekOrigin.Begin);
                             // The catalogue is loaded from the copied memory stream.
                             var catalog = ProductCatalog.Load(memStm);
                             if (catalog == null)
