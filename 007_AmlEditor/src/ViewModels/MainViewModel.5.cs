@@ -972,7 +972,7 @@ namespace Aml.Editor.ViewModels
                                 referenceType.Path = "."+referenceType.Path;
                             }                           
                         }
-                        catch (UnauthorizedAccessException ex)
+                        catch (Exception ex) when (ex is UnauthorizedAccessException || ex is IOException)
                         {
                             // A write failure for one related part is reported and skipped, so the
                             // other parts and the main document are still saved.
@@ -986,13 +986,14 @@ namespace Aml.Editor.ViewModels
             // save final AML file to disk
             try
             {
-                // A failed write is reported but not returned as failure; the method still
-                // continues and returns true.
+                // A failed write is reported and returned as failure; the backup file is kept.
                 SaveToFileWithExternalReferenceLocation(filePath);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, @"AMLEditor", MessageBoxButton.OK, MessageBoxImage.Error);
+                UndoRedoService.Resume(CAEXDocument);
+                return false;
             }
 
             if (CAEXFileEditor?.FileEditor is not null)
