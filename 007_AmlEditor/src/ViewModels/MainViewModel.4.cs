@@ -568,9 +568,9 @@ namespace Aml.Editor.ViewModels
 
         private async Task InitializeAutomationMLSource(bool wait = true)
         {
-            await SearchForAutomationMlFiles().ConfigureAwait(false);
+            await SearchForAutomationMlFiles();
 
-            // Runs after ConfigureAwait(false), so this may continue off the UI thread.
+            // Awaiting on the captured context keeps the remaining lines on the UI thread.
             CanImportFromAutomationML = _automationMlFiles is { IsEmpty: false };
 
             ((RelayCommand)_importFromAMLCommand)?.RaiseCanExecuteChanged();

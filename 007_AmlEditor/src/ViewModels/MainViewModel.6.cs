@@ -110,8 +110,8 @@ namespace Aml.Editor.ViewModels
                 {
                     tasks.Add(SearchAutomationMLPage(page, ct));
                 });
-                // ConfigureAwait(false) means the remaining lines may run off the UI thread.
-                await Task.WhenAll(tasks).ConfigureAwait(false);
+                // Awaiting on the captured context keeps the remaining lines on the UI thread.
+                await Task.WhenAll(tasks);
             }
             catch (Exception e)
             {
@@ -702,7 +702,7 @@ namespace Aml.Editor.ViewModels
             }
 
             // check if external reference file exists and delete in case
-            var file = Path.Combine(ExternalLibFolder(Path.GetDirectoryName(FilePath)), external.ExternalDocument.CAEXFile.FileName);
+            var file = Path.Combine(ExternalLibFolder(Path.GetDirectoryName(FilePath)), external.ExternalDocument?.CAEXFile?.FileName ?? Path.GetFileName(externalReference.Path));
             if (File.Exists(file))
             {
                 File.Delete(file);
