@@ -113,6 +113,7 @@ namespace Aml.Editor.ViewModels
             if (path == NOFILE)
             {
                 if (!SaveAMLFile("")) return false;
+                path = FilePath;
             }
             else
             {
@@ -387,14 +388,13 @@ namespace Aml.Editor.ViewModels
             // address again.
             ReferenceResolverService?.ClearRedirection();
             var folderInfo = new DirectoryInfo(AMLUtils.ServerProfileFolder);
-            // Without a server profile folder nothing is redirected, not even the global or local
-            // redirections, because the method returns before reaching them.
-            if (!folderInfo.Exists)
-                return;
-
-            foreach (var redirectionFile in folderInfo.EnumerateFiles("*.redirect.json"))
+            // Without a server profile folder only the global and local redirections are applied.
+            if (folderInfo.Exists)
             {
-                LoadRedirections(redirectionFile.FullName, true, false);
+                foreach (var redirectionFile in folderInfo.EnumerateFiles("*.redirect.json"))
+                {
+                    LoadRedirections(redirectionFile.FullName, true, false);
+                }
             }
             foreach (var redirection in StartPageViewModel.GlobalRedirections)
             {
