@@ -140,10 +140,10 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             {
                 if (!_amlContainerEditor.AMLContainerParts.TryGetValue(urlPart, out var part))
                     continue;
-                if (containerPart != null)
+                if (part != null)
                 {
-                    containerPart.RelatedContent?.ClearAll();
-                    containerPart.DeletePart();
+                    part.RelatedContent?.ClearAll();
+                    part.DeletePart();
                 }
                 _amlContainerEditor.AMLContainerParts.Remove(urlPart);
             }
