@@ -395,9 +395,8 @@ public class CAEXAttributeEditor : CAEXPropertyEditor
         RefSemantic?.Updater.Unsubscribe(RefSemantic);
         RefSemantic = new CAEXSequenceOfStringAttributesEditor<RefSemanticType>(Updater, Attribute.RefSemantic,
                                                                                 "CorrespondingAttributePath", _isDerived);
-        // RefSemantic has already been replaced at this point, so this unsubscribes the new
-        // semantic editor, not the old constraint editor.
-        Constraint?.Updater.Unsubscribe(RefSemantic);
+        // The old constraint editor is unsubscribed before it is replaced.
+        Constraint?.Updater.Unsubscribe(Constraint);
         Constraint = new CAEXConstraintSequenceEditor(this, Attribute.Constraint, _isDerived);
     }
 
