@@ -208,7 +208,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                          where !Sequence.Contains(loadedElement)
                          select loadedElement).ToList()
                      .Select(element => loadedElements.IndexOf(element))
-                     .Where(index => index >= 0))
+                     .Where(index => index >= 0)
+                     .OrderByDescending(index => index))
             {
                 RemoveAt(item);
             }
