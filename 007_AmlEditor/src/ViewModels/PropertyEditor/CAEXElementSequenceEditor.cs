@@ -104,8 +104,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             var loadedElements = Items.Select(e => e.CAEXObject).ToList();
             foreach ( var loadedElement in loadedElements.Where(loadedElement => !_sequence.Contains(loadedElement)).ToList())
             {
-                // The index comes from the first snapshot, taken before any removal.
-                RemoveAt(loadedElements.IndexOf(loadedElement));
+                // The index comes from the current items, taken after earlier removals.
+                RemoveAt(Items.Select(e => e.CAEXObject).ToList().IndexOf(loadedElement));
             }
 
             loadedElements = Items.Select(e => e.CAEXObject).ToList();
