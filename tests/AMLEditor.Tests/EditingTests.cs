@@ -109,6 +109,26 @@ public class EditingTests
         Assert.Null(value.Error);
     }
 
+    [Fact]
+    public void AMimeTypeValueSwitchedToMultiLineReadsBackOnOneLine()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="values.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <InstanceHierarchy Name="Plant">
+                <InternalElement Name="Manual" ID="manual"><Attribute Name="MIMEType" AttributeDataType="xs:string"><Value>application/pdf</Value></Attribute></InternalElement>
+              </InstanceHierarchy>
+            </CAEXFile>
+            """);
+        var mimeType = ((InternalElementType)document.FindByID("manual")).Attribute.First();
+        var value = new CAEXElementValueProperty(mimeType, mimeType.ValueAttributes[0], false);
+
+        value.MultiLineEditor = true;
+
+        Assert.Equal("application/pdf", value.GetValue(null));
+        Assert.False(value.MultiLineEditor);
+    }
+
     private sealed class Place : LocationViewModel
     {
         public int Shown;

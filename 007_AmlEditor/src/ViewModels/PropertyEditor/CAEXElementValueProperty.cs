@@ -279,7 +279,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                     return;
                 // Switching back to single line is refused while the value holds line breaks,
                 // since the text would be hidden.
-                if (!value && HasMultilines)
+                if (!value && IsMultiLineStringType && HasWhiteSpace(CaexValue.GetDecodedValue()?.ToString()))
                     return;
                 _multiLineEditor = value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(MultiLineEditor)));
