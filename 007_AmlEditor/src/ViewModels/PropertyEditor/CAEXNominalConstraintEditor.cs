@@ -106,7 +106,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         {
             // A null value falls back to the default encoding for the type of the attribute that
             // defines the constraint.
-            return arg?.DefaultValue ?? XmlTypeCodeExtensions.DefaultEncodedValue(new CaexValue(NominalConstraint.Node, "", NominalConstraint.AttributeTypeDefiningAttribute.Node).TypeCodeOfAttribute);
+            return arg?.Value ?? XmlTypeCodeExtensions.DefaultEncodedValue(new CaexValue(NominalConstraint.Node, "", NominalConstraint.AttributeTypeDefiningAttribute.Node).TypeCodeOfAttribute);
         }
 
         /// <summary>
