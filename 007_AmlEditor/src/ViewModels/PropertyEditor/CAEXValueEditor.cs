@@ -179,7 +179,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             // NominalScaledType and its attribute-type node, so a nominal value still gets a typed
             // value.
             get => base.Value ?? (
-                Element.Parent?.Name != WEF.XmlCAEXSchema.XName(Element, nameof(ObjectType.NominalScaledType)) ? 
+                Element == null || Element.Parent?.Name != WEF.XmlCAEXSchema.XName(Element, nameof(ObjectType.NominalScaledType)) ? 
                     null : 
                     new CaexValue(Element.Parent, Element, (Element.Parent.CreateCAEXWrapper() as NominalScaledTypeType)?.AttributeTypeDefiningAttribute.Node));
             set => base.Value = value;
