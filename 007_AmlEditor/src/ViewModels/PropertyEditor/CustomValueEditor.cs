@@ -42,6 +42,7 @@ public class CustomValueEditor : CAEXPropertyEditor, ICustomTypeDescriptor
             // Stays null when the object does not implement IAttributeValueType; GetProperties
             // needs it set.
             attributeValueObject = value as IAttributeValueType;
+            pd = null;
         }
     }
 
@@ -106,7 +107,7 @@ public class CustomValueEditor : CAEXPropertyEditor, ICustomTypeDescriptor
         // Already got the collection - just return it
         if (pd is not null)
         {
-            // Built once per instance and cached; later changes to ValueAttributes are not
+            // Built once per CAEXObject and cached; later changes to ValueAttributes are not
             // reflected in it.
             return pd;
         }
