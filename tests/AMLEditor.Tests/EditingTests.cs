@@ -45,6 +45,23 @@ public class EditingTests
     }
 
     [Fact]
+    public void LibrariesThatUseEachOtherAreEachWalkedOnce()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="libs.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <RoleClassLib Name="Drives"><RoleClass Name="Motor" RefBaseClassPath="Sensors/Probe" /></RoleClassLib>
+              <RoleClassLib Name="Sensors"><RoleClass Name="Probe" /><RoleClass Name="Encoder" RefBaseClassPath="Drives/Motor" /></RoleClassLib>
+            </CAEXFile>
+            """);
+        var graph = new LibraryDependencyGraph(document.CAEXFile);
+
+        graph.AnalyzeDependencies();
+
+        Assert.Equal("Drives>Sensors Sensors>Drives", string.Join(" ", graph.NodeCollection.SelectMany(n => n.Connections).Select(c => c.Source.Label + ">" + c.Target.Label)));
+    }
+
+    [Fact]
     public void AttributeDataTypesMapToTheirSchemaNames()
     {
         Assert.Equal("xs:double", AttributeDataTypeEnum.xsDouble.DescriptionAttr());

@@ -20,6 +20,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
 
         private RelayCommand<object> _showDependenciesmand = null;
         private bool _showNavigation;
+        private readonly HashSet<LibraryNodeViewModel> _visitedNodes = new HashSet<LibraryNodeViewModel>();
 
         private RelationViewModel Dependency = new RelationViewModel()
         {
@@ -197,6 +198,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         private void AddLibWithReferences(CAEXObject sourceLib, Dictionary<(string, string), LibraryNodeViewModel> libraryNodes)
         {
             var sourceNode = AddNode(sourceLib, libraryNodes);
+            if (!_visitedNodes.Add(sourceNode))
+                return;
 
             foreach (var lib in sourceLib.AllLibraryReferences().OfType<CAEXObject>())
             {
@@ -210,9 +213,8 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                 if (relation != null)
                 {
                     sourceNode.AddConnection(new LibraryConnectionViewModel(sourceNode, targetNode, relation));
-                    // This recurses only when a relation was found. Because AddNode returns
-                    // existing nodes, a library reached again is still walked again. Termination
-                    // depends on the reference chain itself, not on any visited set.
+                    // This recurses only when a relation was found. A node that was already
+                    // walked is not walked again, so termination relies on the visited set.
                     AddLibWithReferences(lib, libraryNodes);
                 }
                 else
@@ -332,6 +334,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             NodeCollection.Clear();
             Relations.Clear();
             SelectedRelations.Clear();
+            _visitedNodes.Clear();
             // LibraryNodes
             var libraryNodes = new Dictionary<(string, string), LibraryNodeViewModel>();
 
