@@ -2406,7 +2406,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
             // A new version receives a new GUID and a revision whose old version is "alias@path",
             // for example "Lib_v1@MyLib/ClassA".
             caexObject.AssignNewGuidAsID(false);
-            caexObject.New_Revision(DateTime.Now, Environment.UserName).OldVersion = $"{libraryVersion.OldVersion.AliasFromReference(result.Item1.Schema)}{'@'}{caexObject.CAEXPath()}";
+            caexObject.New_Revision(DateTime.Now, Environment.UserName).OldVersion = $"{libraryVersion.OldVersion.AliasFromReference(MainViewModel.Instance.CAEXDocument.Schema)}{'@'}{caexObject.CAEXPath()}";
 
             MainViewModel.EndTransaction();
         }

@@ -43,7 +43,7 @@ public class ClassVersionRelationIssue : ReviewIssue
 
         // The alias is taken from the library-level reference and combined with the class path as
         // "alias@path".
-        var alias = CAEXPathBuilder.AliasFromReference(newRevision.OldVersion, oldLibrary.CAEXSchema());
+        var alias = CAEXPathBuilder.AliasFromReference(newRevision.OldVersion, newLibrary.CAEXSchema());
 
         var classPath = newClass.CAEXPath();
         // Both revision entries are added inside one transaction so they can be undone together.
