@@ -40,15 +40,15 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Validation
                 switch (caexObject)
                 {
                     case SystemUnitClassLibType _:
-                        // Class libraries in CAEX 3.0 are skipped; only older schema versions get
-                        // their attributes checked for type references.
-                        if (caexObject.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX3_0) continue;
+                        // Class libraries in older schema versions are skipped; only CAEX 3.0 gets
+                        // its attributes checked for type references.
+                        if (caexObject.CAEXSchema() != CAEXDocument.CAEXSchema.CAEX3_0) continue;
                         break;
                     case RoleClassLibType _:
-                        if (caexObject.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX3_0) continue;
+                        if (caexObject.CAEXSchema() != CAEXDocument.CAEXSchema.CAEX3_0) continue;
                         break;
                     case InterfaceClassLibType _:
-                        if (caexObject.CAEXSchema() == CAEXDocument.CAEXSchema.CAEX3_0) continue;
+                        if (caexObject.CAEXSchema() != CAEXDocument.CAEXSchema.CAEX3_0) continue;
                         break;
                     case AttributeTypeLibType _:
                         foreach (var attributeFamilyType in caexObject.Descendants<AttributeFamilyType>())
