@@ -179,7 +179,7 @@ namespace Aml.Editor.ViewModels.Publication
         {
             // Percent escapes are decoded and spaces removed before comparison, so "My%20Lib.aml"
             // and "MyLib.aml" match.
-            return Uri.UnescapeDataString(path).Replace(" ", "");
+            return Uri.UnescapeDataString(path ?? string.Empty).Replace(" ", "");
         }
         internal bool IsAcceptedMetaInformation(MetaInformation metaInformation)
         {
@@ -541,7 +541,7 @@ namespace Aml.Editor.ViewModels.Publication
             {
                 // Several root libraries are named collectively as "Libraries"; a single one uses
                 // its own tag name, e.g. "MyLib_Ext" when an extension is set.
-                if (document.CAEXFile.Count() > 1)
+                if (document.CAEXFile.Count() != 1)
                 {
                     return
                         string.IsNullOrEmpty(this.Extension) ? "Libraries" :
