@@ -155,9 +155,9 @@ namespace Aml.Editor.ViewModels.Publication
                 if (!_serverData.ConnectionIsTested)
                 {
                     Connecting = true;
-                    // ConfigureAwait(false) lets the rest of this method, including the property
-                    // changes, run off the UI thread.
-                    await _serverData.TestConnection().ConfigureAwait(false);
+                    // The rest of this method, including the property changes, resumes on the
+                    // calling (UI) thread.
+                    await _serverData.TestConnection();
                     Connecting = false;
                 }
 
@@ -328,9 +328,9 @@ namespace Aml.Editor.ViewModels.Publication
             {
                 if (AMLLibraryServerConfiguration.IsAMLFileServer)
                 {
-                    // Unlike the other items, there is no null check on the active writeable
-                    // server here.
-                    SigningItem.ServerData = AMLLibraryServerConfiguration.Instance.ActiveWriteableLibraryServer.SignData();
+                    // Like the other items, a missing active writeable server leaves no server
+                    // data here.
+                    SigningItem.ServerData = AMLLibraryServerConfiguration.Instance.ActiveWriteableLibraryServer?.SignData();
                 }
                 else
                 {
