@@ -203,7 +203,7 @@ public partial class AMLTreeView : UserControl
 		}
 		using (Stream filestream = filePart.GetStream())
 		{
-			resolvedFileName = Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + Path.GetExtension(filename);
+			resolvedFileName = Path.Combine(Path.GetTempPath(), Path.GetFileNameWithoutExtension(Path.GetTempFileName()) + Path.GetExtension(filename));
 			using (FileStream fileStream = File.OpenWrite(resolvedFileName))
 			{
 				filestream.CopyTo(fileStream);
