@@ -212,10 +212,10 @@ namespace Aml.Editor.Views
                     SetEditorSettings(vcell, editorType ?? typeof(XamMaskedEditor), cellEditorType ?? propertyStyles["YearStyle"] as Style, typeof(ushort));
                     break;
                 case XmlTypeCode.None:
-                    SetEditorSettings(vcell, editorType ?? typeof(XamDateTimeEditor), cellEditorType, typeof(DateTime));
+                    SetEditorSettings(vcell, editorType ?? typeof(XamTextEditor), cellEditorType, typeof(string));
                     break;
                 case XmlTypeCode.Text:
-                    SetEditorSettings(vcell, editorType ?? typeof(XamDateTimeEditor), cellEditorType, typeof(DateTime));
+                    SetEditorSettings(vcell, editorType ?? typeof(XamTextEditor), cellEditorType, typeof(string));
                     break;
                 case XmlTypeCode.GMonthDay:
                     SetEditorSettings(vcell, editorType ?? typeof(XamDateTimeEditor), cellEditorType ?? propertyStyles["MonthDayStyle"] as Style, typeof(DateTime));
