@@ -55,11 +55,13 @@ namespace Aml.Editor.Views.Dialogs
 
 
         /// <summary>
-        /// The alias is written even while validation reports an error; the reference list is
+        /// The alias is written only when validation reports no error; the reference list is
         /// refreshed after the change.
         /// </summary>
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
+            if (!string.IsNullOrEmpty(this["Alias"]))
+                return;
             _extRef.Alias = Alias;
             MainViewModel.Instance.UpdateExternalReferenceList(_extRef, false);
             Close();
