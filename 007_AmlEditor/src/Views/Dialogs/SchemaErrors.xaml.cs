@@ -232,6 +232,11 @@ public partial class SchemaErrors : MetroWindow, INotifyPropertyChanged
         {
             //Caught in the Validation Event handler
         }
+        catch (XmlException ex)
+        {
+            DisplayValidationError(ex.Message, ex.LinePosition, ex.LineNumber);
+            ErrorLog.Add(new Tuple<string, string>($"Line {ex.LineNumber}:", ex.Message));
+        }
     }
 
     /// <summary>
@@ -308,7 +313,16 @@ public partial class SchemaErrors : MetroWindow, INotifyPropertyChanged
 
         // The edited text is parsed again so the saved file has what the user sees, not the
         // original document.
-        var aml = CAEXDocument.LoadFromStream(new MemoryStream(byteArray), false);
+        CAEXDocument aml;
+        try
+        {
+            aml = CAEXDocument.LoadFromStream(new MemoryStream(byteArray), false);
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message, "AMLEditor", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
 
         SaveFileDialog sfd = new SaveFileDialog()
         {
@@ -437,9 +451,9 @@ public partial class SchemaErrors : MetroWindow, INotifyPropertyChanged
 
         public void Clear()
         {
-            // TextSegmentCollection enumeration while removing depends on that collection's
-            // tolerance for changes during iteration.
-            foreach (TextMarker marker in _markers)
+            // A copy is enumerated, so removing from the TextSegmentCollection does not disturb
+            // the iteration.
+            foreach (TextMarker marker in _markers.ToList())
             {
                 Remove(marker);
             }
