@@ -55,9 +55,11 @@ namespace Aml.Editor.Views.Dialogs
         /// <returns>True if the Wpf window is inside any physical screen</returns>
         public static bool IsWindowOnAnyScreen(Window window, double windowSizeX, double windowSizeY, bool autoAdjustWindow)
         {
-            // Bounds come from the screen holding most of the window, in that screen's own pixels
-            // while Left and Top are WPF units; the two only match at 100% scaling.
+            // Bounds come from the screen holding most of the window, converted from that screen's
+            // own pixels to WPF units so they match Left and Top.
             forms.Screen activeScreen = forms.Screen.FromHandle(new WindowInteropHelper(window).Handle);
+            Rectangle bounds = activeScreen.WorkingArea;
+            Rect workingArea = new Rect(RealPixelsToWpf(window, new Point(bounds.Left, bounds.Top)), RealPixelsToWpf(window, new Point(bounds.Right, bounds.Bottom)));
 
             bool isLeftOnScreen = false;
             bool isTopOnScreen = false;
@@ -65,22 +67,22 @@ namespace Aml.Editor.Views.Dialogs
             bool isRigthOnScreen = false;
 
 
-            if (window.Left >= activeScreen.WorkingArea.Left)
+            if (window.Left >= workingArea.Left)
             {
                 isLeftOnScreen = true;
             }
 
-            if (window.Top >= activeScreen.WorkingArea.Top)
+            if (window.Top >= workingArea.Top)
             {
                 isTopOnScreen = true;
             }
 
-            if (window.Top + windowSizeY <= activeScreen.WorkingArea.Bottom)
+            if (window.Top + windowSizeY <= workingArea.Bottom)
             {
                 isBottomOnScreen = true;
             }
 
-            if (window.Left + windowSizeX <= activeScreen.WorkingArea.Right)
+            if (window.Left + windowSizeX <= workingArea.Right)
             {
                 isRigthOnScreen = true;
             }
@@ -94,30 +96,30 @@ namespace Aml.Editor.Views.Dialogs
                 if (!isLeftOnScreen)
                 {
                     // move to within the screen by the amount we are off
-                    window.Left -= window.Left - activeScreen.WorkingArea.Left;
+                    window.Left -= window.Left - workingArea.Left;
                 }
 
                 if (!isTopOnScreen)
                 {
-                    window.Top -= window.Top - activeScreen.WorkingArea.Top;
+                    window.Top -= window.Top - workingArea.Top;
                 }
 
                 if (!isBottomOnScreen)
                 {
                     // Moves up by the amount the bottom sticks out past the working area.
-                    window.Top -= (window.Top + windowSizeY) - activeScreen.WorkingArea.Bottom;
+                    window.Top -= (window.Top + windowSizeY) - workingArea.Bottom;
 
                     // if the window is taller than the working area, keep its top on the screen.
-                    if (window.Top < activeScreen.WorkingArea.Top)
+                    if (window.Top < workingArea.Top)
                     {
                         // don't exactly cling to the top. move it down just a bit.
-                        window.Top = activeScreen.WorkingArea.Top + 10;
+                        window.Top = workingArea.Top + 10;
                     }
                 }
 
                 if (!isRigthOnScreen)
                 {
-                    window.Left -= (window.Left + windowSizeX) - activeScreen.WorkingArea.Right;
+                    window.Left -= (window.Left + windowSizeX) - workingArea.Right;
                 }
             }
 
