@@ -27,7 +27,11 @@ namespace Aml.Editor.Views.Dialogs
         /// </summary>
         private void PasswordPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            PWD.Password = ((LoginBoxViewModel)this.DataContext).Password;
+            var password = ((LoginBoxViewModel)this.DataContext).Password;
+            if (PWD.Password != password)
+            {
+                PWD.Password = password;
+            }
         }
 
         private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
