@@ -40,6 +40,7 @@ public partial class PluginWindow : EditorContentPane
                 break;
             case nameof(IAMLPluginView.PaneImage):
                 // The pane icon is decoded again at 16×16 from the plug-in's image source.
+                if (this.Plugin.PaneImage == null) break;
                 BitmapImage bitmapImage = new BitmapImage();
                 bitmapImage.BeginInit();
                 bitmapImage.UriSource = this.Plugin.PaneImage.UriSource;
