@@ -45,6 +45,23 @@ public class EditingTests
     }
 
     [Fact]
+    public void LibrariesThatUseEachOtherAreEachWalkedOnce()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="libs.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <RoleClassLib Name="Drives"><RoleClass Name="Motor" RefBaseClassPath="Sensors/Probe" /></RoleClassLib>
+              <RoleClassLib Name="Sensors"><RoleClass Name="Probe" /><RoleClass Name="Encoder" RefBaseClassPath="Drives/Motor" /></RoleClassLib>
+            </CAEXFile>
+            """);
+        var graph = new LibraryDependencyGraph(document.CAEXFile);
+
+        graph.AnalyzeDependencies();
+
+        Assert.Equal("Drives>Sensors Sensors>Drives", string.Join(" ", graph.NodeCollection.SelectMany(n => n.Connections).Select(c => c.Source.Label + ">" + c.Target.Label)));
+    }
+
+    [Fact]
     public void AttributeDataTypesMapToTheirSchemaNames()
     {
         Assert.Equal("xs:double", AttributeDataTypeEnum.xsDouble.DescriptionAttr());
@@ -107,6 +124,26 @@ public class EditingTests
         Assert.Equal("true", running.Value);
         Assert.Equal(true, value.GetValue(null));
         Assert.Null(value.Error);
+    }
+
+    [Fact]
+    public void AMimeTypeValueSwitchedToMultiLineReadsBackOnOneLine()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="values.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <InstanceHierarchy Name="Plant">
+                <InternalElement Name="Manual" ID="manual"><Attribute Name="MIMEType" AttributeDataType="xs:string"><Value>application/pdf</Value></Attribute></InternalElement>
+              </InstanceHierarchy>
+            </CAEXFile>
+            """);
+        var mimeType = ((InternalElementType)document.FindByID("manual")).Attribute.First();
+        var value = new CAEXElementValueProperty(mimeType, mimeType.ValueAttributes[0], false);
+
+        value.MultiLineEditor = true;
+
+        Assert.Equal("application/pdf", value.GetValue(null));
+        Assert.False(value.MultiLineEditor);
     }
 
     private sealed class Place : LocationViewModel
