@@ -26,18 +26,18 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
         // interface classes to 1, system unit classes to 2, role classes to 3 and attribute types
         // to 4, and looks up the external libraries with the same index, so reordering these slots
         // breaks that lookup.
-        Libraries[0] = new AMLLibraryViewModel(null,
-                                               LibTemplate("InstanceHierarchy"));
-        Libraries[1] = new AMLLibraryViewModel(null,
-                                               LibTemplate("InterfaceClassLib"));
-        Libraries[2] = new AMLLibraryViewModel(null,
-                                               LibTemplate("SystemUnitClassLib"));
-        Libraries[3] = new AMLLibraryViewModel(null,
-                                               LibTemplate("RoleClassLib"));
-        Libraries[4] = new AMLLibraryViewModel(null,
-                                               LibTemplate("AttributeTypeLib"));
-        Libraries[5] = new AMLAttributeTreeViewModel(null,
-                                                     LibTemplate("Attribute"));
+        Libraries[IH] = new AMLLibraryViewModel(null,
+                                                LibTemplate("InstanceHierarchy"));
+        Libraries[IC] = new AMLLibraryViewModel(null,
+                                                LibTemplate("InterfaceClassLib"));
+        Libraries[SC] = new AMLLibraryViewModel(null,
+                                                LibTemplate("SystemUnitClassLib"));
+        Libraries[RC] = new AMLLibraryViewModel(null,
+                                                LibTemplate("RoleClassLib"));
+        Libraries[AT] = new AMLLibraryViewModel(null,
+                                                LibTemplate("AttributeTypeLib"));
+        Libraries[AR] = new AMLAttributeTreeViewModel(null,
+                                                      LibTemplate("Attribute"));
 
         InstanceHierarchy.DisplayName = "InstanceHierarchy";
         InterfaceClassLib.DisplayName = "InterfaceClassLib";
@@ -91,11 +91,11 @@ public partial class MainViewModel : MVVMBase.ViewModelBase
         // null, as does a library found in neither the main tree nor an external one.
         return lib switch
                {
-                   InstanceHierarchyType _ => GetLibraryViewModel(0),
-                   RoleClassLibType _ => GetLibraryViewModel(3),
-                   SystemUnitClassLibType _ => GetLibraryViewModel(2),
-                   InterfaceClassLibType _ => GetLibraryViewModel(1),
-                   AttributeTypeLibType _ => GetLibraryViewModel(4),
+                   InstanceHierarchyType _ => GetLibraryViewModel(IH),
+                   RoleClassLibType _ => GetLibraryViewModel(RC),
+                   SystemUnitClassLibType _ => GetLibraryViewModel(SC),
+                   InterfaceClassLibType _ => GetLibraryViewModel(IC),
+                   AttributeTypeLibType _ => GetLibraryViewModel(AT),
                    _ => null
                };
     }

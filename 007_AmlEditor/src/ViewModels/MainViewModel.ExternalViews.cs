@@ -471,19 +471,19 @@ namespace Aml.Editor.ViewModels
 
         public AMLAttributeTreeViewModel AttributeTree
         {
-            get => Libraries[5] as AMLAttributeTreeViewModel;
-            set => Libraries[5] = value;
+            get => Libraries[AR] as AMLAttributeTreeViewModel;
+            set => Libraries[AR] = value;
         }
 
-        public AMLLibraryViewModel AttributeTypeLib => Libraries[4];
+        public AMLLibraryViewModel AttributeTypeLib => Libraries[AT];
 
         public bool CanShowExternals => HasExternals && AllowShowExternals;
 
         public bool HasExternals => ExternalReferenceFiles?.Any() ?? false;
 
-        public AMLLibraryViewModel InstanceHierarchy => Libraries[0];
+        public AMLLibraryViewModel InstanceHierarchy => Libraries[IH];
 
-        public AMLLibraryViewModel InterfaceClassLib => Libraries[1];
+        public AMLLibraryViewModel InterfaceClassLib => Libraries[IC];
 
         public RelayCommand<object> LoadExternalFileCommand { get; private set; }
 
@@ -493,11 +493,11 @@ namespace Aml.Editor.ViewModels
 
         public RelayCommand<object> ReferenceToServerCommand { get; private set; }
 
-        public AMLLibraryViewModel RoleClassLib => Libraries[3];
+        public AMLLibraryViewModel RoleClassLib => Libraries[RC];
 
         public string ShowExternalsToolTip => CanShowExternals ? "" : "No externals are referenced in this document";
 
-        public AMLLibraryViewModel SystemUnitClassLib => Libraries[2];
+        public AMLLibraryViewModel SystemUnitClassLib => Libraries[SC];
 
         /// <summary>
         /// Returns the element tags shown in a library tree of the given CAEX type, or null for
