@@ -341,7 +341,7 @@ namespace Aml.Editor.ViewModels
 
         private bool ZoomOutCommandCanExecute(object parameter)
         {
-            return ZoomFactor < 2.0;
+            return ZoomFactor < ZoomMaximum;
         }
 
         private void ZoomOutCommandExecute(object parameter)
