@@ -37,7 +37,7 @@ namespace Aml.Editor.ViewModels
             {
                 new LogView(logViewer =>
                 {
-                    ((DispatcherObject)View).Dispatcher.InvokeAsync(async () =>
+                    View.Dispatcher.InvokeAsync(async () =>
                     {
                         IAMLLibraryService libraryService = await externalFilesViewModel.SelectedServer.GetLibraryService();
                         if (libraryService == null)
@@ -88,7 +88,7 @@ namespace Aml.Editor.ViewModels
                     });
                 })
                 {
-                    Owner = (Window)View
+                    Owner = View
                 }.ShowDialog();
             }
             else

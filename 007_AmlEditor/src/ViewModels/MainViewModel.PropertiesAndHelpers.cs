@@ -435,7 +435,7 @@ namespace Aml.Editor.ViewModels
         /// </summary>
         internal void ClearAll()
         {
-          ((DispatcherObject)View).Dispatcher.Invoke(() =>
+          View.Dispatcher.Invoke(() =>
             {
                 UndoRedoService.ClearStacks(CAEXDocument);
                 Navigator.ClearStacks();
@@ -477,7 +477,7 @@ namespace Aml.Editor.ViewModels
                 Select(at.AttributeTreeOwner, true, true, true, true);
                 Task.Factory.StartNew(() =>
                 {
-                    ((DispatcherObject)View).Dispatcher?.Invoke(new Action(() =>
+                    View.Dispatcher?.Invoke(new Action(() =>
                     {
                         Select(AttributeTree.SelectCaexNode(at.Node, false, false, true, false, true))?.ExpandAllCommand.Execute(null);
                     }));

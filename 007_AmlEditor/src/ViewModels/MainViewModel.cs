@@ -339,7 +339,7 @@ namespace Aml.Editor.ViewModels
 
 		private void ShowEditorConfigCommandExecute(object args)
 		{
-			var aeditorConfig = new EditorConfig { Owner = View as Window };
+			var aeditorConfig = new EditorConfig { Owner = View };
 			aeditorConfig.ShowDialog();
 		}
 
