@@ -739,9 +739,8 @@ namespace Aml.Editor.ViewModels
 
                         // Interfaces seen for the first time are selected and remembered; known
                         // ones keep the user's earlier choice.
-                        var (item1, item2) = SelectedInterfaces.FirstOrDefault(sel => sel.Item2 == iobj.Name);
-                        var isSelected = item1;
-                        if (item2 == null)
+                        var (isSelected, name) = SelectedInterfaces.FirstOrDefault(sel => sel.Item2 == iobj.Name);
+                        if (name == null)
                         {
                             SelectedInterfaces.Add((true, iobj.Name));
                             iobj.IsSelected = true;
