@@ -422,7 +422,6 @@ namespace Aml.Editor.ViewModels
                 }
 
                 inUse = true;
-                var count = value.SelectedElements.Count;
                 if (value != AttributeTree)
                 {
                     // Libraries 0 to 4 are the tree libraries. Index 5 is the attribute tree,
