@@ -203,7 +203,7 @@ namespace Aml.Editor.ViewModels
             // Writer metadata whose vendor URL ends with the base file name is preferred.
             // Otherwise the base document's own identification is written, together with the
             // project title and ID from its first metadata entry, if any.
-            var mobileMetaInfo = file.GetMetaInformation().FirstOrDefault(s => !string.IsNullOrEmpty(s.WriterVendorURL) && s.WriterVendorURL.EndsWith(externalDocument.CAEXFile.FileName));
+            var baseMetaInfo = file.GetMetaInformation().FirstOrDefault(s => !string.IsNullOrEmpty(s.WriterVendorURL) && s.WriterVendorURL.EndsWith(externalDocument.CAEXFile.FileName));
             var metaFile = referencedDocument.CAEXFile.AMLFile();
 
             var did = new Aml.Editor.ViewModels.Publication.DocumentIdentification(fileModel, referencedDocument);
@@ -222,25 +222,25 @@ namespace Aml.Editor.ViewModels
                     XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Unspecified),
                     "",
                     "");
-            if (mobileMetaInfo != null)
+            if (baseMetaInfo != null)
             {
                 metaFile.SetMetaInformation(
-                    mobileMetaInfo.WriterName,
-                    mobileMetaInfo.WriterID,
-                    mobileMetaInfo.WriterVendor,
-                    mobileMetaInfo.WriterVendorURL,
-                    mobileMetaInfo.WriterVersion,
-                    mobileMetaInfo.WriterVendor,
-                    mobileMetaInfo.LastWritingDateTime,
-                    mobileMetaInfo.WriterProjectTitle,
-                    mobileMetaInfo.WriterProjectID);
+                    baseMetaInfo.WriterName,
+                    baseMetaInfo.WriterID,
+                    baseMetaInfo.WriterVendor,
+                    baseMetaInfo.WriterVendorURL,
+                    baseMetaInfo.WriterVersion,
+                    baseMetaInfo.WriterVendor,
+                    baseMetaInfo.LastWritingDateTime,
+                    baseMetaInfo.WriterProjectTitle,
+                    baseMetaInfo.WriterProjectID);
             }
             else
             {
-                var mayMetaInfo = file.GetMetaInformation().FirstOrDefault();
-                var mobileFileModel = new AMLFileMetaModel(externalDocument.CAEXFile.FileName, AMLFileContentType.Any);
-                var mobileDid = new Aml.Editor.ViewModels.Publication.DocumentIdentification(mobileFileModel, externalDocument);
-                mobileDid.ProvideSourceDocumentInformation(externalDocument, mobileFileModel.ContentType, out sourceDocumentIdentification, out sourceDocumentRevision, out vendorUrl, out writerVendor, out writerVendorId);
+                var firstMetaInfo = file.GetMetaInformation().FirstOrDefault();
+                var baseFileModel = new AMLFileMetaModel(externalDocument.CAEXFile.FileName, AMLFileContentType.Any);
+                var baseDid = new Aml.Editor.ViewModels.Publication.DocumentIdentification(baseFileModel, externalDocument);
+                baseDid.ProvideSourceDocumentInformation(externalDocument, baseFileModel.ContentType, out sourceDocumentIdentification, out sourceDocumentRevision, out vendorUrl, out writerVendor, out writerVendorId);
 
                 metaFile.SetMetaInformation(
                     sourceDocumentIdentification,
@@ -250,8 +250,8 @@ namespace Aml.Editor.ViewModels
                     sourceDocumentRevision,
                     sourceDocumentRevision,
                     XmlConvert.ToString(DateTime.Now, XmlDateTimeSerializationMode.Unspecified),
-                    mayMetaInfo?.WriterProjectTitle,
-                    mayMetaInfo?.WriterProjectID);
+                    firstMetaInfo?.WriterProjectTitle,
+                    firstMetaInfo?.WriterProjectID);
             }
 
             EndTransaction();
