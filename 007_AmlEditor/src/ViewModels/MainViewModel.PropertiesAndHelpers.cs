@@ -435,7 +435,7 @@ namespace Aml.Editor.ViewModels
         /// </summary>
         internal void ClearAll()
         {
-          ((DispatcherObject)View).Dispatcher.Invoke(() =>
+          View.Dispatcher.Invoke(() =>
             {
                 UndoRedoService.ClearStacks(CAEXDocument);
                 Navigator.ClearStacks();
@@ -477,7 +477,7 @@ namespace Aml.Editor.ViewModels
                 Select(at.AttributeTreeOwner, true, true, true, true);
                 Task.Factory.StartNew(() =>
                 {
-                    ((DispatcherObject)View).Dispatcher?.Invoke(new Action(() =>
+                    View.Dispatcher?.Invoke(new Action(() =>
                     {
                         Select(AttributeTree.SelectCaexNode(at.Node, false, false, true, false, true))?.ExpandAllCommand.Execute(null);
                     }));
@@ -739,9 +739,8 @@ namespace Aml.Editor.ViewModels
 
                         // Interfaces seen for the first time are selected and remembered; known
                         // ones keep the user's earlier choice.
-                        var (item1, item2) = SelectedInterfaces.FirstOrDefault(sel => sel.Item2 == iobj.Name);
-                        var isSelected = item1;
-                        if (item2 == null)
+                        var (isSelected, name) = SelectedInterfaces.FirstOrDefault(sel => sel.Item2 == iobj.Name);
+                        if (name == null)
                         {
                             SelectedInterfaces.Add((true, iobj.Name));
                             iobj.IsSelected = true;
