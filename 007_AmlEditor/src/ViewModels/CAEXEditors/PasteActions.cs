@@ -62,7 +62,7 @@ namespace Aml.Editor.ViewModels.CAEXEditors
         public static PasteAction SemanticReferenceAction { get; }
 
         /// <summary>
-        /// Every table entry takes Copy() of the prototype actions a1..a22. Without the copies,
+        /// Every table entry takes Copy() of the prototype actions declared below. Without the copies,
         /// entries would share one option view model, and an edit made for one drop would leak into
         /// the others.
         /// </summary>
@@ -71,29 +71,29 @@ namespace Aml.Editor.ViewModels.CAEXEditors
             ClassInstanceRelations = new NameValueCollection();
             ElementPasteActions = new Dictionary<(string, string), PasteActionList>();
 
-            var a1 = new PasteAction { Option = new PasteOptionViewModel { Name = MOVE_ACTION }, Paste = MoveSourceToTarget};
-            var a2 = new PasteAction { Option = new PasteOptionViewModel { Name = COPY_ACTION, HasEditableName = true }, Paste = CopySourceToTarget };
+            var moveAction = new PasteAction { Option = new PasteOptionViewModel { Name = MOVE_ACTION }, Paste = MoveSourceToTarget};
+            var copyAction = new PasteAction { Option = new PasteOptionViewModel { Name = COPY_ACTION, HasEditableName = true }, Paste = CopySourceToTarget };
             SemanticReferenceAction = new PasteAction { Option = new PasteOptionViewModel { Name = SEMANTIC_REFERENCE_ACTION, HasEditableName = false }, Paste = AddSemanticReference};
-            var a3 = new PasteAction { Option = new PasteOptionViewModel { Name = MIRROR_ACTION, HasEditableName = true }, Paste = MirrorSourceOnTarget };
-            var a4 = new PasteAction { Option = new PasteOptionViewModel { Name = "Assign reference" }, Paste = AddReferenceToSource };
-            var a5 = new PasteAction { Option = new PasteOptionViewModel { Name = "Add mapping" }, Paste = CreateMappingReference };
-            var a6 = new PasteAction { Option = new PasteOptionViewModel { Name = "Add role" }, Paste = CreateInstanceFromSource };
-            var a7 = new PasteAction { Option = new PasteOptionViewModel { Name = "Replace with new instance" }, Paste = ReplaceTargetWithSourceInstance };
+            var mirrorAction = new PasteAction { Option = new PasteOptionViewModel { Name = MIRROR_ACTION, HasEditableName = true }, Paste = MirrorSourceOnTarget };
+            var assignReferenceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Assign reference" }, Paste = AddReferenceToSource };
+            var addMappingAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Add mapping" }, Paste = CreateMappingReference };
+            var addRoleAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Add role" }, Paste = CreateInstanceFromSource };
+            var replaceWithInstanceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Replace with new instance" }, Paste = ReplaceTargetWithSourceInstance };
 
-            var a9 = new PasteAction { Option = new PasteOptionViewModel { Name = "Create InternalLink", HasEditableName = true }, Paste = CreateInternalLink};
+            var createInternalLinkAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Create InternalLink", HasEditableName = true }, Paste = CreateInternalLink};
 
-            var a10 = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
-            var a11 = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
-            var a12 = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
-            var a13 = new PasteAction { Option = new PasteOptionViewModel { Name = "Update instance", HasEditableName = false }, Paste = UpdateAMLInstance };
-            var a14 = new PasteAction { Option = new PasteOptionViewModel { Name = AML_ACTION, HasEditableName = true }, Paste = CreateAMLobject };
-            var a15 = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_INTERNALELEMENT_ACTION, HasEditableName = true }, Paste = CreateInternalElementWithRoleRequirement };
-            var a16 = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_SYSTEMUNITCLASS_ACTION, HasEditableName = true }, Paste = CreateAMLobject };
-            var a17 = new PasteAction { Option = new PasteOptionViewModel { Name = "Generate SystemUnitClass", HasEditableName = true }, Paste = CreateSystemUnitClass };
-            var a18 = new PasteAction { Option = new PasteOptionViewModel { Name = "Generate AttributeType", HasEditableName = true }, Paste = CreateAttributeType };
+            var addInterfaceInstanceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
+            var addAttributeInstanceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
+            var addSystemUnitInstanceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Add instance", HasEditableName = true }, Paste = CreateInstanceFromSource };
+            var updateInstanceAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Update instance", HasEditableName = false }, Paste = UpdateAMLInstance };
+            var createAmlObjectAction = new PasteAction { Option = new PasteOptionViewModel { Name = AML_ACTION, HasEditableName = true }, Paste = CreateAMLobject };
+            var createInternalElementAction = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_INTERNALELEMENT_ACTION, HasEditableName = true }, Paste = CreateInternalElementWithRoleRequirement };
+            var createSystemUnitClassAction = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_SYSTEMUNITCLASS_ACTION, HasEditableName = true }, Paste = CreateAMLobject };
+            var generateSystemUnitClassAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Generate SystemUnitClass", HasEditableName = true }, Paste = CreateSystemUnitClass };
+            var generateAttributeTypeAction = new PasteAction { Option = new PasteOptionViewModel { Name = "Generate AttributeType", HasEditableName = true }, Paste = CreateAttributeType };
 
-            var a21 = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_VERSION_ACTION, HasEditableName = true, IsRevision = true }, Paste = CreateVersionFromClass };
-            var a22 = new PasteAction { Option = new PasteOptionViewModel { Name = DERIVE_ACTION, HasEditableName = true }, Paste = CreateDerivedClass};
+            var createVersionAction = new PasteAction { Option = new PasteOptionViewModel { Name = CREATE_VERSION_ACTION, HasEditableName = true, IsRevision = true }, Paste = CreateVersionFromClass };
+            var deriveAction = new PasteAction { Option = new PasteOptionViewModel { Name = DERIVE_ACTION, HasEditableName = true }, Paste = CreateDerivedClass};
 
             // RoleClass is added twice, so the collection lookup returns
             // "RoleRequirements,SupportedRoleClass". GetActions splits that string on the comma.
@@ -109,9 +109,9 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     },
                     1));
 
@@ -119,70 +119,70 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a5.Copy()
+                        addMappingAction.Copy()
                     }));
 
             ElementPasteActions.Add(("ExternalInterface", "InterfaceNameMapping"),
                 new(
                     new List<PasteAction>
                     {
-                        a5.Copy()
+                        addMappingAction.Copy()
                     }));
 
             ElementPasteActions.Add(("ExternalInterface", "InterfaceIDMapping"),
                 new(
                     new List<PasteAction>
                     {
-                        a5.Copy()
+                        addMappingAction.Copy()
                     }));
 
             ElementPasteActions.Add(("RoleClass", "RoleRequirements"),
                 new(
                     new List<PasteAction>
                     {
-                        a7.Copy(),
-                        a13.Copy()
+                        replaceWithInstanceAction.Copy(),
+                        updateInstanceAction.Copy()
                     }));
 
             ElementPasteActions.Add(("RoleClass", "SupportedRoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a7.Copy()
+                        replaceWithInstanceAction.Copy()
                     }));
 
             ElementPasteActions.Add(("InterfaceClass", "ExternalInterface"),
                 new(
                     new List<PasteAction>
                     {
-                        a10.Copy(),
-                        a7.Copy(),
-                        a4.Copy(),
-                        a13.Copy()
+                        addInterfaceInstanceAction.Copy(),
+                        replaceWithInstanceAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        updateInstanceAction.Copy()
                     }));
 
             ElementPasteActions.Add(("InternalElement", "SystemUnitClassLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a17.Copy(),
+                        generateSystemUnitClassAction.Copy(),
                     }));
 
             ElementPasteActions.Add(("SystemUnitClass", "InstanceHierarchy"),
                 new(
                     new List<PasteAction>
                     {
-                        a12.Copy(),
+                        addSystemUnitInstanceAction.Copy(),
                     }));
 
             ElementPasteActions.Add(("SystemUnitClass", "SystemUnitClassLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     1));
 
@@ -190,33 +190,33 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("RoleClass", "SystemUnitClassLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a14.Copy()
+                        createAmlObjectAction.Copy()
                     }));
             ElementPasteActions.Add(("RoleClass", "InstanceHierarchy"),
                 new(
                     new List<PasteAction>
                     {
-                        a14.Copy()
+                        createAmlObjectAction.Copy()
                     }));
 
             ElementPasteActions.Add(("AttributeType", "AttributeTypeLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     1));
 
@@ -224,89 +224,89 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy(),
-                        a7.Copy(),
-                        a4.Copy(),
-                        a13.Copy()
+                        addAttributeInstanceAction.Copy(),
+                        replaceWithInstanceAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        updateInstanceAction.Copy()
                     }));
 
             ElementPasteActions.Add(("Attribute", "AttributeType"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a18.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        generateAttributeTypeAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "AttributeTypeLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a18.Copy()
+                        generateAttributeTypeAction.Copy()
                     }));
             ElementPasteActions.Add(("Attribute", "Attribute"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "InternalElement"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "RoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "InterfaceClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("Attribute", "ExternalInterface"),
-                new(a2)
+                new(copyAction)
                 {
-                    a1.Copy(),
-                    a2.Copy()
+                    moveAction.Copy(),
+                    copyAction.Copy()
                 });
             ElementPasteActions.Add(("Attribute", "RoleRequirements"),
-                new(a2)
+                new(copyAction)
                 {
-                    a1.Copy(),
-                    a2.Copy()
+                    moveAction.Copy(),
+                    copyAction.Copy()
                 });
 
             ElementPasteActions.Add(("InterfaceClass", "InterfaceClassLib"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     1));
 
@@ -314,9 +314,9 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     },
                     1));
 
@@ -324,43 +324,43 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a9.Copy(),
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        createInternalLinkAction.Copy(),
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     }));
             ElementPasteActions.Add(("ExternalInterface", "InternalElement"),
                 new(
                 new List<PasteAction>
                 {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                 }, 1));
 
             ElementPasteActions.Add(("ExternalInterface", "RoleRequirements"),
                 new(
                     new List<PasteAction>
                     {
-                        a2.Copy()
+                        copyAction.Copy()
                     }));
 
             ElementPasteActions.Add(("ExternalInterface", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("ExternalInterface", "RoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy()
                     },
                     1));
 
@@ -368,16 +368,16 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
             ElementPasteActions.Add(("SupportedRoleClass", "InternalElement"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
 
@@ -385,8 +385,8 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy()
                     },
                     1));
 
@@ -394,76 +394,76 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a3.Copy(),
-                        a17.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        mirrorAction.Copy(),
+                        generateSystemUnitClassAction.Copy()
                     },
                     1));
 
-            var l1 = new PasteActionList(new List<PasteAction>
+            var interfaceClassLibToFile = new PasteActionList(new List<PasteAction>
                     {
-                        a2.Copy(),
-                        a21.Copy()
+                        copyAction.Copy(),
+                        createVersionAction.Copy()
                     }, 1);
             // The second entry, the new-version action, is marked as an optional extension for
-            // library-to-file drops. l2 to l5 repeat this for each library kind.
-            l1[1].Option.IsOptionalExtension = true;
-            ElementPasteActions.Add(("InterfaceClassLib", "CAEXFile"), l1);
+            // library-to-file drops. The lists below repeat this for each library kind.
+            interfaceClassLibToFile[1].Option.IsOptionalExtension = true;
+            ElementPasteActions.Add(("InterfaceClassLib", "CAEXFile"), interfaceClassLibToFile);
 
-            var l2 = new PasteActionList(new List<PasteAction>
+            var systemUnitClassLibToFile = new PasteActionList(new List<PasteAction>
                     {
-                        a2.Copy(),
-                        a21.Copy()
+                        copyAction.Copy(),
+                        createVersionAction.Copy()
                     }, 1);
-            l2[1].Option.IsOptionalExtension = true;
-            ElementPasteActions.Add(("SystemUnitClassLib", "CAEXFile"), l2);
+            systemUnitClassLibToFile[1].Option.IsOptionalExtension = true;
+            ElementPasteActions.Add(("SystemUnitClassLib", "CAEXFile"), systemUnitClassLibToFile);
 
-            var l3 = new PasteActionList(new List<PasteAction>
+            var attributeTypeLibToFile = new PasteActionList(new List<PasteAction>
                     {
-                        a2.Copy(),
-                        a21.Copy()
+                        copyAction.Copy(),
+                        createVersionAction.Copy()
                     }, 1);
-            l3[1].Option.IsOptionalExtension = true;
-            ElementPasteActions.Add(("AttributeTypeLib", "CAEXFile"), l3);
+            attributeTypeLibToFile[1].Option.IsOptionalExtension = true;
+            ElementPasteActions.Add(("AttributeTypeLib", "CAEXFile"), attributeTypeLibToFile);
 
-            var l4 = new PasteActionList(new List<PasteAction>
+            var instanceHierarchyToFile = new PasteActionList(new List<PasteAction>
                     {
-                        a2.Copy(),
-                        a21.Copy()
+                        copyAction.Copy(),
+                        createVersionAction.Copy()
                     }, 1);
-            l4[1].Option.IsOptionalExtension = true;
-            ElementPasteActions.Add(("InstanceHierarchy", "CAEXFile"), l4);
+            instanceHierarchyToFile[1].Option.IsOptionalExtension = true;
+            ElementPasteActions.Add(("InstanceHierarchy", "CAEXFile"), instanceHierarchyToFile);
 
-            var l5 = new PasteActionList(new List<PasteAction>
+            var roleClassLibToFile = new PasteActionList(new List<PasteAction>
                     {
-                        a2.Copy(),
-                        a21.Copy()
+                        copyAction.Copy(),
+                        createVersionAction.Copy()
                     }, 1);
-            l5[1].Option.IsOptionalExtension = true;
-            ElementPasteActions.Add(("RoleClassLib", "CAEXFile"), l5);
+            roleClassLibToFile[1].Option.IsOptionalExtension = true;
+            ElementPasteActions.Add(("RoleClassLib", "CAEXFile"), roleClassLibToFile);
 
             ElementPasteActions.Add(("SystemUnitClass", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a4.Copy(),
-                        a12.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        addSystemUnitInstanceAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     2));
             ElementPasteActions.Add(("RoleClass", "RoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a4.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     2));
 
@@ -471,60 +471,60 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a4.Copy(),
-                        a11.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        addAttributeInstanceAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     2));
             ElementPasteActions.Add(("AttributeType", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("AttributeType", "InternalElement"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("AttributeType", "RoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("AttributeType", "InterfaceClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("AttributeType", "ExternalInterface"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("AttributeType", "RoleRequirements"),
                 new(
                     new List<PasteAction>
                     {
-                        a11.Copy()
+                        addAttributeInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("InterfaceClass", "InterfaceClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a1.Copy(),
-                        a2.Copy(),
-                        a4.Copy(),
-                        a10.Copy(),
-                        a22.Copy(),
-                        a21.Copy()
+                        moveAction.Copy(),
+                        copyAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        addInterfaceInstanceAction.Copy(),
+                        deriveAction.Copy(),
+                        createVersionAction.Copy()
                     },
                     2));
 
@@ -532,97 +532,97 @@ namespace Aml.Editor.ViewModels.CAEXEditors
                 new(
                     new List<PasteAction>
                     {
-                        a12.Copy(),
-                        a7.Copy(),
-                        a4.Copy(),
-                        a13.Copy()
+                        addSystemUnitInstanceAction.Copy(),
+                        replaceWithInstanceAction.Copy(),
+                        assignReferenceAction.Copy(),
+                        updateInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("RoleClass", "InternalElement"),
                 new(
                     new List<PasteAction>
                     {
-                        a6.Copy(),
-                        a14.Copy()
+                        addRoleAction.Copy(),
+                        createAmlObjectAction.Copy()
                     }));
             ElementPasteActions.Add(("RoleClass", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a6.Copy(),
-                        a15.Copy(),
-                        a16.Copy()
+                        addRoleAction.Copy(),
+                        createInternalElementAction.Copy(),
+                        createSystemUnitClassAction.Copy()
                     }));
             ElementPasteActions.Add(("InterfaceClass", "InternalElement"),
                 new(
                     new List<PasteAction>
                     {
-                        a10.Copy()
+                        addInterfaceInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("InterfaceClass", "RoleClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a10.Copy()
+                        addInterfaceInstanceAction.Copy()
                     }));
             ElementPasteActions.Add(("InterfaceClass", "SystemUnitClass"),
                 new(
                     new List<PasteAction>
                     {
-                        a10.Copy()
+                        addInterfaceInstanceAction.Copy()
                     }));
 
             ElementPasteActions.Add(("ExternalInterface", "InterfaceClass"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
             ElementPasteActions.Add(("MappingObject", "RoleRequirements"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
             ElementPasteActions.Add(("MappingObject", "InternalElement"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
 
             ElementPasteActions.Add(("MappingObject", "SupportedRoleClass"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
 
             ElementPasteActions.Add(("AttributeNameMapping", "MappingObject"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
 
             ElementPasteActions.Add(("InterfaceIDMapping", "MappingObject"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
 
             ElementPasteActions.Add(("InterfaceNameMapping", "MappingObject"),
             new(
                 new List<PasteAction>
                 {
-                        a2.Copy(),
-                        a1.Copy()
+                        copyAction.Copy(),
+                        moveAction.Copy()
                 }));
         }
 
