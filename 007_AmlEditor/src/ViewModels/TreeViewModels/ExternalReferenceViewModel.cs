@@ -136,11 +136,11 @@ namespace Aml.Editor.ViewModels.TreeViewModels
         {
             return tagName switch
             {
-                "RoleClassLib" => 3,
-                "SystemUnitClassLib" => 2,
-                "InstanceHierarchy" => 0,
-                "InterfaceClassLib" => 1,
-                "AttributeTypeLib" => 4,
+                "RoleClassLib" => MainViewModel.RC,
+                "SystemUnitClassLib" => MainViewModel.SC,
+                "InstanceHierarchy" => MainViewModel.IH,
+                "InterfaceClassLib" => MainViewModel.IC,
+                "AttributeTypeLib" => MainViewModel.AT,
                 _ => -1,
             };
         }
@@ -190,27 +190,27 @@ namespace Aml.Editor.ViewModels.TreeViewModels
 
             if (externalDocument.InstanceHierarchy.Any())
             {
-                Libraries[0] = (true, null);
+                Libraries[MainViewModel.IH] = (true, null);
             }
 
             if (externalDocument.SystemUnitClassLib.Any())
             {
-                Libraries[2] = (true, null);
+                Libraries[MainViewModel.SC] = (true, null);
             }
 
             if (externalDocument.RoleClassLib.Any())
             {
-                Libraries[3] = (true, null);
+                Libraries[MainViewModel.RC] = (true, null);
             }
 
             if (externalDocument.InterfaceClassLib.Any())
             {
-                Libraries[1] = (true, null);
+                Libraries[MainViewModel.IC] = (true, null);
             }
 
             if (externalDocument.AttributeTypeLib.Any())
             {
-                Libraries[4] = (true, null);
+                Libraries[MainViewModel.AT] = (true, null);
             }
         }
 
