@@ -2205,7 +2205,7 @@ namespace Aml.Editor.ViewModels.TreeViewModels
 
                 node.RefreshNodeInformation(false);
             }
-            ((RelayCommand)MainViewModel.Instance.SaveSplitModelPartsCommand).RaiseCanExecuteChanged();
+            MainViewModel.Instance.SaveSplitModelPartsCommand.RaiseCanExecuteChanged();
             UpdateBinding();
         }
 
