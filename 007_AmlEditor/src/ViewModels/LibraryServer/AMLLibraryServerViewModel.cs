@@ -47,7 +47,6 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// <summary>
         /// THe semaphore to ensure single access of service profile on URL query
         /// </summary>
-        /// <remarks>Issue #841</remarks>
         private SemaphoreSlim semaphore = new SemaphoreSlim(1, 1);
         /// <summary>
         /// Gets the data view model collection.
@@ -177,7 +176,6 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// Gets the name of the proposed file.
         /// </summary>
         /// <value>The name of the proposed file.</value>
-        /// <remarks>Issue #1057</remarks>
         public string ProposedFileName
         {
             get
@@ -737,7 +735,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
             {
                 return LibraryService;
             }
-            //#841 multiple thread access  to a new service profile may cause multiple URL querries issue
+            // multiple thread access  to a new service profile may cause multiple URL querries issue
             try
             {
                 // Only one caller at a time may create and register the service, so one profile
@@ -952,7 +950,7 @@ namespace Aml.Editor.ViewModels.LibraryServer
                         if (ServiceName == Configuration.ActiveReadOnlyLibraryServer?.ServiceName)
                             ConnectionTested?.Invoke(this, EventArgs.Empty);
                     }
-                    catch //#1106 (this invokation in this thread should not throw, anyway)
+                    catch // this invokation in this thread should not throw, anyway
                     {
 
                     }
@@ -1629,7 +1627,6 @@ namespace Aml.Editor.ViewModels.LibraryServer
         /// Determines whether this troubled connection can be check.
         /// </summary>
         /// <returns></returns>
-        /// <remarks>Issue #1137</remarks>
         internal bool CanCheckConnection()
         {
             // After repeated invalid logins the user must confirm, because the server may block
