@@ -343,10 +343,10 @@ namespace Aml.Editor
                 // plug-in toolbars in their own band.
                 ToolBar pluginToolBar = new()
                 {
-                    Name = PluginManagerViewModel.PluginName(((IAMLEditorPlugin)toolBarIntegration).DisplayName),
+                    Name = PluginManagerViewModel.PluginName(toolBarIntegration.DisplayName),
                     HorizontalAlignment = HorizontalAlignment.Left,
                     BandIndex = 2,
-                    ToolTip = ((IAMLEditorPlugin)toolBarIntegration).DisplayName,
+                    ToolTip = toolBarIntegration.DisplayName,
                 };
 
                 foreach (var command in toolBarIntegration.ToolBarCommands)
