@@ -537,7 +537,7 @@ namespace Aml.Editor.Util
                 {
                     var xProp = prop as ISettingsObject;
                     // Entries that are not ISettingsObject produce no element and are skipped.
-                    var settingNode = xProp == null ? null : secNode.OwnerDocument?.CreateElement(((IProperty)xProp).PropertyName);
+                    var settingNode = xProp == null ? null : secNode.OwnerDocument?.CreateElement(xProp.PropertyName);
                     if (settingNode == null)
                     {
                         continue;
@@ -545,7 +545,7 @@ namespace Aml.Editor.Util
 
                     // ToString uses the current culture, so a double such as 1.5 may be written as
                     // "1,5" and only parse back under the same culture.
-                    settingNode.InnerText = ((IProperty)xProp).PropertyValue.ToString();
+                    settingNode.InnerText = xProp.PropertyValue.ToString();
                     _ = secNode.AppendChild(settingNode);
 
                 }
