@@ -18,7 +18,7 @@ namespace Aml.Editor.Views.Dialogs
             base.OnClosed(e);
 
             //Fenster nach Schließen wieder in den Vordergrund bringen
-            (Application.Current.MainWindow as Window)?.Focus();
+            Application.Current.MainWindow?.Focus();
         }
 
         private void folderBtn_Click(object sender, RoutedEventArgs e)
