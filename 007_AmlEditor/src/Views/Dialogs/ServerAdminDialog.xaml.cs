@@ -21,7 +21,7 @@ namespace Aml.Editor.Views.Dialogs
             this.DataContext = viewModel;
 
             // Owner is the main view so the dialog stays in front of it and centers on it.
-            this.Owner = (Window)MainViewModel.Instance.View;
+            this.Owner = MainViewModel.Instance.View;
         }
 
         #region events
