@@ -84,7 +84,7 @@ public partial class PluginWindow : EditorContentPane
         try
         {
             this.ContentGrid.Children.Add(uielement);
-            this.Plugin = view as IAMLEditorView;
+            this.Plugin = view;
             if (this.Plugin is INotifyPropertyChanged propertyChanged)
             {
                 // The weak event manager keeps the plug-in from holding this pane alive; an empty
