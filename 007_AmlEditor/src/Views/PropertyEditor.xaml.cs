@@ -840,7 +840,7 @@ namespace Aml.Editor.Views
                     var caexObject = (ob as CAEXPropertyEditor)?.CAEXObject as CAEXBasicObject ?? (ob as CAEXElementAttributeEditor)?.Element as CAEXBasicObject;
 
                     var dialog = new HeaderEditor(caexObject);
-                    dialog.Owner = MainViewModel.Instance.View as Window;
+                    dialog.Owner = MainViewModel.Instance.View;
                     dialog.ShowDialog();
                 });
 
