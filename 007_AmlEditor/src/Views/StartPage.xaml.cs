@@ -93,7 +93,7 @@ namespace Aml.Editor.Views
                 return;
             }
 
-            ((ContentControl)button).Content = "News";
+            button.Content = "News";
             button.FontWeight = FontWeights.DemiBold;
             button.FontSize = 14.2;
         }
