@@ -87,7 +87,7 @@ namespace Aml.Editor.ViewModels.Dialogs
 		/// </summary>
 		public AMLExternalsViewModel() : base("ExternalViewModel")
 		{
-			((CollectionView)AutomationMLFiles).Filter = FilterFiles;
+			AutomationMLFiles.Filter = FilterFiles;
 			PathIsReadOnly = true;
 		}
 
@@ -299,7 +299,7 @@ namespace Aml.Editor.ViewModels.Dialogs
 
 		private void FilterCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
 		{
-			((CollectionView)AutomationMLFiles).Refresh();
+			AutomationMLFiles.Refresh();
 		}
 
 		private void FilterLibrariesFiles(List<ExternalFileViewModel> fileList, string amlVersion)
@@ -421,7 +421,7 @@ namespace Aml.Editor.ViewModels.Dialogs
 				}
 			}
 
-			((CollectionView)AutomationMLFiles).Refresh();
+			AutomationMLFiles.Refresh();
 			RaisePropertyChanged(nameof(AutomationMLFiles));
 			return true;
 		}
