@@ -575,7 +575,7 @@ namespace Aml.Editor.ViewModels.ExternalDataEditors
                 var mimeTypes = Aml.Engine.AmlObjects.MimeType.MimeTypeMap.GetExtension(MimeType);
                 if (mimeTypes != null)
                 {
-                    extension = mimeTypes[0].TrimStart('.') as string;
+                    extension = mimeTypes[0].TrimStart('.');
                     filter = $"{MimeType} files |" + string.Join(";", mimeTypes.Select(e => $"*{e}"));
                 }
                 else
