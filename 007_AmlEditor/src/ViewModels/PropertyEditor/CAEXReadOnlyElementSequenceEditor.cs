@@ -32,7 +32,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
         #region Private Methods
         protected virtual EDITTYPE CreateEditor(PropertyEditorUpdater updater, OBJECTTYP caexObject)
         {
-            return new EDITTYPE() { CAEXObject = caexObject, Updater = updater } as EDITTYPE;
+            return new EDITTYPE() { CAEXObject = caexObject, Updater = updater };
         }
         #endregion
 
@@ -60,7 +60,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             if (ctor != null)
             {
                 var list = _sequenceQuery.Invoke()
-                    .Where((e) => e as CAEXWrapper != null)
+                    .Where((e) => e != null)
                     .Select(element => ctor.Invoke(new object[] { Updater, element }))
                     .ToList();
 
