@@ -144,7 +144,6 @@ namespace Aml.Editor.ViewModels.Publication.Conformance.Repair
         {
             // Clears any warning from an earlier run before the dialog opens.
             Warning = "";
-            string fileURI = StartPageViewModel.AMLHome + _document.CAEXFile.FileName;
             this.Result = System.Windows.Forms.DialogResult.None;
             var d = new SelfdentDialog(this);
             d.ShowDialog();
