@@ -427,7 +427,6 @@ namespace Aml.Engine.Services.LibraryService
                     if (!r1.IsSuccessful)
                         return (r1.IsSuccessful, r1.Description);
                     var r2 = await client.Move(sourceUri, uri, new MoveParameters { Overwrite = true }).ConfigureAwait(false);
-                    var ok = r2.IsSuccessful;
                     return (r2.IsSuccessful, r2.Description);
                 }
                 else
@@ -504,10 +503,7 @@ namespace Aml.Engine.Services.LibraryService
             var fileStream = await amlDocument.SaveToStreamAsync(true);
             try
             {
-                var (item1, item2) = await PutStreamAsync(data, amlDocument.CAEXFile.FileName, fileStream, replace).ConfigureAwait(false);
-                bool ok = item1;
-                string msg = item2;
-                return (ok, msg);
+                return await PutStreamAsync(data, amlDocument.CAEXFile.FileName, fileStream, replace).ConfigureAwait(false);
             }
             finally
             {
