@@ -115,8 +115,7 @@ public class ClassRepository : IClassRepository
     public Stream SaveToStream()
     {
         var list = _items.Values.SelectMany(l => l).ToList();
-        var options = _jsonSerializerOptions;
-        return new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(list, options));
+        return new MemoryStream(JsonSerializer.SerializeToUtf8Bytes(list, _jsonSerializerOptions));
     }
 
     public string SaveToString()
