@@ -367,8 +367,7 @@ public class FileClient : IAMLLibraryService
 
         try
         {
-            var result = await PutStreamAsync(data, amlDocument.CAEXFile.FileName, fileStream, replace);
-            return result;
+            return await PutStreamAsync(data, amlDocument.CAEXFile.FileName, fileStream, replace);
         }
         finally
         {
