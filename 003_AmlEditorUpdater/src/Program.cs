@@ -20,8 +20,8 @@ namespace Aml.Editor.Updater
                 Thread.Sleep(50);
             }  
 
-            bool isInstalled = (Path.GetExtension(args[0]) == ".msi" && File.Exists(args[0]));
-            if (isInstalled)
+            bool installerExists = (Path.GetExtension(args[0]) == ".msi" && File.Exists(args[0]));
+            if (installerExists)
             {
                 string? version;
                 string? uninstall;
