@@ -240,7 +240,7 @@ namespace Aml.Editor.ViewModels
         {
             // When there is no view, the application dispatcher is used. The plugins are always
             // called on a UI dispatcher.
-            Dispatcher dispatcher = ((DispatcherObject)View)?.Dispatcher ?? Application.Current.Dispatcher;
+            Dispatcher dispatcher = View?.Dispatcher ?? Application.Current.Dispatcher;
             await dispatcher?.BeginInvoke(new Action(() =>
             {
                 try

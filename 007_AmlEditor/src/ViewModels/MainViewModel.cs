@@ -427,7 +427,7 @@ namespace Aml.Editor.ViewModels
 					AMLConfig.Instance.SetPropertyValue("EnableCAEX3",
 						_document.Schema == CAEXDocument.CAEXSchema.CAEX3_0);
 
-					((DispatcherObject)View)?.Dispatcher.InvokeAsync(async () =>
+					View?.Dispatcher.InvokeAsync(async () =>
 					{
 						await UpdateLibrarySignaturesAsync(force: false).ConfigureAwait(false);
 					});
