@@ -439,7 +439,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
                     {
                         // Without a DirPath, the first folder under PlugInFolder that holds the
                         // assembly is deleted.
-                        if (Path.GetFullPath(plugin.FilePath).StartsWith(directory.FullName))
+                        if (Path.GetFullPath(plugin.FilePath).StartsWith(directory.FullName + Path.DirectorySeparatorChar))
                         {
                             directory.Delete(true);
                             break;
@@ -797,7 +797,7 @@ namespace Aml.Editor.PlugInManager.ViewModels
             plugin.DirPath = plugin.DownloadFolder;
             PluginLoader.Instance.Reload();
             // The plug-in loaded from that folder, which a removal in this session terminates.
-            plugin.Plugin = Plugins.FirstOrDefault(p => p.Plugin.GetType().Assembly.Location.StartsWith(plugin.DirPath));
+            plugin.Plugin = Plugins.FirstOrDefault(p => p.Plugin.GetType().Assembly.Location.StartsWith(plugin.DirPath + Path.DirectorySeparatorChar));
         }
 
         private void PostUpdateAction(PluginViewModel plugin)
