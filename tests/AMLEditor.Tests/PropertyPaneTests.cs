@@ -19,7 +19,7 @@ public class PropertyPaneTests : IDisposable
     public void Dispose()
     {
         var changed = typeof(CaexCommand).GetField(nameof(CaexCommand.CAEXElementChangedEvent), BindingFlags.NonPublic | BindingFlags.Static);
-        foreach (var handler in ((Delegate)changed.GetValue(null))?.GetInvocationList().Where(h => h.Target is CAEXPropertyEditor) ?? [])
+        foreach (var handler in ((Delegate)changed.GetValue(null))?.GetInvocationList().Where(h => h.Target?.GetType().Namespace == typeof(CAEXPropertyEditor).Namespace) ?? [])
             changed.SetValue(null, Delegate.Remove((Delegate)changed.GetValue(null), handler));
     }
 
@@ -94,5 +94,32 @@ public class PropertyPaneTests : IDisposable
         // left as they are: the twin name, the empty name and the missing external file
         Assert.Equal(3, validator.NameResults.Count + validator.FileReferenceResults.Count);
         Assert.DoesNotContain(validator.NameResults.Concat(validator.FileReferenceResults), r => r.CanRepair);
+    }
+
+    [Fact]
+    public void AnIDThatOnlyANewMajorVersionMayChangeStaysAfterTheGridValidatesAgain()
+    {
+        var document = CAEXDocument.LoadFromString(
+            """
+            <CAEXFile FileName="versions.aml" SchemaVersion="3.0" xmlns="http://www.dke.de/CAEX">
+              <SystemUnitClassLib Name="Lib">
+                <SystemUnitClass Name="PumpOld" ID="id-old"><Version>1.0.0</Version></SystemUnitClass>
+                <SystemUnitClass Name="Pump" ID="id-pump">
+                  <Version>1.0.1</Version>
+                  <Revision><RevisionDate>2024-01-01T00:00:00</RevisionDate><OldVersion>Lib/PumpOld</OldVersion><AuthorName>me</AuthorName></Revision>
+                </SystemUnitClass>
+              </SystemUnitClassLib>
+            </CAEXFile>
+            """);
+        var pump = (CAEXObject)document.FindByID("id-pump");
+        var header = new CAEXObjectHeaderEditor(pump, new HashSet<(XElement, string)>(), null);
+        // off the change event before the change: the handlers of its lists ask the main view model
+        header.Dispose();
+
+        header.ID = "id-new";
+        // the grid validates after the change and again when it shows the restored value
+        Assert.Equal("", header["ID"]);
+        Assert.NotEqual("", header["ID"]);
+        Assert.Equal("id-pump", pump.ID);
     }
 }

@@ -109,8 +109,9 @@ namespace Aml.Editor.ViewModels.PropertyEditor
             get => CaexObject.ID;
             set
             {
-                // The old ID is recorded before overwriting, so the indexer can restore it.
-                _lastId = CaexObject.ID;
+                // The old ID is recorded before overwriting, so the indexer can restore it; the
+                // indexer's own restore keeps the recorded ID.
+                if (_check) _lastId = CaexObject.ID;
                 CaexObject.ID = value == "NewGuid" ? Aml.Engine.CAEX.CAEXObject.NewGUID : value;
                 RaisePropertyChanged("ID");
             }
@@ -128,7 +129,7 @@ namespace Aml.Editor.ViewModels.PropertyEditor
                 // editor.
                 if (string.IsNullOrEmpty(value))
                     return;
-                _lastName = Name;
+                if (_check) _lastName = Name;
                 // Facet elements keep their name, but _lastName is still updated.
                 if (!CaexObject.Node.IsFacetElement())
                     CaexObject.Name = value;
