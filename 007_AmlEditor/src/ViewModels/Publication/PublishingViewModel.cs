@@ -543,6 +543,7 @@ namespace Aml.Editor.ViewModels.Publication
 		private void Invalidate()
 		{
 			// Every review must be run again after a change; earlier protocol entries are cleared.
+			IsValidDocument = false;
 			ConformanceReviews.ToList().ForEach(c =>
 				{
 					c.IsValid = false;
