@@ -566,8 +566,8 @@ namespace Aml.Editor.ViewModels
                 return true;
             }
             // Unlike FileUri, a path without a leading slash gets one added before escaping, so "a
-            // b.aml" is looked up as "/a%20b.aml"; an empty path throws here.
-            path = path[0] != '/' ? '/' + Uri.EscapeDataString(path.Trim('/')) : Uri.EscapeDataString(path);
+            // b.aml" and "/a b.aml" are both looked up as "/a%20b.aml"; an empty path throws here.
+            path = '/' + Uri.EscapeDataString(path.Trim('/'));
             return Instance.AMLContainerEditor?.AMLContainerParts.TryGetValue(path, out _) == true;
         }
 
@@ -723,9 +723,13 @@ namespace Aml.Editor.ViewModels
                             return false;
                         })))
                     {
-                        // On cancellation the action returns without resuming lookup updates or
+                        // On cancellation the action resumes lookup updates and returns without
                         // raising the change notification.
-                        if (supportsCancellation && backgroundLoadActions.CancellationPending) return;
+                        if (supportsCancellation && backgroundLoadActions.CancellationPending)
+                        {
+                            ResumeUpdate();
+                            return;
+                        }
 
                         var element = LookupService.FindByPath(CAEXDocument, connection.Key, true);
 
